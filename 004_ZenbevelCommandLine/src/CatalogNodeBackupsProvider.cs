@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using Zenbevel.File;
+
+namespace Zenbevel.CommandLine
+{
+    /// <summary>
+    /// Lists the backups of one catalog node. It runs "get node_backups" and parses the XML log the
+    /// tool writes.
+    /// </summary>
+    public class CatalogNodeBackupsProvider
+    {
+        private string ArchiveLocation = String.Empty;
+        private Executor CommandLine = new Executor();
+        private AcrocmdLogParser LogParser = new AcrocmdLogParser();
+
+        public CatalogNodeBackupsProvider(string archiveLocation)
+        {
+            ArchiveLocation = archiveLocation;
+        }
+
+        /// <summary>
+        /// Returns the tool's error, or null. The result is left null when the log has no backup
+        /// list.
+        /// </summary>
+        public AcrocmdError GetNodeBackups(CatalogNode node, out List<CatalogNodeBackup> result,
+            string userName = "", string password = "")
+        {
+            result = null;
+
+            GetNodeBackups getNodeChildren = new GetNodeBackups();
+            getNodeChildren.Executor = AcrocmdInfo.GetAcrocmdExePath();
+            getNodeChildren.Location = ArchiveLocation;
+            getNodeChildren.NodeID = node.Guid;
+            // The log goes to a fresh temporary file so that each run is parsed from its own
+            // output.
+            getNodeChildren.LogFile = TemporaryFileUtilities.CreateFileName("xml");
+            getNodeChildren.UserName = userName;
+            getNodeChildren.Password = password;
+            CommandLine.Execute(getNodeChildren);
+            GetNodeBackupsResult parserResult = LogParser.ParseGetNodeBackups(getNodeChildren.LogFile);
+            if (parserResult != null && parserResult.NodeBackupList != null)
+            {
+                result = parserResult.NodeBackupList;
+                foreach (CatalogNodeBackup b in result)
+                {
+                    b.Node = node;
+                    b.Location = ArchiveLocation;
+                }
+            }
+            // Not reached if the parser throws, because a missing, empty or malformed log raises
+            // an exception before this line.
+            TemporaryFileUtilities.TryDelete(getNodeChildren.LogFile);
+
+            if (parserResult != null)
+            {
+                return parserResult.Error;
+            }
+            return null;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace Zenbevel.Exceptions.Agent
+{
+    /// <summary>
+    /// Has no default message; the caller always supplies the message and the cause.
+    /// </summary>
+    public class CannotAttachDatabaseAsUnattachedUpgradeException : Exception 
+    {
+        public CannotAttachDatabaseAsUnattachedUpgradeException(string message, Exception e) :
+            base(message, e)
+        { 
+        }
+    }
+}

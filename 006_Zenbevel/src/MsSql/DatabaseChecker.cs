@@ -1,0 +1,40 @@
+namespace Zenbevel.MsSql
+{
+   public static class DatabaseChecker
+   {
+      /// <summary>
+      /// Opens a server-level connection with no database set, so the role check runs in the
+      /// login's default database.
+      /// </summary>
+      public static bool CurrentUserHasEnoughPermissions(InstanceInfo instance, Credentials credentials, string role)
+      {
+         CheckUserPermissionsAction checkPermissionsAction = new CheckUserPermissionsAction(role);
+         InstanceAccessor accessor = new InstanceAccessor(instance, credentials);
+         accessor.ProvideAccessFor(checkPermissionsAction);
+         return checkPermissionsAction.Result;
+      }
+
+      /// <summary>
+      /// Returns false only when the tables are missing; a failed check throws instead of returning
+      /// false.
+      /// </summary>
+      public static bool CheckForSharepointContent(InstanceInfo instance, DatabaseInfo database, Credentials credentials)
+      {
+         CheckDatabaseForSharepointContent sc = new CheckDatabaseForSharepointContent(database);
+         InstanceAccessor accessor = new InstanceAccessor(instance, credentials);
+         accessor.ProvideAccessFor(sc);
+         return sc.Result;
+      }
+
+      /// <summary>
+      /// Returns nothing; a user who is not a member is reported only through the exception from
+      /// UserRolememberChecker.
+      /// </summary>
+      public static void CheckUserRoleMember(InstanceInfo instance, Credentials credentials, DatabaseInfo database, string role)
+      {
+         UserRolememberChecker checkRolember = new UserRolememberChecker(database, credentials, role);
+         InstanceAccessor accessor = new InstanceAccessor(instance, credentials);
+         accessor.ProvideAccessFor(checkRolember);
+      }
+   }
+}

@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Sql;
+using System.Net.Sockets;
+using Zenbevel.Net;
+
+namespace Zenbevel.MsSql
+{
+   class SqlDataSourceInstanceInfo
+   {
+      /// <summary>
+      /// Uses SqlDataSourceEnumerator, which finds only instances that answer the network query in
+      /// time, so the list can be incomplete.
+      /// </summary>
+      public static InstanceInfoCollection GetInstanceCollection()
+      {
+         return new InstanceInfoCollection(GetInstanceList());
+      }
+
+      private static List<InstanceInfo> GetInstanceList()
+      {
+         SqlDataSourceEnumerator SQLDataEnumer = SqlDataSourceEnumerator.Instance;
+         System.Data.DataTable table = SQLDataEnumer.GetDataSources();
+         return GetInstanceList(table);
+      }
+
+      private static List<InstanceInfo> GetInstanceList(DataTable table)
+      {
+         List<InstanceInfo> infoList = new List<InstanceInfo>();
+         foreach (DataRow row in table.Rows)
+         {
+            string s = row["ServerName"].ToString();
+            InstanceInfo info = new InstanceInfo();
+            // An instance whose name column is empty gets an empty Name, and IsDefaultInstanceName
+            // does not count that as the default instance.
+            info.Server = row["ServerName"].ToString();
+            info.Name = row["InstanceName"].ToString();
+            info.IsCluster = row["IsClustered"].ToString();
+            info.Version = row["Version"].ToString();
+            // Failed lookups leave HostEntry null instead of stopping the enumeration.
+            info.HostEntry = HostEntryResolver.TryResolve(info.Server);
+            infoList.Add(info);
+         }
+         return infoList;
+      }
+
+   }
+}

@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using Zenbevel.Sharepoint;
+using System.Threading;
+using System.IO;
+using Zenbevel.Sharepoint.Client;
+
+namespace Zenbevel.Sharepoint.Client
+{
+    /// <summary>
+    /// A reader over the task's shared queue; disposing the channel does not close the queue.
+    /// </summary>
+    internal class LocalStreamSearchChannel : StreamSearchChannel, IDisposable
+    {
+        private StreamingQueue<StreamSearchResult> ResponseQueue = new StreamingQueue<StreamSearchResult>();
+
+        public LocalStreamSearchChannel(StreamingQueue<StreamSearchResult> responseQueue)
+        {
+            ResponseQueue = responseQueue;
+        }
+
+        #region IDisposable Members
+
+        public void Dispose()
+        {
+            
+        }
+
+        #endregion
+
+        /// <summary>
+        /// An empty result signals that the queue is closed and drained.
+        /// </summary>
+        public StreamSearchResult ReadNext()
+        {
+            StreamSearchResult item;
+            if (ResponseQueue.Dequeue(out item))
+                return item;
+            else
+                return new StreamSearchResult();
+        }
+    }
+
+    /// <summary>
+    /// Like LocalSearchTask, but each result carries an open stream, so only 16 streams are ever
+    /// buffered.
+    /// </summary>
+    public class LocalStreamSearchTask : StreamSearchTask, IDisposable
+    {
+        private Exception TheException;
+        private StreamingQueue<StreamSearchResult> ResponseQueue = new StreamingQueue<StreamSearchResult>();
+
+        public LocalStreamSearchTask(Zenbevel.Sharepoint.FarmBrowser browser, FarmItemUri root, List<string> substrings)
+        {
+            ResponseQueue.MaxSize = 16;
+
+            ThreadPool.QueueUserWorkItem(delegate(object state)
+            {
+                try
+                {
+                    browser.Search(root, substrings, delegate(FarmItem item)
+                    {
+                        var result = new StreamSearchResult();
+                        result.Item = FarmObjectConverter.GetFarmObject(item);
+                        result.Stream = item.OpenStream.Invoke();
+
+                        if (result.Stream != null)
+                            result.Length = result.Stream.Length;
+                        else
+                        {
+                            // A missing stream becomes an empty stream with length -1, so readers
+                            // can tell it apart from a real empty file.
+                            result.Stream = new MemoryStream();
+                            result.Length = -1;
+                        }
+
+                        ResponseQueue.Enqueue(result);
+                    }, true);
+                }
+                catch (Exception e)
+                {
+                    SaveException(e);
+                }
+
+                ResponseQueue.Close();
+            });
+        }
+
+        #region IDisposable Members
+
+        public void Dispose()
+        {
+            ResponseQueue.Close();
+            ResponseQueue.Dispose();
+        }
+
+        #endregion
+
+        /// <summary>
+        /// A search error is reported when a channel is created; all channels share one queue, so
+        /// each result goes to only one of them.
+        /// </summary>
+        public StreamSearchChannel CreateChannel()
+        {
+            lock (this)
+                if (TheException != null)
+                    throw TheException;
+
+            return new LocalStreamSearchChannel(ResponseQueue);
+        }
+
+        void SaveException(Exception e)
+        {
+            lock (this)
+                TheException = e;
+        }
+    }
+}

@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+
+using Zenbevel.Wcf;
+using Zenbevel.Sharepoint.Wcf;
+using Zenbevel.Sharepoint.Wcf.Exceptions;
+
+namespace Zenbevel.Sharepoint.Client {
+    #region RemoteFarm
+    /// <summary>
+    /// Factory for per-farm remote services; each getter opens its own channel, handed to the
+    /// returned object.
+    /// </summary>
+    internal class RemoteFarm : Farm {
+        public RemoteFarm( ClientChannelProvider channelProvider, WcfEndpoint endpoint, Guid farmID ) {
+            ChannelProvider = channelProvider;
+            Endpoint = endpoint;
+            FarmID = farmID;
+        }
+
+        public FarmBrowser GetBrowser() {
+            // The channel is bound to the farm before being handed over, so the browser needs no
+            // farm ID itself.
+            Communication<IFarmBrowseService> communication = ChannelProvider.CreateClient<IFarmBrowseService>( Endpoint );
+            communication.GetProxy().BindFarm( FarmID );
+            return new RemoteFarmBrowser( communication );
+        }
+
+        public AttachementsDownloader GetAttachementsDownloader( ) {
+            // No bind call here; the farm ID travels with the downloader instead.
+            Communication<IFarmDownloadService> communication = ChannelProvider.CreateClient<IFarmDownloadService>( Endpoint );
+            return new RemoteAttachementsDownloader( communication, FarmID );
+        }
+
+        public SearchTask Search( FarmObject root, List<string> substrings ) {
+            // The search task opens and closes its own channels, so none is created here.
+            return new RemoteSearchTask( ChannelProvider, Endpoint, FarmID, root, substrings );
+        }
+
+        public StreamSearchTask SearchStreams( FarmObject root, List<string> substrings ) {
+            return new RemoteStreamSearchTask( ChannelProvider, Endpoint, FarmID, root, substrings );
+        }
+
+        public SiteCollectionExporter GetExporter() {
+            Communication<IFarmExportService> communication = ChannelProvider.CreateClient<IFarmExportService>( Endpoint );
+            // Export and import use their own bind calls rather than BindFarm.
+            communication.GetProxy().BindExportService( FarmID );
+            return new RemoteSiteCollectionExporter( communication );
+        }
+
+        public SiteCollectionImporter GetImporter() {
+            Communication<IFarmImportService> communication = ChannelProvider.CreateClient<IFarmImportService>( Endpoint );
+            communication.GetProxy().BindImportService( FarmID );
+            return new RemoteSiteCollectionImporter( communication );
+        }
+
+        ClientChannelProvider ChannelProvider;
+        WcfEndpoint Endpoint;
+        /// <summary>
+        /// Guid.Empty until the constructor assigns the farm passed by the caller.
+        /// </summary>
+        Guid FarmID = Guid.Empty;
+    }
+    #endregion
+}

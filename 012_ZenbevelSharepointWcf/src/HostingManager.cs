@@ -1,0 +1,138 @@
+#region using derectives
+
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Threading;
+
+using Zenbevel.Wcf;
+using Zenbevel.Native;
+
+using Part = Zenbevel.Sharepoint.Client;
+#endregion
+
+namespace Zenbevel.Sharepoint.Wcf
+{
+    internal class HostingManager
+    {
+        public WcfEndpoint OpenHosting(Uri baseAddress, Part.NetCredentials farmUser)
+        {
+            string endpointString = GenerateEndpointName(baseAddress);
+
+            WcfEndpoint endpoint = new WcfEndpoint(
+                    new Uri(endpointString),
+                    new NetworkCredential(farmUser.User, farmUser.Password, farmUser.Domain)
+                );
+
+            // The entry must exist before the process starts, so that an early HostingReady call
+            // can find its event.
+            lock (HostingList)
+            {
+                HostingList[endpointString] = new Hosting(endpoint);
+            }
+
+            try
+            {
+                if (!CreateFarmHostingProcess(farmUser, endpoint))
+                {
+                    throw new ApplicationException("Cannot create farm hosting process.");
+                }
+            }
+            catch
+            {
+                // Drops the entry on failure so the dictionary does not grow with endpoints that
+                // will never report.
+                CloseHosting(endpoint);
+
+                throw;
+            }
+
+            WaitUntilReady(endpoint);
+            // The entry is only needed until the ready signal arrives, so it is removed once the
+            // wait ends.
+            CloseHosting(endpoint);
+
+            return endpoint;
+        }
+
+        public void HostingReady(WcfEndpoint endpoint)
+        {
+            EventWaitHandle readyEvent;
+
+            lock (HostingList)
+            {
+                // Throws KeyNotFoundException for an unknown or already closed endpoint.
+                readyEvent = HostingList[GetID(endpoint)].ReadyEvent;
+            }
+
+            readyEvent.Set();
+        }
+
+        private void CloseHosting(WcfEndpoint hostingID)
+        {
+            lock (HostingList)
+            {
+                HostingList.Remove(hostingID.GetEndpointAddress().AbsoluteUri);
+            }
+        }
+
+        private void WaitUntilReady(WcfEndpoint endpoint)
+        {
+            EventWaitHandle readyEvent;
+
+            lock (HostingList)
+            {
+                readyEvent = HostingList[GetID(endpoint)].ReadyEvent;
+            }
+
+            // Waits with no timeout; if the process never calls HostingReady, this thread stays
+            // blocked.
+            readyEvent.WaitOne();
+        }
+
+        private static string GetID(WcfEndpoint endpoint)
+        {
+            return endpoint.GetEndpointAddress().AbsoluteUri;
+        }
+
+        private string GenerateEndpointName(Uri baseAddress)
+        {
+            Uri resultUri = new Uri(baseAddress, "/local/" + Guid.NewGuid().ToString() + "/");
+
+            return resultUri.AbsoluteUri;
+        }
+
+        private bool CreateFarmHostingProcess(Part.NetCredentials farmUser, WcfEndpoint endpoint)
+        {
+            using (SecurityContext sc = new SecurityContext(farmUser.Domain, farmUser.User, farmUser.Password, LOGON_TYPE.LOGON32_LOGON_INTERACTIVE))
+            {
+                IntPtr dupToken = sc.GetDuplicatedToken();
+
+                // The endpoint uri is passed as the single command-line argument, so the process
+                // can report back with the same key.
+                string executableName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"ASPDEHost.exe") + " " + endpoint.GetEndpointAddress().AbsoluteUri;
+
+                return ProcessLauncher.LaunchProcessAsUserWithEnvironment(executableName, dupToken);            
+            }
+        }
+        #region data structures
+
+        private struct Hosting
+        {
+            public Hosting(WcfEndpoint endpoint)
+            {
+                Endpoint = endpoint;
+                // Starts unset; it is set once by HostingReady and waited on once.
+                ReadyEvent = new AutoResetEvent(false);
+            }
+
+            public WcfEndpoint Endpoint;
+            public AutoResetEvent ReadyEvent;
+        }
+
+        #endregion
+
+        private Dictionary<string, Hosting> HostingList = new Dictionary<string, Hosting>();
+    }
+}
