@@ -92,7 +92,8 @@ namespace Zenbevel.Trace
         internal void TraceIfUnhandledExceptionDetected() {
             // A non-zero code or pointer from Marshal means an exception is currently in flight,
             // so Dispose is probably running during stack unwinding rather than on a normal exit.
-            Boolean exceptionDetected = Marshal.GetExceptionPointers() != IntPtr.Zero || Marshal.GetExceptionCode() != 0;
+            // Mono does not implement these two calls, so no in-flight check is made there.
+            Boolean exceptionDetected = Type.GetType("Mono.Runtime") == null && (Marshal.GetExceptionPointers() != IntPtr.Zero || Marshal.GetExceptionCode() != 0);
             if (exceptionDetected) {
                 TraceSource.TraceEvent(TraceEventType.Warning, 0, "Within activity tracer scope detected any unhandled exception. Possibly it will be catching later.\nStack trace:\n{0}", ExternalStackTraceToString());
             }
