@@ -56,8 +56,8 @@ namespace Zenbevel.CommandLine
 
         private static string GetCommandLinePath(string commandLineKey)
         {
-            // An empty machine name opens the local machine's HKLM.
-            using (RegistryKey hklm = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, String.Empty))
+            // Opens the local HKLM as OpenRemoteBaseKey(hive, "") did; Mono does not implement that call.
+            using (RegistryKey hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default))
             {
                 if (hklm != null)
                 {

@@ -36,10 +36,10 @@ namespace Zenbevel.CommandLine
             arguments = AddArgumentInQuotas(arguments, "items", BackupItem);
             arguments = AddArgumentInQuotas(arguments, "destination_instance", DestinationInstance);
             // A second credentials option is written here for the SQL login. It comes after the
-            // vault credentials, and only the password has its quotes escaped.
+            // vault credentials.
             if (this.SqlCredentials != null)
-                arguments = AddArgument(arguments, "credentials",
-                    String.Format("{0},{1}", this.SqlCredentials.GetUser(), ScreenQuotas(this.SqlCredentials.GetPassword())));
+                arguments = AddArgumentPairInQuotas(arguments, "credentials",
+                    this.SqlCredentials.GetUser(), this.SqlCredentials.GetPassword());
             arguments = AddArgumentInQuotas(arguments, "log", LogFile);
             return arguments;
         }

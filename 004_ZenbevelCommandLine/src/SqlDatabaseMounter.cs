@@ -36,7 +36,7 @@ namespace Zenbevel.CommandLine
 
             // The extra SQL credentials are passed only for SQL authentication. Windows
             // authentication sends none.
-            if (instanceCredentials != null && instanceCredentials.GetAuthenticationMode() == Zenbevel.MsSql.AuthenticationMode.Sql)
+            if (instanceCredentials != null && instanceCredentials.GetAuthenticationMode() == Zenbevel.MsSql.AuthenticationMode.SQLServerAuthentication)
                 mountSqlDatabase.SqlCredentials = instanceCredentials;
 
             CommandLine.Execute(mountSqlDatabase);

@@ -84,6 +84,9 @@ namespace SvcConnectionPointManagement
         /// </summary>
         private static long ConvertADSLargeIntegerToInt64(object adsLargeInteger)
         {
+            // Mono hands LDAP values back as text (none where the server keeps no USN), never as an IADsLargeInteger.
+            if (adsLargeInteger == null || adsLargeInteger is string) return Convert.ToInt64(adsLargeInteger);
+
             // The 64 bit value is held in two separate properties.
             // We read both values, HighPart & LowPart.
 

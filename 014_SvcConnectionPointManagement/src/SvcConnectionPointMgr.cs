@@ -125,6 +125,7 @@ namespace SvcConnectionPointManagement
                 // The new child exists only locally until the Commit below writes it together with
                 // its attributes.
                 newSCP = fullComputerObject.Children.Add(adsName, "serviceConnectionPoint");
+                newSCP.Properties["objectClass"].Value = "serviceConnectionPoint"; // Mono's Children.Add does not send the class it is given
             }
 
             // Set the SCP Attributes.
@@ -163,7 +164,7 @@ namespace SvcConnectionPointManagement
             }
             else
             {
-                ds = new DirectorySearcher(filter);
+                ds = new DirectorySearcher(new DirectoryEntry(), filter); // Mono's searcher has no default root; the empty entry is the current domain
             }
 
             // Only these attributes are loaded with the results; the wrappers read other
@@ -202,7 +203,7 @@ namespace SvcConnectionPointManagement
 
         protected DirectoryEntry GetComputerObject(String objectName)
         {
-            DirectorySearcher ds = new DirectorySearcher();
+            DirectorySearcher ds = new DirectorySearcher(new DirectoryEntry()); // Mono's searcher has no default root; the empty entry is the current domain
 
             // Searching...
             string escapedName = EscapeFilterValue(objectName);

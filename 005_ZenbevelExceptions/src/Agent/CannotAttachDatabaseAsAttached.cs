@@ -6,6 +6,7 @@ namespace Zenbevel.Exceptions.Agent
     /// <summary>
     /// Exception for case when attaching database which already attached 
     /// </summary>
+    [Serializable]
     public class CannotAttachDatabaseAsAttached : Exception
     {
         /// <summary>

@@ -6,6 +6,7 @@ namespace Zenbevel.Exceptions.Agent
     /// <summary>
     /// Exception for case when trying to attach a database which is not included in the farm and is not online.
     /// </summary>
+    [Serializable]
     public class CannotAttachDatabaseItIsNotInOnlineOrReadOnlyState : Exception
     {
         /// <summary>

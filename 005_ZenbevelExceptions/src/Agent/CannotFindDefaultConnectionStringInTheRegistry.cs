@@ -6,6 +6,7 @@ namespace Zenbevel.Exceptions.Agent
     /// <summary>
     /// Exception for case when can't find default farm connection string in the registry
     /// </summary>
+    [Serializable]
     public class CannotFindDefaultConnectionStringInTheRegistry : Exception
     {
         /// <summary>

@@ -6,6 +6,7 @@ namespace Zenbevel.Exceptions.Agent
     /// <summary>
     /// Exception for case when trying to open the farm while current user is not SharePoint administrator.
     /// </summary>
+    [Serializable]
     public class CannotOpenFarmCurrentUserIsNotSharepointAdministrator : Exception
     {
         /// <summary>

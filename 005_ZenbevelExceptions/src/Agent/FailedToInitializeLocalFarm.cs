@@ -7,6 +7,7 @@ namespace Zenbevel.Exceptions.Agent
     /// <summary>
     /// Exception for case when can't get farm from connection string
     /// </summary>
+    [Serializable]
     public class FailedToInitializeLocalFarm : Exception
     {
         /// <summary>

@@ -6,6 +6,7 @@ namespace Zenbevel.Exceptions.MsSql
     /// <summary>
     /// Carries a caller-built message about the SharePoint content check script.
     /// </summary>
+    [Serializable]
     public class CheckSharepointContentScriptException : Exception
     {
 

@@ -6,6 +6,7 @@ namespace Zenbevel.Exceptions.MsSql
     /// <summary>
     /// Raised when a user lacks a required role in a database.
     /// </summary>
+    [Serializable]
     public class UserNotMappedToDatabaseRoleException : Exception
     {
         /// <summary>

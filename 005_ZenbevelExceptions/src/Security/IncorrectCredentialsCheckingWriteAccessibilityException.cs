@@ -6,6 +6,7 @@ namespace Zenbevel.Exceptions.Security
     /// <summary>
     /// Raised when the credentials used to check write access are rejected.
     /// </summary>
+    [Serializable]
     public class IncorrectCredentialsCheckingWriteAccessibilityException : Exception
     {
 

@@ -5,8 +5,8 @@ namespace Extensions
     public static class DictionaryExtensions
     {
         /// <summary>
-        /// Returns a new dictionary and leaves both inputs unchanged; a key present in both throws
-        /// ArgumentException.
+        /// Returns a new dictionary and leaves both inputs unchanged; a key present in both keeps
+        /// dictB's value.
         /// </summary>
         public static IDictionary<TKey, TVal> Merge<TKey, TVal>(this IDictionary<TKey, TVal> dictA, IDictionary<TKey, TVal> dictB)
         {
@@ -14,7 +14,7 @@ namespace Extensions
 
             foreach (KeyValuePair<TKey, TVal> k in dictB)
             {
-                newDict.Add(k.Key, k.Value);
+                newDict[k.Key] = k.Value;
             }
 
             return newDict;

@@ -110,7 +110,8 @@ namespace Zenbevel.MsSql
          // A null or empty protocol list leaves NetworkLibrary unset, and the library then chooses
          // the protocol.
          SqlNetworkProtocol protocol = SqlNetworkProtocolsProvider.SelectMsSqlProtocol(Instance.EnabledNetworkProtocols);
-         if (protocol != null)
+         // Mono's SqlClient has no NetworkLibrary (its setter throws NotImplementedException).
+         if (protocol != null && Type.GetType("Mono.Runtime") == null)
          {
             builder.NetworkLibrary = protocol.Name;
          }

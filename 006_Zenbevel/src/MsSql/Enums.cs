@@ -41,6 +41,10 @@ namespace Zenbevel.MsSql
     {
         SINGLE_USER,
         RESTRICTED_USER,
-        MULTI_USER
+        MULTI_USER,
+        /// <summary>
+        /// Never returned by DATABASEPROPERTYEX, so a mode read from the server is always restored.
+        /// </summary>
+        Default
     }
 }

@@ -37,8 +37,9 @@ namespace Zenbevel.MsSql
 
       private static string GenerateDatabaseName(string[] databasefiles)
       {
-         // Sorting makes the name independent of the file order, and it also reorders the caller's
-         // array in place.
+         // Sorting a copy makes the name independent of the file order and leaves the attach order
+         // (primary file first) as given.
+         databasefiles = (string[])databasefiles.Clone();
          Array.Sort(databasefiles);
          string dateBaseNameSource = "";
          for (int i = 0; i < databasefiles.Length; i++)

@@ -32,10 +32,12 @@ namespace Zenbevel.MsSql
          {
             string s = row["ServerName"].ToString();
             InstanceInfo info = new InstanceInfo();
-            // An instance whose name column is empty gets an empty Name, and IsDefaultInstanceName
-            // does not count that as the default instance.
+            // A default instance has an empty name column; it gets the name IsDefaultInstanceName
+            // knows, as InstanceNameEvacuator does, so its data source is not "server\".
             info.Server = row["ServerName"].ToString();
             info.Name = row["InstanceName"].ToString();
+            if (info.Name == "")
+               info.Name = "MSSQLSERVER";
             info.IsCluster = row["IsClustered"].ToString();
             info.Version = row["Version"].ToString();
             // Failed lookups leave HostEntry null instead of stopping the enumeration.

@@ -37,7 +37,7 @@ namespace Zenbevel.Wcf
             // Credentials from the endpoint decide whether the cached factory can be reused.
             ChannelFactory<I> channelFactory = GetChannelFactory<I>(endpoint.GetEndpointAddress(), new ChannelFactoryFactory(), endpoint.GetEndpointCredentials());
 
-            return new Communication<I>(channelFactory.CreateChannel());
+            return new Communication<I>(ExceptionMarshallingBehavior.Marshal(channelFactory.CreateChannel()));
         }
 
         /// <summary>
@@ -52,7 +52,7 @@ namespace Zenbevel.Wcf
             // recreated.
             ChannelFactory<I> channelFactory = GetChannelFactory<I>(endpoint, new ChannelFactoryFactory(), null);
 
-            return new Communication<I>(channelFactory.CreateChannel());
+            return new Communication<I>(ExceptionMarshallingBehavior.Marshal(channelFactory.CreateChannel()));
         }
 
         #endregion

@@ -1,0 +1,24 @@
+using System;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.Xml;
+
+namespace Zenbevel.Wcf
+{
+    /// <summary>
+    /// Builds the same binding for a service and its clients from the address scheme and the
+    /// contract's attribute (null means buffered).
+    /// </summary>
+    public static class BindingFactory
+    {
+        public static Binding CreateBinding(Uri serviceEndpoint, ServiceContractBindingAttribute bindingAttribute)
+        {
+            TransferMode transferMode = bindingAttribute != null ? bindingAttribute.ServiceTransferMode : TransferMode.Buffered;
+            // No message security: Windows authentication and http sessions are not available under
+            // Mono; net.tcp keeps the per-session service instances.
+            if (serviceEndpoint.Scheme == Uri.UriSchemeNetTcp)
+                return new NetTcpBinding(SecurityMode.None) { TransferMode = transferMode, MaxReceivedMessageSize = int.MaxValue, MaxBufferSize = int.MaxValue, ReaderQuotas = XmlDictionaryReaderQuotas.Max };
+            return new BasicHttpBinding { TransferMode = transferMode, MaxReceivedMessageSize = int.MaxValue, MaxBufferSize = int.MaxValue, ReaderQuotas = XmlDictionaryReaderQuotas.Max };
+        }
+    }
+}

@@ -1,0 +1,53 @@
+// Stand-in of the Windows Task Scheduler and its managed wrapper (Microsoft.Win32.TaskScheduler),
+// which need the Windows service: only the members the agent service (018) calls. A task keeps
+// its action; running it starts the action's program with the action's arguments, at once and
+// without waiting, under the caller's account. Triggers, the user and the logon type are kept
+// as given and have no effect here.
+using System;
+using System.Diagnostics;
+
+namespace Microsoft.Win32.TaskScheduler
+{
+    public enum TaskLogonType { None, Password, S4U, InteractiveToken, Group, ServiceAccount, InteractiveTokenOrPassword }
+
+    public abstract class Trigger { }
+
+    public class RegistrationTrigger : Trigger { }
+
+    public abstract class Action { }
+
+    public class ExecAction : Action
+    {
+        public string Path;
+        public string Arguments;
+
+        public ExecAction(string path, string arguments) {
+            Path = path;
+            Arguments = arguments;
+        }
+    }
+
+    public class Task
+    {
+        public readonly string Name;
+        public readonly ExecAction Action;
+
+        internal Task(string name, ExecAction action) {
+            Name = name;
+            Action = action;
+        }
+
+        public void Run(params string[] parameters) {
+            Process.Start(new ProcessStartInfo(Action.Path, Action.Arguments) { UseShellExecute = false }).Dispose();
+        }
+    }
+
+    public class TaskService : IDisposable
+    {
+        public Task AddTask(string path, Trigger trigger, Action action, string userId, string password, TaskLogonType logonType) {
+            return new Task(path, (ExecAction)action);
+        }
+
+        public void Dispose() { }
+    }
+}
