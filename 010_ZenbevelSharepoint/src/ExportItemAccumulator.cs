@@ -20,7 +20,7 @@ namespace Zenbevel.Sharepoint
     /// is accumulated instead of FarmItem.
     /// </summary>
     /// <exception cref="ApplicationException">Method not implemented.</exception>
-    public override void Process(FarmItem item)
+    public void Process(FarmItem item)
     {
       // This accumulator accepts only export items; a FarmItem throws so that a wrong pairing is
       // caught immediately.
@@ -32,7 +32,7 @@ namespace Zenbevel.Sharepoint
     /// Accepts an <see cref="Deployment.ExportItem">export object</see> of SP Farm object.
     /// </summary>
     /// <param name="exportItem">Element of SP Farm object to accumulate.</param>    
-    public override void Process(Zenbevel.Sharepoint.Deployment.ExportItem exportItem)
+    public void Process(Zenbevel.Sharepoint.Deployment.ExportItem exportItem)
     {
       // Every export item is added, so one walk that yields several items accumulates all of them.
       ExportItems.Add(exportItem);   
@@ -42,7 +42,7 @@ namespace Zenbevel.Sharepoint
     /// Not implemented
     /// </summary>
     /// <param name="fileStream">Ignored.</param>
-    public override void Process(System.IO.Stream fileStream)
+    public void Process(System.IO.Stream fileStream)
     {
       // Streams are not accepted here either.
       throw new System.ApplicationException(

@@ -82,12 +82,12 @@ namespace Zenbevel.Sharepoint
         {
             // The database must be both Online and Read_Write; an online database marked read only
             // is rejected.
-            if (DatabasePropertiesProvider.GetDatabaseStatus(instance, database, credentials) != DatabaseStatus.Online)
+            if (DatabasePropertiesProvider.GetDatabaseStatus(instance, database, credentials) != DatabaseStatus.ONLINE)
             {
                 return false;
             }
 
-            if (DatabasePropertiesProvider.GetDatabaseUpdateability(instance, database, credentials) != DatabaseUpdateability.Read_Write)
+            if (DatabasePropertiesProvider.GetDatabaseUpdateability(instance, database, credentials) != DatabaseUpdateability.READ_WRITE)
             {
                 return false;
             }

@@ -5,7 +5,6 @@ using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint;
 using System.Security.Permissions;
 using Zenbevel.Sharepoint.Deployment;
-using Zenbevel.System;
 using Microsoft.SharePoint.Deployment;
 using System.Security.Principal;
 using Zenbevel.Native;

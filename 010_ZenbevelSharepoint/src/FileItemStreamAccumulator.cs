@@ -23,7 +23,7 @@ namespace Zenbevel.Sharepoint
     /// </summary>
     /// <param name="item">Value is ignored.</param>
     /// <exception cref="ApplicationException">Method not implemented.</exception>
-    public override void Process(FarmItem item)
+    public void Process(FarmItem item)
     {
       // Only a stream is accepted; farm items and export items throw.
       throw new ApplicationException(
@@ -35,7 +35,7 @@ namespace Zenbevel.Sharepoint
     /// </summary>
     /// <param name="exportItem">Value is ignored.</param>
     /// <exception cref="ApplicationException">Method not implemented.</exception>
-    public override void Process(Zenbevel.Sharepoint.Deployment.ExportItem exportItem)
+    public void Process(Zenbevel.Sharepoint.Deployment.ExportItem exportItem)
     {
       throw new System.ApplicationException(
         "Export item processing not implemented in Farm item file stream resolver.");
@@ -45,7 +45,7 @@ namespace Zenbevel.Sharepoint
     /// Accumulates content of the stream.
     /// </summary>
     /// <param name="fileStream">An instance of <see cref="System.IO.Stream">Stream</see> to accumulate.</param>
-    public override void Process(System.IO.Stream fileStream)
+    public void Process(System.IO.Stream fileStream)
     {
       // A second stream replaces the first without disposing it, so only the latest stream is
       // disposed by Dispose.

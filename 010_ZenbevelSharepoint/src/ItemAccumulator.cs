@@ -16,13 +16,13 @@ namespace Zenbevel.Sharepoint
     /// Collects a <see cref="FarmItem"/>.
     /// </summary>
     /// <param name="item">An instance of <see cref="FarmItem"/> to be collected.</param>
-    public override void Process(FarmItem item)
+    public void Process(FarmItem item)
     {
       // Each call replaces any earlier value.
       Item = item;
     }
 
-    public override void Process(Zenbevel.Sharepoint.Deployment.ExportItem exportItem)
+    public void Process(Zenbevel.Sharepoint.Deployment.ExportItem exportItem)
     {
       // Only FarmItem input is supported; export items and streams throw so that a wrong pairing
       // fails at once.
@@ -30,7 +30,7 @@ namespace Zenbevel.Sharepoint
         "Export item processing not implemented in Farm item resolver.");
     }
 
-    public override void Process(System.IO.Stream fileStream)
+    public void Process(System.IO.Stream fileStream)
     {
       throw new System.ApplicationException(
         "File stream item processing not implemented in Farm item resolver.");

@@ -17,13 +17,13 @@ namespace Zenbevel.Sharepoint
     /// Collects child <see cref="FarmItem"/>.
     /// </summary>
     /// <param name="item">FarmItem for collection.</param>
-    public override void Process(FarmItem item)
+    public void Process(FarmItem item)
     {
       // Items are appended without checking for duplicates.
       Children.Add(item);
     }
 
-    public override void Process(Zenbevel.Sharepoint.Deployment.ExportItem exportItem)
+    public void Process(Zenbevel.Sharepoint.Deployment.ExportItem exportItem)
     {
       // Throwing here makes it obvious when this accumulator is wired to an operation that
       // produces export items.
@@ -31,7 +31,7 @@ namespace Zenbevel.Sharepoint
         "Export item processing not implemented in Farm item children resolver.");
     }
 
-    public override void Process(Stream fileStream)
+    public void Process(Stream fileStream)
     {
       throw new System.ApplicationException(
         "File stream item processing not implemented in Farm item children resolver.");

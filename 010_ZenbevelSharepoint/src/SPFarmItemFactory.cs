@@ -203,7 +203,11 @@ namespace Zenbevel.Sharepoint
 			item.Name = SPObjectNameProvider.GetName(documentLibraryFolder);
 			item.ItemType = FarmItemType.DocumentLibraryFolder;
 			item.Uri = uri;
-			item.HasChildren = (documentLibraryFolder.Value.ListItems != null && documentLibraryFolder.Value.ListItems.Count > 0) ? true : false;
+			var q = new SPQuery();
+			q.Folder = documentLibraryFolder.Value.Folder;
+			q.RowLimit = 1;
+			var subItems = documentLibraryFolder.Value.ParentList.GetItems(q);
+			item.HasChildren = (subItems != null && subItems.Count > 0) ? true : false;
 			item.ItemDatabase = GetContentDatabaseInfo(documentLibraryFolder.Value.Web.Site.ContentDatabase);
 			item.ServerRelativeUrl = ServerRelativeUriBuilder.Build(documentLibraryFolder);
 			item.SiteCollectionUrl = documentLibraryFolder.Value.Web.Site.Url;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.Workflow;
 using Microsoft.SharePoint.Deployment;
 
 namespace Zenbevel.Sharepoint
@@ -25,7 +24,7 @@ namespace Zenbevel.Sharepoint
 
     #region SPFarmVisitor overrides
 
-    public override void Visit(SPFarm item, FarmItemUri uri)
+    public void Visit(SPFarm item, FarmItemUri uri)
     {
       // Resolve decides whether this object matches the current level; if it does not, the walk
       // stops here and the consumer is never called.
@@ -43,7 +42,7 @@ namespace Zenbevel.Sharepoint
         }
     }
 
-    public override void Visit(SPWebService item, FarmItemUri uri)
+    public void Visit(SPWebService item, FarmItemUri uri)
     {
       if (UriResolver.Resolve(item))
       {
@@ -63,7 +62,7 @@ namespace Zenbevel.Sharepoint
       }
     }
 
-    public override void Visit(SPWebApplication item, FarmItemUri uri)
+    public void Visit(SPWebApplication item, FarmItemUri uri)
     {
       if (UriResolver.Resolve(item))
       {
@@ -83,7 +82,7 @@ namespace Zenbevel.Sharepoint
       }
     }
 
-    public override void Visit(SPContentDatabase item, FarmItemUri uri)
+    public void Visit(SPContentDatabase item, FarmItemUri uri)
     {
       if (UriResolver.Resolve(item))
       {
@@ -101,7 +100,7 @@ namespace Zenbevel.Sharepoint
       }
     }
 
-    public override void Visit(SPSite item, FarmItemUri uri)
+    public void Visit(SPSite item, FarmItemUri uri)
     {
       if (UriResolver.Resolve(item))
         if (UriResolver.IsResolvingCompleted())
@@ -119,7 +118,7 @@ namespace Zenbevel.Sharepoint
         }
     }
 
-    public override void Visit(SPWeb item, FarmItemUri uri)
+    public void Visit(SPWeb item, FarmItemUri uri)
     {
       if (UriResolver.Resolve(item))
       {
@@ -142,7 +141,7 @@ namespace Zenbevel.Sharepoint
       }
     }
 
-    public override void Visit(SPList item, FarmItemUri uri)
+    public void Visit(SPList item, FarmItemUri uri)
     {
       if (UriResolver.Resolve(item))
         if (UriResolver.IsResolvingCompleted())
@@ -157,7 +156,7 @@ namespace Zenbevel.Sharepoint
         }
     }
 
-    public override void Visit(SPListItem item, FarmItemUri uri)
+    public void Visit(SPListItem item, FarmItemUri uri)
     {
       if (UriResolver.Resolve(item))
         if (UriResolver.IsResolvingCompleted())
@@ -186,13 +185,13 @@ namespace Zenbevel.Sharepoint
         }
     }
 
-    public override void Visit(SPAttachement item, FarmItemUri uri)
+    public void Visit(SPAttachement item, FarmItemUri uri)
     {
       // An attachment is the lowest level, so it goes to the consumer without further resolving.
       ResolvedItemConsumer.Visit(item, uri);
     }
 
-    public override void Visit(SPDocumentLibrary item, FarmItemUri uri)
+    public void Visit(SPDocumentLibrary item, FarmItemUri uri)
     {
       if (UriResolver.Resolve(item))
         if (UriResolver.IsResolvingCompleted())
@@ -210,7 +209,7 @@ namespace Zenbevel.Sharepoint
         }
     }
 
-    public override void Visit(SPDocumentLibraryFolder item, FarmItemUri uri)
+    public void Visit(SPDocumentLibraryFolder item, FarmItemUri uri)
     {
       if (UriResolver.Resolve(item))
         if (UriResolver.IsResolvingCompleted())
@@ -226,7 +225,7 @@ namespace Zenbevel.Sharepoint
         }
     }
 
-    public override void Visit(SPDocumentLibraryItem item, FarmItemUri uri)
+    public void Visit(SPDocumentLibraryItem item, FarmItemUri uri)
     {
       if (UriResolver.Resolve(item))
         if (UriResolver.IsResolvingCompleted())
@@ -244,7 +243,7 @@ namespace Zenbevel.Sharepoint
         }
     }
 
-    public override void Visit(SPDocumentLibraryItemVersion item, FarmItemUri uri)
+    public void Visit(SPDocumentLibraryItemVersion item, FarmItemUri uri)
     {
       // Doc lib version is the lowest.
       ResolvedItemConsumer.Visit(item, uri);
@@ -341,6 +340,10 @@ namespace Zenbevel.Sharepoint
 
     public void Dispose()
     {
+      if (PostponedDisposingWeb != null)
+        PostponedDisposingWeb.Dispose();
+      if (PostponedDisposingSite != null)
+        PostponedDisposingSite.Dispose();
     }
   }
 }

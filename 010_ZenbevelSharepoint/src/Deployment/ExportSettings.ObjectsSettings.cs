@@ -1,7 +1,5 @@
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Deployment;
-using Microsoft.SharePoint.Workflow;
-using Microsoft.SharePoint.Utilities;
 
 namespace Zenbevel.Sharepoint.Deployment
 {

@@ -17,7 +17,7 @@ namespace Zenbevel.Sharepoint.Deployment
 
         #region IEnumerable<ExportItem> Members
 
-        IEnumerator<ExportItem> IEnumerable<ExportItem>.GetEnumerator()
+        public IEnumerator<ExportItem> GetEnumerator()
         {
             return Collection.GetEnumerator();
         }
@@ -26,11 +26,7 @@ namespace Zenbevel.Sharepoint.Deployment
 
         #region IEnumerable Members
 
-        /// <summary>
-        /// The non-generic enumerator is the public one, so a plain foreach over this class yields
-        /// object unless the variable is typed.
-        /// </summary>
-        public System.Collections.IEnumerator GetEnumerator()
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
         {
             return Collection.GetEnumerator();
         }

@@ -12,6 +12,8 @@ using Microsoft.SharePoint.Deployment;
 using Zenbevel.Native;
 using Zenbevel.Trace;
 using Zenbevel.Sharepoint.Common;
+using EnumConverter = Zenbevel.Sharepoint.Common.EnumConverter;
+using File = System.IO.File;
 
 
 namespace Zenbevel.Sharepoint.Deployment

@@ -6,7 +6,6 @@ namespace Zenbevel.Sharepoint.Deployment
     using Microsoft.SharePoint;
     using System.Security.Permissions;
     using Zenbevel.Sharepoint.Deployment;
-    using Zenbevel.System;
     using Zenbevel.Sharepoint.ContentDatabaseInternal;
     using Microsoft.SharePoint.Deployment;
     using System.Security.Principal;

@@ -1,6 +1,5 @@
 using System;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Utilities;
 
 namespace Microsoft.SharePoint.Administration
 {

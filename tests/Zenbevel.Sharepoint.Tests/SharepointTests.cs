@@ -1,0 +1,167 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+using Zenbevel.Exceptions.Agent;
+using Zenbevel.Sharepoint.Deployment;
+
+namespace Zenbevel.Sharepoint.Tests
+{
+    public class SharepointTests : IClassFixture<TestFarm>
+    {
+        readonly TestFarm Farm;
+        public SharepointTests(TestFarm farm) { Farm = farm; }
+
+        static FarmItem Child(FarmBrowser b, FarmItem parent, string name) => b.GetChildren(parent.Uri).Single(i => i.Name == name);
+
+        /// <summary>The root web of the site, then the named items below it.</summary>
+        static FarmItem Find(FarmBrowser b, string site, params string[] path)
+        {
+            var item = Child(b, Child(b, Child(b, Child(b, b.GetRoot(), "WSS"), "SharePoint - 80"), site), "Root Site");
+            return path.Aggregate(item, (parent, name) => Child(b, parent, name));
+        }
+
+        static string Read(FileItemStream file) { using (file) return new StreamReader(file.GetStream()).ReadToEnd(); }
+
+        static string Export(FarmBrowser b, IEnumerable<ExportItem> items)
+        {
+            var export = new FarmExport(b);
+            var settings = export.GetSettings();
+            settings.FileLocation = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            settings.ExportItems = new FarmExportItemCollection();
+            foreach (var item in items) settings.ExportItems.Add(item);
+            export.SetSettings(settings);
+            var statuses = new List<DeploymentStatus>();
+            var done = new ManualResetEventSlim();
+            export.CompletedEventHandler += (o, e) => statuses.Add(e.Status);
+            export.ErrorEventHandler += (o, e) => statuses.Add(DeploymentStatus.Unknown);
+            export.ExportCompletedHandler += done.Set;
+            export.StartExport();
+            Assert.True(done.Wait(60000));
+            Assert.Equal("Completed", string.Join(",", statuses));
+            return settings.FileLocation;
+        }
+
+        [Fact]
+        public void BrowsesTheFarm()
+        {
+            using (var b = FarmBrowserFactory.CreateLocalFarmBrowser())
+            {
+                Assert.Equal(TestFarm.FarmName, b.GetRoot().Name);
+                Assert.Equal(14, b.GetVersion().Major);
+                var library = Find(b, TestFarm.Source, "Documents");
+                Assert.Equal(new[] { "report.txt", "Archive", "Empty" }, b.GetChildren(library.Uri).Select(i => i.Name));
+                Assert.True(Child(b, library, "Archive").HasChildren);
+                Assert.False(Child(b, library, "Empty").HasChildren);
+                var version = Child(b, Child(b, library, "report.txt"), "2.0");
+                Assert.Equal(FarmItemType.DocumentLibraryItemVersion, b.GetItem(version.Uri).ItemType);
+                Assert.Equal(10, version.Size);
+                Assert.Equal("report.txt", b.GetParentItem(version.Uri).Name);
+            }
+        }
+
+        [Fact]
+        public void TellsWhetherASiteContainsAUrl()
+        {
+            using (var b = FarmBrowserFactory.CreateLocalFarmBrowser())
+            {
+                var web = Find(b, TestFarm.Source);
+                Assert.True(b.IsSiteContainObject(web.Uri, "/sites/source/Shared Documents"));
+                Assert.True(b.IsSiteContainObject(web.Uri, "/sites/source/Shared Documents/Archive/old.txt"));
+                Assert.False(b.IsSiteContainObject(web.Uri, "/sites/source/Shared Documents/Missing"));
+            }
+        }
+
+        [Fact]
+        public void SearchesVersionsAndAttachmentsByNameParts()
+        {
+            using (var b = FarmBrowserFactory.CreateLocalFarmBrowser())
+            {
+                var found = new List<FarmItem>();
+                b.Search(Find(b, TestFarm.Source).Uri, new List<string> { "REP", " txt " }, found.Add, false);
+                b.Search(Find(b, TestFarm.Source).Uri, new List<string> { "notes" }, found.Add, false);
+                Assert.Equal(new[] { "1.0", "2.0", "notes.txt" }, found.Select(i => i.Name));
+                Assert.Equal(FarmItemType.ListItemAttachment, found[2].ItemType);
+            }
+        }
+
+        [Fact]
+        public void SearchesWithStreams()
+        {
+            using (var b = FarmBrowserFactory.CreateLocalFarmBrowser())
+            {
+                var found = new List<string>();
+                b.Search(Find(b, TestFarm.Source).Uri, new List<string> { "report" }, i => found.Add(new StreamReader(i.OpenStream()).ReadToEnd()), true);
+                Assert.Equal(new[] { "report 1.0", "report 2.0" }, found);
+            }
+        }
+
+        [Fact]
+        public void DownloadsAnAttachment()
+        {
+            using (var b = FarmBrowserFactory.CreateLocalFarmBrowser())
+                Assert.Equal("notes", Read(b.GetFileItemStream(Find(b, TestFarm.Source, "Tasks", "1_.000", "notes.txt").Uri)));
+        }
+
+        [Fact]
+        public void DownloadsOnlyFilesThatExist()
+        {
+            using (var b = FarmBrowserFactory.CreateLocalFarmBrowser())
+            {
+                var item = Find(b, TestFarm.Source, "Tasks", "1_.000");
+                Assert.Throws<ApplicationException>(() => b.GetFileItemStream(item.Uri));
+                var missing = new FarmItemUri(item.Uri);
+                missing.AppendNextLevelValue("missing.txt");
+                Assert.Throws<FileNotFoundException>(() => b.GetFileItemStream(missing));
+            }
+        }
+
+        [Fact]
+        public void RefusesAUserWhoIsNotAFarmAdministrator()
+        {
+            Farm.SetAdministrators("someone-else");
+            try { Assert.Throws<CannotOpenFarmCurrentUserIsNotSharepointAdministrator>(() => FarmBrowserFactory.CreateLocalFarmBrowser()); }
+            finally { Farm.SetAdministrators(Environment.UserName); }
+        }
+
+        [Fact]
+        public void ExportsADocumentForItsVersions()
+        {
+            using (var b = FarmBrowserFactory.CreateLocalFarmBrowser())
+            {
+                var versions = b.GetChildren(Find(b, TestFarm.Source, "Documents", "report.txt").Uri).Select(b.GetExportItem).ToList();
+                var items = new FarmExport(b).GetSuportedExportItems(versions);
+                Assert.Equal("report.txt", items.Single().FarmItem.Name);
+                var folder = Export(b, items);
+                Assert.True(File.Exists(Path.Combine(folder, "aspe_exported_data.cmp")));
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void ImportsAPackageIntoAnotherSite()
+        {
+            using (var b = FarmBrowserFactory.CreateLocalFarmBrowser())
+            {
+                var import = new FarmImport(b);
+                var settings = import.GetSettings();
+                settings.FileLocation = Export(b, new[] { b.GetExportItem(Find(b, TestFarm.Source, "Documents")) });
+                settings.RootObject = Find(b, TestFarm.Target);
+                import.SetSettings(settings);
+                var errors = new List<DeploymentErrorEventArgs>();
+                var done = new ManualResetEventSlim();
+                import.ErrorEventHandler += (o, e) => errors.Add(e);
+                import.ImportCompletedHandler += done.Set;
+                import.StartImport();
+                Assert.True(done.Wait(60000));
+                Assert.Empty(errors);
+                Assert.Empty(Directory.GetFiles(settings.FileLocation));
+                Directory.Delete(settings.FileLocation);
+                var version = Find(b, TestFarm.Target, "Documents", "report.txt", "2.0");
+                Assert.Equal("report 2.0", Read(b.GetFileItemStream(version.Uri)));
+            }
+        }
+    }
+}
