@@ -9,9 +9,6 @@ using Zenbevel.Sharepoint.Client;
 
 namespace Zenbevel.Sharepoint.Client
 {
-    using ImportSettings = Zenbevel.Sharepoint.Client.ImportSettings;
-    using ExportSettings = Zenbevel.Sharepoint.Client.ExportSettings;
-
     /// <summary>
     /// Maps export and import settings both ways between the tool's settings and the farm
     /// deployment settings; each direction copies the same fields, so a field added to one
@@ -28,6 +25,7 @@ namespace Zenbevel.Sharepoint.Client
 
             target.IgnoreWebParts = source.IgnoreWebParts;
             target.RetainObjectIdentity = source.RetainObjectIdentity;
+            target.SuppressAfterEvents = source.SuppressAfterEvents;
             target.UpdateVersions = EnumConverter.Convert<Zenbevel.Sharepoint.Deployment.UpdateVersions, UpdateVersions>(source.UpdateVersions);
             target.UserInfoDateTime = EnumConverter.Convert<Zenbevel.Sharepoint.Deployment.UserInfoDateTimeOption, UserInfoDateTimeOption>(source.UserInfoDateTime);
 
@@ -74,6 +72,7 @@ namespace Zenbevel.Sharepoint.Client
 
             target.IgnoreWebParts = source.IgnoreWebParts;
             target.RetainObjectIdentity = source.RetainObjectIdentity;
+            target.SuppressAfterEvents = source.SuppressAfterEvents;
             target.UpdateVersions = EnumConverter.Convert<UpdateVersions, Zenbevel.Sharepoint.Deployment.UpdateVersions>(source.UpdateVersions);
             target.UserInfoDateTime = EnumConverter.Convert<UserInfoDateTimeOption, Zenbevel.Sharepoint.Deployment.UserInfoDateTimeOption>(source.UserInfoDateTime);
 

@@ -13,7 +13,7 @@ namespace Zenbevel.Sharepoint.Client
     class LocalSiteCollectionExporter
        : SiteCollectionExporter, IDisposable
     {
-        FarmBrowser FarmBrowser;
+        Zenbevel.Sharepoint.FarmBrowser FarmBrowser;
         FarmExport FarmExport;
         DeploymentEventArgs DeploymentStatus;
         List<DeploymentErrorEventArgs> DeploymentErrors = new List<DeploymentErrorEventArgs>();
@@ -21,7 +21,7 @@ namespace Zenbevel.Sharepoint.Client
         object StatusUpdateTracker = new object();
         static TraceSource Tracer = new TraceSource("Zenbevel.Sharepoint.Client.LocalSiteCollectionExporter", SourceLevels.Off);
 
-        public LocalSiteCollectionExporter(FarmBrowser farmBrowser)
+        public LocalSiteCollectionExporter(Zenbevel.Sharepoint.FarmBrowser farmBrowser)
         {
             FarmBrowser = farmBrowser;
 
@@ -120,9 +120,9 @@ namespace Zenbevel.Sharepoint.Client
             DeploymentEventArgs status = DeploymentStatus;
             return (status != null &&
                 (status.Status == Deployment.DeploymentStatus.Started ||
-                    status.Status == Deployment.DeploymentStatus.Running ||
-                    status.Status == Deployment.DeploymentStatus.ExcludingFarmItems ||
-                    status.Status == Deployment.DeploymentStatus.ExportingData));
+                    status.Status == Deployment.DeploymentStatus.InProgress ||
+                    status.Status == Deployment.DeploymentStatus.Compressing ||
+                    status.Status == Deployment.DeploymentStatus.Uncompressing));
         }
 
         public DeploymentStatus GetLastStatus()

@@ -14,14 +14,14 @@ namespace Zenbevel.Sharepoint.Client
         : SiteCollectionImporter, IDisposable
     {
         FarmImport FarmImport;
-        FarmBrowser FarmBrowser;
+        Zenbevel.Sharepoint.FarmBrowser FarmBrowser;
         DeploymentEventArgs DeploymentStatus;
         List<DeploymentErrorEventArgs> DeploymentErrors = new List<DeploymentErrorEventArgs>();
         bool ImportCompleted;
         object StatusUpdateTracker = new object();
         static TraceSource Tracer = new TraceSource("Zenbevel.Sharepoint.Client.SiteCollectionImporter", SourceLevels.Off);
 
-        public LocalSiteCollectionImporter(FarmBrowser farmBrowser)
+        public LocalSiteCollectionImporter(Zenbevel.Sharepoint.FarmBrowser farmBrowser)
         {
             FarmBrowser = farmBrowser;
 
@@ -88,13 +88,11 @@ namespace Zenbevel.Sharepoint.Client
         {
             // Reads the field once so all checks see one consistent snapshot.
             DeploymentEventArgs status = DeploymentStatus;
-            // The running states here are ImportingData and PreparingToImport in place of the
-            // export-only states.
             return (status != null &&
                 (status.Status == Deployment.DeploymentStatus.Started ||
-                    status.Status == Deployment.DeploymentStatus.Running ||
-                    status.Status == Deployment.DeploymentStatus.ImportingData ||
-                    status.Status == Deployment.DeploymentStatus.PreparingToImport));
+                    status.Status == Deployment.DeploymentStatus.InProgress ||
+                    status.Status == Deployment.DeploymentStatus.Compressing ||
+                    status.Status == Deployment.DeploymentStatus.Uncompressing));
         }
 
         public DeploymentStatus GetLastStatus()

@@ -12,6 +12,16 @@ namespace Zenbevel.Sharepoint.Client {
             Endpoint = endpoint;
         }
 
+        /// <summary>
+        /// The same account both reaches the path and is checked for write access.
+        /// </summary>
+        public bool CheckFolderWriteAccessibility( string path, NetCredentials credentials ) {
+            using ( Communication<IAgentPermissionService> communication = ChannelProvider.CreateClient<IAgentPermissionService>( Endpoint ) ) {
+                IAgentPermissionService proxy = communication.GetProxy();
+                return AsyncOperationUtility.Complete( proxy.IsOperationComplete, proxy.StartCheckFolderWriteAccessibility( path, credentials, credentials ), proxy.EndCheckFolderWriteAccessibility );
+            }
+        }
+
         public void Dispose( ) {
         }
 

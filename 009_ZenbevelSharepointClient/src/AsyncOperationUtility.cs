@@ -21,6 +21,19 @@ namespace Zenbevel.Sharepoint.Client {
                 return true;
             }
 
+            /// <summary>
+            /// Waits for a started operation, then collects it with the matching End call.
+            /// </summary>
+            public static T Complete<T>( IsOperationComplete isOperationComplete, Guid operationID, Func<Guid, T> end ) {
+                WaitForOperationComplete( isOperationComplete, operationID );
+                return end( operationID );
+            }
+
+            public static void Complete( IsOperationComplete isOperationComplete, Guid operationID, Action<Guid> end ) {
+                WaitForOperationComplete( isOperationComplete, operationID );
+                end( operationID );
+            }
+
             static bool TimeExpired( DateTime beginFrom, double timeout ) {
                 // Uses wall-clock time, so a system clock change shortens or lengthens the wait.
                 if ( (DateTime.Now - beginFrom).TotalMilliseconds >= timeout ) {

@@ -12,6 +12,14 @@ namespace Zenbevel.Sharepoint.Client {
             FarmID = farmID;
         }
 
+        public AttachementStream GetFileStream( AttachementStreamRequest attachementObject ) {
+            IFarmDownloadService proxy = Communication.GetProxy();
+            attachementObject.FarmID = FarmID;
+            AsyncOperationID operationID = proxy.StartGetFileStream( attachementObject );
+            AsyncOperationUtility.WaitForOperationComplete( proxy.IsOperationComplete, operationID.OperationID );
+            return proxy.EndGetFileStream( operationID );
+        }
+
         public void Dispose( ) {
             Communication.Dispose();
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Zenbevel.Wcf;
 using Zenbevel.Sharepoint.Wcf;
-using Zenbevel.Sharepoint.Wcf.Exceptions;
 
 namespace Zenbevel.Sharepoint.Client {
     #region RemoteFarm
@@ -52,6 +51,16 @@ namespace Zenbevel.Sharepoint.Client {
             Communication<IFarmImportService> communication = ChannelProvider.CreateClient<IFarmImportService>( Endpoint );
             communication.GetProxy().BindImportService( FarmID );
             return new RemoteSiteCollectionImporter( communication );
+        }
+
+        /// <summary>
+        /// Closes the farm on the agent.
+        /// </summary>
+        public void Dispose( ) {
+            using ( Communication<IFarmControlService> communication = ChannelProvider.CreateClient<IFarmControlService>( Endpoint ) ) {
+                IFarmControlService proxy = communication.GetProxy();
+                AsyncOperationUtility.Complete( proxy.IsOperationComplete, proxy.StartCloseFarm( FarmID ), proxy.EndCloseFarm );
+            }
         }
 
         ClientChannelProvider ChannelProvider;

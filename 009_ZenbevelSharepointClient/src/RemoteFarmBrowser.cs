@@ -10,6 +10,36 @@ namespace Zenbevel.Sharepoint.Client {
             Communication = communication;
         }
 
+        public FarmObject GetRoot() {
+            IFarmBrowseService proxy = Communication.GetProxy();
+            return AsyncOperationUtility.Complete( proxy.IsOperationComplete, proxy.StartGetRoot(), proxy.EndGetRoot );
+        }
+
+        public FarmObjectCollection GetChildren( FarmObject parent ) {
+            IFarmBrowseService proxy = Communication.GetProxy();
+            return AsyncOperationUtility.Complete( proxy.IsOperationComplete, proxy.StartGetChildren( parent ), proxy.EndGetChildren );
+        }
+
+        public FarmObject GetParent( FarmObject child ) {
+            IFarmBrowseService proxy = Communication.GetProxy();
+            return AsyncOperationUtility.Complete( proxy.IsOperationComplete, proxy.StartGetParent( child ), proxy.EndGetParent );
+        }
+
+        public bool IsSiteContainObject( FarmObject webSiteObject, string objectServerRelativeUrl ) {
+            IFarmBrowseService proxy = Communication.GetProxy();
+            return AsyncOperationUtility.Complete( proxy.IsOperationComplete, proxy.StartIsSiteContainObject( webSiteObject, objectServerRelativeUrl ), proxy.EndIsSiteContainObject );
+        }
+
+        public FarmObjectDetails GetDetails( FarmObject requiringDetailObject ) {
+            IFarmBrowseService proxy = Communication.GetProxy();
+            return AsyncOperationUtility.Complete( proxy.IsOperationComplete, proxy.StartGetDetails( requiringDetailObject ), proxy.EndGetDetails );
+        }
+
+        public FarmVersion GetVersion() {
+            IFarmBrowseService proxy = Communication.GetProxy();
+            return AsyncOperationUtility.Complete( proxy.IsOperationComplete, proxy.StartGetFarmVersion(), proxy.EndGetFarmVersion );
+        }
+
         /// <summary>
         /// Closing the channel ends the farm binding made before construction.
         /// </summary>

@@ -6,7 +6,8 @@ using Zenbevel.Sharepoint.Wcf;
 
 namespace Zenbevel.Sharepoint.Client {
     /// <summary>
-    /// The search runs on the agent; this object only keeps the session ID needed to remove it.
+    /// The search runs on the agent; this object only keeps the session ID needed to read and
+    /// remove it.
     /// </summary>
     internal class RemoteSearchTask : SearchTask {
         public RemoteSearchTask( ClientChannelProvider channelProvider, WcfEndpoint endpoint, Guid farmID, FarmObject root, List<string> substrings ) {
@@ -19,6 +20,13 @@ namespace Zenbevel.Sharepoint.Client {
             using ( Communication<IFarmSearchService> communication = ChannelProvider.CreateClient<IFarmSearchService>( Endpoint ) ) {
                 communication.GetProxy().BindFarm( FarmID );
                 SearchSessionID = communication.GetProxy().StartSearch( root, substrings );
+            }
+        }
+
+        public List<SearchResult> ReadResults( Int32 count, TimeSpan quantum ) {
+            using ( Communication<IFarmSearchService> communication = ChannelProvider.CreateClient<IFarmSearchService>( Endpoint ) ) {
+                IFarmSearchService proxy = communication.GetProxy();
+                return AsyncOperationUtility.Complete( proxy.IsOperationComplete, proxy.StartReadSearchResults( count, quantum, SearchSessionID ), proxy.EndReadSearchResults );
             }
         }
 

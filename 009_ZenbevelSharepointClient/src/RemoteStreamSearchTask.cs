@@ -17,6 +17,13 @@ namespace Zenbevel.Sharepoint.Client {
             SearchSessionID = searchSessionID;
         }
 
+        public StreamSearchResult ReadNext( ) {
+            IFarmDownloadService proxy = Channel.GetProxy();
+            AsyncOperationID operationID = proxy.StartGetNextFileStream( new NextAttachmentStreamRequest() { FarmID = FarmID, SearchSessionID = SearchSessionID } );
+            AsyncOperationUtility.WaitForOperationComplete( proxy.IsOperationComplete, operationID.OperationID );
+            return proxy.EndGetNextFileStream( operationID );
+        }
+
         public void Dispose( ) {
             Channel.Dispose();
         }

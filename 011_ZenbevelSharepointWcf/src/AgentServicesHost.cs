@@ -12,6 +12,11 @@ using Zenbevel.Wcf;
 
 namespace Zenbevel.Sharepoint.Wcf
 {
+    // Inside this namespace the bare names would bind to the farm layer's types.
+    using Farm = Zenbevel.Sharepoint.Client.Farm;
+    using FarmBrowser = Zenbevel.Sharepoint.Client.FarmBrowser;
+    using FarmVersion = Zenbevel.Sharepoint.Client.FarmVersion;
+
     [ImplementsServiceContract(typeof(IFarmControlService))]
     [ImplementsServiceContract(typeof(IFarmBrowseService))]
     [ImplementsServiceContract(typeof(IFarmExportService))]
@@ -354,13 +359,15 @@ namespace Zenbevel.Sharepoint.Wcf
         {
             BindFarm(streamRequest.FarmID);
             AttachementsDownloader downloader = GetFarm().GetAttachementsDownloader();            
-            OperationContext.Current.OperationCompleted += delegate { ((IDisposable)downloader).Dispose(); };            
-            return new AsyncOperationID() { OperationID = AddAsyncOperation(GetFileStreamDelegate.BeginInvoke(downloader, streamRequest, null, null)) };
+            return new AsyncOperationID() { OperationID = AddAsyncOperation(GetFileStreamDelegate.BeginInvoke(downloader, streamRequest, null, downloader)) };
         }
 
         public AttachementStream EndGetFileStream(AsyncOperationID asyncOperationID)
         {
-            return GetFileStreamDelegate.EndInvoke( WaitAndGetAsyncOperation(asyncOperationID.OperationID) );
+            IAsyncResult operation = WaitAndGetAsyncOperation(asyncOperationID.OperationID);
+            // The downloader holds the stream open until the End reply carrying it has been sent.
+            OperationContext.Current.OperationCompleted += delegate { ((IDisposable)operation.AsyncState).Dispose(); };
+            return GetFileStreamDelegate.EndInvoke( operation );
         }
 
         static StreamSearchResult GetNextFileStream(StreamSearchTask search)

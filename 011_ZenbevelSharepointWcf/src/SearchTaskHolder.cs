@@ -94,6 +94,9 @@ namespace Zenbevel.Sharepoint.Wcf
         public void RemoveTask(Guid taskID)
         {
             bool found;
+            // The removed task is disposed, which closes its queue so a producer blocked on a full
+            // queue ends.
+            IDisposable task = GetSearchTask(taskID);
             // Search and stream ids come from separate Guid.NewGuid calls, so an id is looked for
             // in the stream dictionary only when the search dictionary did not hold it. Removing
             // an unknown id is a silent no-op.
@@ -103,12 +106,15 @@ namespace Zenbevel.Sharepoint.Wcf
             }
             if (!found)
             {
+                task = GetStreamSearchTask(taskID);
                 lock (StreamSearchTasks)
                 {
                     StreamSearchTasks.Remove(taskID);
                 }
 
             }
+            if (task != null)
+                task.Dispose();
         }
 
         // Holds the list of SearchTask objects, indexed by Guid for easy referencing

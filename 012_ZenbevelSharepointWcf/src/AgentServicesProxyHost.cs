@@ -4,7 +4,6 @@ using System;
 using System.ServiceModel;
 using Zenbevel.Native;
 using Zenbevel.Sharepoint.Client;
-using Zenbevel.Sharepoint.Wcf.Services;
 using Zenbevel.Wcf;
 #endregion
 

@@ -5,15 +5,16 @@ namespace Zenbevel.Sharepoint.Wcf
 {
     /// <summary>
     /// Keeps each started operation's IAsyncResult under a fresh Guid so a client can poll it and
-    /// later collect it. The dictionary has no locking, so concurrent callers need outside
-    /// synchronization.
+    /// later collect it. Every access to the dictionary takes its lock, since the services call
+    /// it from several threads.
     /// </summary>
     public class AsyncOperationsHolder
     {		
 		public Guid AddAsyncOperation(IAsyncResult asyncOperation)
 		{
 			Guid result= Guid.NewGuid();
-			AsyncOperationsResult[result] = asyncOperation;
+			lock (AsyncOperationsResult)
+				AsyncOperationsResult[result] = asyncOperation;
 
 			return (result);
 		}
@@ -24,6 +25,7 @@ namespace Zenbevel.Sharepoint.Wcf
 		/// </summary>
 		public bool IsAsyncOperationComplete(Guid asyncOperationID)
 		{					
+			lock (AsyncOperationsResult)
 			return (!AsyncOperationsResult.ContainsKey(asyncOperationID) ||											
 				    AsyncOperationsResult[asyncOperationID].IsCompleted);			
 		}
@@ -36,13 +38,15 @@ namespace Zenbevel.Sharepoint.Wcf
 		{
 			IAsyncResult result = null;
 
+			lock (AsyncOperationsResult)
 			if (AsyncOperationsResult.ContainsKey(asyncOperationID))
 			{													
 				result = AsyncOperationsResult[asyncOperationID];
 				AsyncOperationsResult.Remove(asyncOperationID);
-                
-				result.AsyncWaitHandle.WaitOne();
 			}
+
+			if (result != null)
+				result.AsyncWaitHandle.WaitOne();
 
 			return (result);
 		}

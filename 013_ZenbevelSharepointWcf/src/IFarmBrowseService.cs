@@ -5,6 +5,9 @@ using Zenbevel.Wcf;
 
 namespace Zenbevel.Sharepoint.Wcf
 {    
+    // Inside this namespace the bare name would bind to the farm layer's FarmVersion.
+    using FarmVersion = Zenbevel.Sharepoint.Client.FarmVersion;
+
     /// <summary>
     /// Operations act on the farm chosen by BindFarm, so BindFarm comes before the Start calls.
     /// </summary>

@@ -47,7 +47,8 @@ namespace Zenbevel.Sharepoint.Agent
                     // AddTask under a fixed name, so each call replaces the task left by the
                     // previous start or stop.
                     Task task = tskService.AddTask("RegisterZenbevelSharePointAgent", new RegistrationTrigger(),
-                        new ExecAction(exePath + "\\Zenbevel.ArspAdSupport.exe", args),
+                        // Path.Combine gives the Windows path there and a path Mono can start here.
+                        new ExecAction(Path.Combine(exePath, "Zenbevel.ArspAdSupport.exe"), args),
                        "SYSTEM", null, TaskLogonType.ServiceAccount);
                     task.Run(new string[] {args});
                     

@@ -43,8 +43,8 @@ namespace DataExtractor.Dialogs
         private void TheSendButton_Clicked(object sender, RoutedEventArgs e)
         {
             // No is the default button, so pressing Enter on this prompt does not send.
-            var answer = MessageBox.Show(Resources.QuestionTextDoYouWantToSendBetaReport,
-                Resources.CommonApplicationName, MessageBoxButton.YesNo, MessageBoxImage.Question,
+            var answer = MessageBox.Show(Properties.Resources.QuestionTextDoYouWantToSendBetaReport,
+                Properties.Resources.CommonApplicationName, MessageBoxButton.YesNo, MessageBoxImage.Question,
                 MessageBoxResult.No);
             if (answer == MessageBoxResult.No)
             {
@@ -124,14 +124,14 @@ namespace DataExtractor.Dialogs
                                                                              if (result != BetaReportSender.ResultCode.Success)
                                                                              {
                                                                                  string message =
-                                                                                     Resources.
+                                                                                     Properties.Resources.
                                                                                          BetaReportingWindowCriticalErrorText;
                                                                                  if (result ==
                                                                                      BetaReportSender.ResultCode.
                                                                                          TotalAttachmentSizeIsTooLarge)
                                                                                  {
                                                                                      message =
-                                                                                         Resources.
+                                                                                         Properties.Resources.
                                                                                              BetaReportingWindowTotalAttachmentSizeTooLargeText;
                                                                                  }
                                                                                  else if (
@@ -140,13 +140,13 @@ namespace DataExtractor.Dialogs
                                                                                          SingleAttachmentSizeIsTooLarge)
                                                                                  {
                                                                                      message =
-                                                                                         Resources.
+                                                                                         Properties.Resources.
                                                                                              BetaReportingWindowSingleAttachmentSizeTooLargeText;
                                                                                  }
 
                                                                                  MessageBox.Show(
                                                                                      message,
-                                                                                     Resources.
+                                                                                     Properties.Resources.
                                                                                          CommonApplicationName,
                                                                                      MessageBoxButton.OK,
                                                                                      MessageBoxImage.Error,
@@ -155,9 +155,9 @@ namespace DataExtractor.Dialogs
                                                                              else
                                                                              {
                                                                                  MessageBox.Show(
-                                                                                     Resources.
+                                                                                     Properties.Resources.
                                                                                          BetaReportingWindowBetaReportHasBeenSent,
-                                                                                     Resources.
+                                                                                     Properties.Resources.
                                                                                          CommonApplicationName,
                                                                                      MessageBoxButton.OK,
                                                                                      MessageBoxImage.Information,

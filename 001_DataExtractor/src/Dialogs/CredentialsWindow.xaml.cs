@@ -27,12 +27,12 @@ namespace DataExtractor.Dialogs
             // Item order matters: index 0 is SQL and index 1 is Windows, because SetCredentials
             // and Update select by index. GetCredentials reads the mode from Tag.
             var sqlAuthComboBoxItem = new ComboBoxItem();
-            sqlAuthComboBoxItem.Tag = AuthenticationMode.SqlApp;
+            sqlAuthComboBoxItem.Tag = AuthenticationMode.SQLServerAuthentication;
             sqlAuthComboBoxItem.Content = Properties.Resources.SqlCredentialsWindowSqlAuthenticationText;
             AuthenticationTypeComboBox.Items.Add(sqlAuthComboBoxItem);
 
             var windowsAuthComboBoxItem = new ComboBoxItem();
-            windowsAuthComboBoxItem.Tag = AuthenticationMode.WindowsApp;
+            windowsAuthComboBoxItem.Tag = AuthenticationMode.WindowsAuthentication;
             windowsAuthComboBoxItem.Content = Properties.Resources.SqlCredentialsWindowWindowsAuthenticationText;
             AuthenticationTypeComboBox.Items.Add(windowsAuthComboBoxItem);
 
@@ -57,7 +57,7 @@ namespace DataExtractor.Dialogs
             // Assumes an item is selected. SetCredentials, called from the constructor, always
             // selects one.
             var mode = (AuthenticationMode)item.Tag;
-            if (mode == AuthenticationMode.SqlApp)
+            if (mode == AuthenticationMode.SQLServerAuthentication)
             {
                 return CredentialsFactory.CreateSqlServerCredentials(UserNameEditBox.Text, PasswordEditBox.Password);
             }
@@ -81,7 +81,7 @@ namespace DataExtractor.Dialogs
             // The mode is selected before the fields are filled. The selection change runs Update,
             // which clears both fields when SQL is selected.
             AuthenticationTypeComboBox.SelectedIndex = credentials.GetAuthenticationMode() ==
-                                                       AuthenticationMode.WindowsApp
+                                                       AuthenticationMode.WindowsAuthentication
                                                            ? 1 // Windows.
                                                            : 0; // SQL.
 

@@ -69,7 +69,7 @@ namespace DataExtractor.Dialogs
         private static Block CreateTopLevelDescription(Exception exception)
         {
             var block = new Paragraph();
-            block.Inlines.Add(new Underline(new Bold(new Run(Resources.ErrorWindowErrorCodeText))));
+            block.Inlines.Add(new Underline(new Bold(new Run(Properties.Resources.ErrorWindowErrorCodeText))));
             block.Inlines.Add(new Run("  "));
 
             var isFirst = true;
@@ -88,19 +88,19 @@ namespace DataExtractor.Dialogs
 
             block.Inlines.Add(new LineBreak());
             block.Inlines.Add(new LineBreak());
-            block.Inlines.Add(new Underline(new Bold(new Run(Resources.ErrorWindowErrorMessageText))));
+            block.Inlines.Add(new Underline(new Bold(new Run(Properties.Resources.ErrorWindowErrorMessageText))));
             block.Inlines.Add(new Run("  "));
             block.Inlines.Add(new Run(exception.Message));
             block.Inlines.Add(new LineBreak());
             block.Inlines.Add(new LineBreak());
 
-            block.Inlines.Add(new Underline(new Bold(new Run(Resources.ErrorWindowErrorClassText))));
+            block.Inlines.Add(new Underline(new Bold(new Run(Properties.Resources.ErrorWindowErrorClassText))));
             block.Inlines.Add(new Run("  "));
             block.Inlines.Add(new Run(exception.GetType().FullName));
             block.Inlines.Add(new LineBreak());
             block.Inlines.Add(new LineBreak());
 
-            block.Inlines.Add(new Underline(new Bold(new Run(Resources.ErrorWindowStackTraceText))));
+            block.Inlines.Add(new Underline(new Bold(new Run(Properties.Resources.ErrorWindowStackTraceText))));
             block.Inlines.Add(new LineBreak());
             block.Inlines.Add(new Run(FormatStackTrace(exception.StackTrace)));
             block.Inlines.Add(new LineBreak());

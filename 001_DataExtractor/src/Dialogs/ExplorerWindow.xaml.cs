@@ -66,8 +66,8 @@ namespace DataExtractor.Dialogs
             catch (Exception) //-V52
             {
                 MessageBox.Show(
-                    this, Resources.MainWizardHelpNotFoundText,
-                    Resources.CommonErrorText, MessageBoxButton.OK,
+                    this, Properties.Resources.MainWizardHelpNotFoundText,
+                    Properties.Resources.CommonErrorText, MessageBoxButton.OK,
                     MessageBoxImage.Stop, MessageBoxResult.OK);
             }
         }

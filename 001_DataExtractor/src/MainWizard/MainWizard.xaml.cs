@@ -161,8 +161,8 @@ namespace DataExtractor.MainWizard
 			if (ThePageSwitcher.GetCurrentPageName() == "PageExtractionProgress" &&
 				!TheController.CanGoBack)
 			{
-				var result = MessageBox.Show(Resources.PageExtractionProgressStopConfirmationText,
-						Resources.CommonApplicationName, MessageBoxButton.YesNo, MessageBoxImage.Question,
+				var result = MessageBox.Show(Properties.Resources.PageExtractionProgressStopConfirmationText,
+						Properties.Resources.CommonApplicationName, MessageBoxButton.YesNo, MessageBoxImage.Question,
 						MessageBoxResult.No);
 
 				if (result == MessageBoxResult.No)
@@ -223,7 +223,7 @@ namespace DataExtractor.MainWizard
 			// path goes through the database selection steps instead. Visibility is recomputed on
 			// each highlight, so a change of FindingWay shows up as soon as the next page is
 			// shown.
-			if (TheModel.FindingWay == DataFindingWay.UseFarmRestoreScript)
+			if (TheModel.FindingWay == MainWizardModel.DatabaseFindingWay.ByDocumentContainer)
 			{
 				NavInstance.Visibility = Visibility.Visible;
 				NavVault.Visibility = Visibility.Visible;
@@ -259,7 +259,7 @@ namespace DataExtractor.MainWizard
 			}
 			catch (Exception)
 			{
-				MessageBox.Show(this, Resources.MainWizardHelpNotFoundText, Resources.CommonErrorText, MessageBoxButton.OK, MessageBoxImage.Stop);
+				MessageBox.Show(this, Properties.Resources.MainWizardHelpNotFoundText, Properties.Resources.CommonErrorText, MessageBoxButton.OK, MessageBoxImage.Stop);
 			}
 		}
 	}

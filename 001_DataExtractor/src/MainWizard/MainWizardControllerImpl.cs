@@ -132,7 +132,7 @@ namespace DataExtractor.MainWizard
                 // Otherwise its index 0 would collide with the agent-address page.
                 if ( !TheModel.IsABRWayEnabled || !TryToSwitchToPageWithNumber( 1 + nModifier, "PageSelectDocumentContainer", forceFlag ) )
                 {
-                    if ( TheModel.FindingWay == MainWizardModel.ObjectFindingWay.NavigateFarm )
+                    if ( TheModel.FindingWay == MainWizardModel.DatabaseFindingWay.ByDocumentContainer )
                     {
                         // first screen + number of ABR modifiers, see above
                         if ( !TryToSwitchToPageWithNumber( 2 + nModifier, "PageSpecifyVault", forceFlag ) )
@@ -155,7 +155,7 @@ namespace DataExtractor.MainWizard
                             }
                         }
                     }
-                    else // ObjectFindingWay.FindObjectsInDB
+                    else // DatabaseFindingWay.ByKnownDatabase
                     {
                         // The database selection way is read after this page has been passed. That
                         // means the branch below follows the choice made on the selection page.

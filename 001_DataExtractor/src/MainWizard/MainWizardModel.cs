@@ -11,7 +11,6 @@ using Zenbevel.Wcf;
 using DataExtractor.Models;
 using DataExtractor.Properties;
 using Microsoft.Win32;
-using ASPCommon = Zenbevel.Sharepoint.Client.Common;
 
 namespace DataExtractor.MainWizard
 {
@@ -190,7 +189,7 @@ namespace DataExtractor.MainWizard
                         callback(Resources.GetFarmCallbackMountingDatabaseText);
                     }
                     // The mounter reports failure by leaving TheAbrMountedDatabase null. In that
-                    // case the returned result only supplies the message for
+                    // case the returned result, if any, only supplies the message for
                     // MountAbrDatabaseException.
                     var mountResult = dbMounter.Mount(this.TheSelectedBackup, this.SelectedBackupInstanceInfo.Name, credentials, out this.TheAbrMountedDatabase, abrUser, abrPassword);
                     if (this.TheAbrMountedDatabase != null)
@@ -204,7 +203,7 @@ namespace DataExtractor.MainWizard
                                 // The mounted database is switched to read-write before the role
                                 // checks and GetFarm. A failure here is wrapped so the message
                                 // names the database.
-                                DatabasePropertiesSetter.SetDatabaseUpdateability(this.SelectedBackupInstanceInfo, credentials, this.TheAbrMountedDatabase.Database, DatabaseUpdateability.ReadWrite);
+                                DatabasePropertiesSetter.SetDatabaseUpdateability(this.SelectedBackupInstanceInfo, credentials, this.TheAbrMountedDatabase.Database, DatabaseUpdateability.READ_WRITE);
                             }
                             catch (Exception e)
                             {
@@ -247,7 +246,7 @@ namespace DataExtractor.MainWizard
                     }
                     else
                     {
-                        throw new MountAbrDatabaseException(mountResult.Message);
+                        throw new MountAbrDatabaseException(mountResult == null ? null : mountResult.Message);
                     }
                 }
             }
@@ -342,7 +341,7 @@ namespace DataExtractor.MainWizard
             {
                 this.ThrowKnownExceptions(e);
             }
-            ErrorChecker.ThrowIfAcrocmdError(error);
+            Zenbevel.CommandLine.ErrorChecker.ThrowIfAcrocmdError(error);
             return list;
         }
 

@@ -21,7 +21,7 @@ namespace DataExtractor.MainWizard
             AddNormalLine(TheModel.AgentUri.AbsoluteUri);
             AddLineBreak();
 
-            if (TheModel.FindingWay == MainWizardModel.DatabaseFindingWay.FromBackup)
+            if (TheModel.FindingWay == MainWizardModel.DatabaseFindingWay.ByDocumentContainer)
             {
                 AddBoldLine(Resources.MainWizardSummaryFormatterSourceTypeText);
                 AddNormalLine(Resources.MainWizardSummaryFormatterBackupText);
@@ -84,11 +84,11 @@ namespace DataExtractor.MainWizard
             AddLineBreak();
 
             AddBoldLine(Resources.MainWizardSummaryFormatterSaveAsText);
-            AddNormalLine(TheModel.ExtractionWay == MainWizardModel.DataExtractionWay.ToFolderWithoutHierarchy ?
+            AddNormalLine(TheModel.ExtractionWay == MainWizardModel.DataExtractionWay.AsIs ?
                 Resources.MainWizardSummaryFormatterSaveAsIsText : Resources.MainWizardSummaryFormatterSaveInSharepointFormatText);
             AddLineBreak();
 
-            if (TheModel.ExtractionWay == MainWizardModel.DataExtractionWay.InSharePointFormat || TheModel.ExtractionWay == MainWizardModel.DataExtractionWay.ToFolderWithoutHierarchy)
+            if (TheModel.ExtractionWay == MainWizardModel.DataExtractionWay.InSharePointFormat || TheModel.ExtractionWay == MainWizardModel.DataExtractionWay.AsIs)
             {
                 AddBoldLine(Resources.MainWizardSummaryFormatterTargetFolderText);
                 AddNormalLine(TheModel.TargetFolder);

@@ -14,7 +14,6 @@ using System.Diagnostics;
 using System.Windows.Threading;
 using System.Linq;
 using System.IO.Compression;
-using Zenbevel.Console.Configuration;
 using DataExtractor.Properties;
 
 namespace DataExtractor.MainWizard
@@ -209,7 +208,7 @@ namespace DataExtractor.MainWizard
         private static AttachmentInfo GetAttachmentInfo(SearchResult searchResult)
         {
             var path = RemovePathRoot(FixPathSeparators(searchResult.Item.ServerRelativeUrl));
-            if (searchResult.Item.FarmObjectType == FarmObject.ObjectType.SPFile)
+            if (searchResult.Item.FarmObjectType == FarmObject.ObjectType.DocumentLibraryItemVersion)
             {
                 string folderName = Path.GetDirectoryName(path);
                 string fileName = Path.GetFileName(folderName);
@@ -364,7 +363,7 @@ namespace DataExtractor.MainWizard
             // Back.
             TheController.CanGoBack = false;
             TheController.CanGoNext = false;
-            if (TheModel.ExtractionWay == MainWizardModel.DataExtractionWay.BackupContent)
+            if (TheModel.ExtractionWay == MainWizardModel.DataExtractionWay.AsIs)
             {
                 RunExtractInternal(items);
             }
@@ -395,8 +394,8 @@ namespace DataExtractor.MainWizard
             }
             
             // Every reported error is logged as a warning. Only a last error of type
-            // ErrorTypeError aborts the operation by throwing.
-            if ((lastError != null) && (lastError.ErrorType == DeploymentError.ErrorTypeError))
+            // Error or FatalError aborts the operation by throwing.
+            if ((lastError != null) && (lastError.ErrorType == DeploymentErrorType.Error || lastError.ErrorType == DeploymentErrorType.FatalError))
             {
                 ErrorChecker.ThrowError(lastError);
             }

@@ -163,7 +163,7 @@ namespace DataExtractor.MainWizard
 
                   // SpSite gets the site-collection icon; every other object type gets the site
                   // icon.
-                  if (TheDocumentContainerTree.SelectedFarmObject.FarmObjectType == FarmObject.ObjectType.SpSite)
+                  if (TheDocumentContainerTree.SelectedFarmObject.FarmObjectType == FarmObject.ObjectType.Site)
                   {
                      Uri icon = new Uri("/DataExtractor;component/MainWizard/Controls/Images/sp_site_collection.png", UriKind.Relative);
                      TheFarmObjectImage.Source = new BitmapImage(icon);

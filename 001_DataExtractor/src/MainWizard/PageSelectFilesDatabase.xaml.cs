@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using Zenbevel.Console;
 using Zenbevel.MsSql;
 using Zenbevel.Native;
 using System.Windows.Threading;

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Diagnostics.Contracts;
+using JetBrains.Annotations;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
@@ -194,9 +195,9 @@ namespace DataExtractor.MainWizard
       Models.NetworkCredential credentials,
       MainWizardModel.DataExtractionWay way)
     {
-      // The check depends on the extraction way. A direct server connection uses
+      // The check depends on the extraction way. AsIs writes from this process and uses
       // PermissionChecker, and any other way goes through the model.
-      if (way == MainWizardModel.DataExtractionWay.ConnectToSharepointServer)
+      if (way == MainWizardModel.DataExtractionWay.AsIs)
         return PermissionChecker.IsFolderWriteAccessible(TheModel.TargetFolder, credentials);
       return TheModel.CheckAgentFolderCredentials(TheModel.TargetFolder, credentials);
     }

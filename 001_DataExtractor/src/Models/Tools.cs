@@ -47,11 +47,11 @@ namespace DataExtractor.Models
         /// The domain parsed out of the login becomes the credential's domain; the password is
         /// passed through unchanged.
         /// </summary>
-        public static NetworkCredential MakeNetworkCredentials(string userName, string password)
+        public static System.Net.NetworkCredential MakeNetworkCredentials(string userName, string password)
         {
             Tuple<string, string> userLogin = ParseUserPathIntoDomainAndUserName(userName);
 
-            return new NetworkCredential(userLogin.Item2, password, userLogin.Item1);
+            return new System.Net.NetworkCredential(userLogin.Item2, password, userLogin.Item1);
         }
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace DataExtractor.Models
 
             string result = farmObject.Name;
 
-            if (farmObject.FarmObjectType == FarmObject.ObjectType.Site && string.IsNullOrEmpty(result))
+            if (farmObject.FarmObjectType == FarmObject.ObjectType.Web && string.IsNullOrEmpty(result))
                 result = Resources.CommonDefaultSiteName;
             
             if (farmObject.FarmObjectType == FarmObject.ObjectType.WebService && string.IsNullOrEmpty(result))
@@ -82,7 +82,7 @@ namespace DataExtractor.Models
             InstanceInfoCollection installedInstances = null;
             try
             {
-                installedInstances = InstanceInfoProvider.GetInstanceCollection(InstanceLocation.AllSystem);
+                installedInstances = InstanceInfoProvider.GetInstanceCollection(InstanceLocation.LocalMachine);
             }
             catch
             {
@@ -232,7 +232,7 @@ namespace DataExtractor.Models
         /// </summary>
         public static InstanceInfoCollection GetOnlineInstances()
         {
-            InstanceInfoCollection allInstances = InstanceInfoProvider.GetInstanceCollection(InstanceLocation.AllSystem);
+            InstanceInfoCollection allInstances = InstanceInfoProvider.GetInstanceCollection(InstanceLocation.LocalMachine);
 
             var onlineInstances = new List<InstanceInfo>();
 
@@ -241,7 +241,7 @@ namespace DataExtractor.Models
 
             //Check each instance for SQL service status and add running instances to resulting list
             const string defaultInstanceName = "MSSQLSERVER";
-            foreach(var instance in allInstances)
+            foreach(InstanceInfo instance in allInstances)
             {
                  var service = instance.Name == defaultInstanceName ? 
                      Array.Find(servicesList, element => element.ServiceName == defaultInstanceName) : 
@@ -292,7 +292,7 @@ namespace DataExtractor.Models
     {
         private readonly WNetAddConnection NetConnection;
         
-        public NetAddConnection(string path, System.Net.NetworkCredential credentials) 
+        public NetAddConnection(string path, NetworkCredential credentials) 
         {
             var userLogin = Tools.ParseUserPathIntoDomainAndUserName(credentials.UserName);
 

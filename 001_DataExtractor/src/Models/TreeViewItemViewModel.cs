@@ -174,15 +174,7 @@ namespace DataExtractor.Models {
 
         public void ResetState() {
             if (HasDummyChild == false) {
-                IEnumerable<TreeViewItemViewModel> loadedItems =
-                    from s in _children
-                    where s.HasDummyChild == false
-                    select s;
-
-                foreach (TreeViewItemViewModel loadedItem in loadedItems) {
-                    _children.Remove(loadedItem);
-                    break;
-                }
+                _children.Clear();
                 _children.Add(DummyChild);
             }
             // Clearing the flag lets the next expansion call LoadChildren again.

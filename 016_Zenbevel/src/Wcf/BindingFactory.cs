@@ -15,9 +15,10 @@ namespace Zenbevel.Wcf
         {
             TransferMode transferMode = bindingAttribute != null ? bindingAttribute.ServiceTransferMode : TransferMode.Buffered;
             // No message security: Windows authentication and http sessions are not available under
-            // Mono; net.tcp keeps the per-session service instances.
+            // Mono; net.tcp keeps the per-session service instances. Its endpoints share one port,
+            // so they share one (buffered) binding: Mono cannot mix transfer modes on one listener.
             if (serviceEndpoint.Scheme == Uri.UriSchemeNetTcp)
-                return new NetTcpBinding(SecurityMode.None) { TransferMode = transferMode, MaxReceivedMessageSize = int.MaxValue, MaxBufferSize = int.MaxValue, ReaderQuotas = XmlDictionaryReaderQuotas.Max };
+                return new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = int.MaxValue, MaxBufferSize = int.MaxValue, ReaderQuotas = XmlDictionaryReaderQuotas.Max };
             return new BasicHttpBinding { TransferMode = transferMode, MaxReceivedMessageSize = int.MaxValue, MaxBufferSize = int.MaxValue, ReaderQuotas = XmlDictionaryReaderQuotas.Max };
         }
     }

@@ -13,12 +13,17 @@ namespace Zenbevel.Wcf
     {
         public MultiServiceHost(Uri baseAddress) : base(typeof(T), baseAddress)
         {
+            System.ServiceModel.Channels.Binding shared = null;
             foreach (ImplementsServiceContractAttribute implements in typeof(T).GetCustomAttributes(typeof(ImplementsServiceContractAttribute), true))
             {
                 Type contract = implements.ServiceInterfaceType;
                 var bindingAttribute = (ServiceContractBindingAttribute)Attribute.GetCustomAttribute(contract, typeof(ServiceContractBindingAttribute), true);
-                ServiceEndpoint endpoint = AddServiceEndpoint(contract, BindingFactory.CreateBinding(baseAddress, bindingAttribute),
+                bool tcp = baseAddress.Scheme == Uri.UriSchemeNetTcp;
+                // Mono opens one TCP listener per endpoint: net.tcp endpoints share one binding and listen on the base address.
+                if (shared == null || !tcp) shared = BindingFactory.CreateBinding(baseAddress, bindingAttribute);
+                ServiceEndpoint endpoint = AddServiceEndpoint(contract, shared,
                                                               EndpointAddressUtilities.CreateEndpointUri(baseAddress, contract));
+                if (tcp) endpoint.ListenUri = baseAddress;
                 // Server half of the client's exception marshalling.
                 endpoint.Behaviors.Add(new ExceptionMarshallingBehavior());
                 foreach (OperationDescription op in endpoint.Contract.Operations)

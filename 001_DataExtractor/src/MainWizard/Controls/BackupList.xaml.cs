@@ -52,7 +52,7 @@ namespace DataExtractor.MainWizard.Controls {
         /// </summary>
         public List<CatalogNodeBackup> GetBackupsByOrigin() {
             NetworkCredential credentials = TheModel.CredentialStorage.GetNetworkCredentials(TheModel.VaultPath);
-            Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
+            Dispatcher dispatcher = this.Dispatcher;
             InstanceInfo info = new InstanceInfo();
             info.Server = TheModel.OriginalFarmObjectInfo.Server;
             info.Name = TheModel.OriginalFarmObjectInfo.Instance;

@@ -112,10 +112,7 @@ namespace DataExtractor.MainWizard.Controls
         // Associated with DataSiteCollectionViewModel
         public Farm GetFarm(Action<string> callback)
         {
-            Farm farm = TheModel.ConnectToFarmWithDBEx((text) =>
-            {
-                callback(text);
-            });
+            Farm farm = TheModel.ConnectToFarmWithDBEx(callback);
             return farm;
         }
        
@@ -460,10 +457,10 @@ namespace DataExtractor.MainWizard.Controls
             // Enables/Disable other child items in different sites if current item which is checked is
             // belongs to some site collection
             DataSiteCollectionViewModel siteCollectionViewModel = this;
-            // Climbs parents until it reaches the node of type SiteCollection. Calling this on a
-            // node with no SiteCollection ancestor, such as the root or a web application, walks
+            // Climbs parents until it reaches the node of type Site (a site collection). Calling
+            // this on a node with no Site ancestor, such as the root or a web application, walks
             // past the top and reads FarmObject of a null parent.
-            while (siteCollectionViewModel.FarmObject.FarmObjectType != FarmObject.ObjectType.SiteCollection)
+            while (siteCollectionViewModel.FarmObject.FarmObjectType != FarmObject.ObjectType.Site)
             {
                 siteCollectionViewModel = siteCollectionViewModel.ParentViewModel;
             }
@@ -638,11 +635,11 @@ namespace DataExtractor.MainWizard.Controls
                                 {
                                     Children.Add(new DataWebApplicationViewModel(TheControl, this, farmObject));
                                 }
-                                else if (farmObject.FarmObjectType == FarmObject.ObjectType.SiteCollection)
+                                else if (farmObject.FarmObjectType == FarmObject.ObjectType.Site)
                                 {
                                     Children.Add(new DataSiteCollectionViewModel(TheControl, this, farmObject));
                                 }
-                                else if (farmObject.FarmObjectType == FarmObject.ObjectType.Site)
+                                else if (farmObject.FarmObjectType == FarmObject.ObjectType.Web)
                                 {
                                     Children.Add(new DataSiteViewModel(TheControl, this, farmObject));
                                 }
@@ -658,15 +655,15 @@ namespace DataExtractor.MainWizard.Controls
                                 {
                                     Children.Add(new DataListItemAttachmentViewModel(TheControl, this, farmObject));
                                 }
-                                else if (farmObject.FarmObjectType == FarmObject.ObjectType.DocLibrary)
+                                else if (farmObject.FarmObjectType == FarmObject.ObjectType.DocumentLibrary)
                                 {
                                     Children.Add(new DataDocLibraryViewModel(TheControl, this, farmObject));
                                 }
-                                else if (farmObject.FarmObjectType == FarmObject.ObjectType.DocLibraryItem)
+                                else if (farmObject.FarmObjectType == FarmObject.ObjectType.DocumentLibraryItem)
                                 {
                                     Children.Add(new DataDocLibraryItemViewModel(TheControl, this, farmObject));
                                 }
-                                else if (farmObject.FarmObjectType == FarmObject.ObjectType.DocLibraryItemVersion)
+                                else if (farmObject.FarmObjectType == FarmObject.ObjectType.DocumentLibraryItemVersion)
                                 {
                                     Children.Add(new DataDocLibraryItemVersionViewModel(TheControl, this, farmObject));
                                 }

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Zenbevel.Sharepoint.Client;
-using Zenbevel.Sharepoint.Client.Remote;
 using DataExtractor.Models;
 using System.Threading;
 using System.Windows.Threading;
@@ -111,7 +110,7 @@ namespace DataExtractor.MainWizard.Controls
     public class DocSiteViewModel : TreeViewItemViewModel
     {
         public DocSiteViewModel(FarmObject farmObject)
-            : base(null, true)
+            : base(null, false)
         {
             TheFarmObject = farmObject;
         }

@@ -17,7 +17,7 @@ namespace DataExtractor.MainWizard.Controls {
         public string Name {
             get {
                 string path = TheSearchResult.Item.ServerRelativeUrl;
-                if (TheSearchResult.Item.FarmObjectType == FarmObject.ObjectType.Folder) {
+                if (TheSearchResult.Item.FarmObjectType == FarmObject.ObjectType.DocumentLibraryFolder) {
                     path = System.IO.Path.GetDirectoryName(path);
                 }
                 return System.IO.Path.GetFileName(path);

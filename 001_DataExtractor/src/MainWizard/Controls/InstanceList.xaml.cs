@@ -80,7 +80,7 @@ namespace DataExtractor.MainWizard.Controls
     public class InstanceItemViewModel : TreeViewItemViewModel
     {
         public InstanceItemViewModel(InstanceInfo instanceInfo)
-            : base(null, true)
+            : base(null, false)
         {
             TheInstanceInfo = instanceInfo;
         }

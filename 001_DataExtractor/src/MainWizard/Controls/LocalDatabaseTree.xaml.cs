@@ -104,7 +104,7 @@ namespace DataExtractor.MainWizard.Controls
     public class LocalDatabaseViewModel : TreeViewItemViewModel
     {
         public LocalDatabaseViewModel(DatabaseInfo databaseInfo, InstanceInfo instanceInfo)
-            : base(null, true)
+            : base(null, false)
         {
             TheDatabaseInfo = databaseInfo;
             TheInstanceInfo = instanceInfo;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zenbevel.CommandLine;
-using Zenbevel.CommandLine.Console;
-using Zenbevel.Console;
 using Zenbevel.MsSql;
 using Zenbevel.Net;
 using DataExtractor.Models;

@@ -108,7 +108,7 @@ namespace DataExtractor.MainWizard.Controls
 		InstanceInfo TheInstanceInfo;
 
 		public RemoteDatabaseViewModel(RemoteDatabaseTree control, DatabaseInfo databaseInfo, InstanceInfo instanceInfo)
-			: base(null, true)
+			: base(null, false)
 		{
 			TheControl = control;
 			TheDatabaseInfo = databaseInfo;

@@ -115,7 +115,7 @@ namespace DataExtractor.MainWizard.Controls
 		FarmObject TheFarmObject;
 
 		public FarmSiteViewModel(FarmObject farmObject)
-			: base(null, true)
+			: base(null, false)
 		{
 			TheFarmObject = farmObject;
 		}
@@ -158,7 +158,7 @@ namespace DataExtractor.MainWizard.Controls
 			// below every site collection node built afterwards.
 			foreach (ObjectToExtract ote in TheControl.GetObjectsToExtract())
 			{
-				if (ote.TheFarmObject.FarmObjectType == FarmObject.ObjectType.Site || ote.TheFarmObject.Name.Equals("Root Site", StringComparison.OrdinalIgnoreCase))
+				if (ote.TheFarmObject.FarmObjectType == FarmObject.ObjectType.Web || ote.TheFarmObject.Name.Equals("Root Site", StringComparison.OrdinalIgnoreCase))
 				{
 					reload = false; // When a site collection is home to a site that is configured to be extracted, SharePoint does not allow us to extract the site collection so we cannot navigate down
 				}
