@@ -108,8 +108,6 @@ namespace Zenbevel.Sharepoint.Client
     [DataContract]
     public class DeploymentError
     {
-        public const DeploymentErrorType ErrorTypeError = DeploymentErrorType.Error;
-
         public DeploymentError(DeploymentErrorType errorType, string errorMessage, string recommendation)
         {
             ErrorType = errorType;
