@@ -25,15 +25,15 @@ namespace Zenbevel.Trace
         private string LogFolder = LogFolderProvider.Get();
 
         /// <summary>
-        /// The base class gets a throw-away MemoryStream only so it has a writer; SwitchToNewFile
-        /// closes that writer and replaces it with the real file.
+        /// The base class gets a throw-away MemoryStream only so it has a writer; the first write's
+        /// SwitchToNewFile closes that writer and replaces it with the real file, once configuration
+        /// has filled Attributes.
         /// </summary>
         public DailyXmlTraceListener() : base(new MemoryStream()) { 
             // A fresh instance ID per listener gives each process its own file inside a day
             // folder, so concurrent processes never open the same path.
             this.InstanceID = Guid.NewGuid();
             this.Files = new FolderedLocalFileStorage(LogFolder);
-            this.SwitchToNewFile(DateTime.Today);
         }
         public DailyXmlTraceListener(string name)
             : this()
@@ -77,12 +77,12 @@ namespace Zenbevel.Trace
 
         private void PerformMaintenanceTasks() {
             lock (this) {
-                // The check runs on every write, so the first message after midnight opens the new
-                // day's file before it is written.
+                // The check runs on every write, so the first message, and the first after midnight,
+                // opens the day's file before it is written.
                 DateTime date = DateTime.Today;
 
                 // Switch to new day
-                if (this.IsCurrentLogFileExpired(date))
+                if (this.CurrentFile == null || this.IsCurrentLogFileExpired(date))
                     this.SwitchToNewFile(date);
             }
         }

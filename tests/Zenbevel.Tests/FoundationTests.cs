@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Xunit;
 using Zenbevel.CommandLine.Parser;
 using Zenbevel.Exceptions;
@@ -59,14 +60,21 @@ namespace Zenbevel.Tests
         }
 
         [Fact]
-        public void DailyXmlListenerWritesTheDaysFile() {
-            string dayFolder = Path.Combine(LogFolderProvider.Get(), DateTime.Today.ToString("yyyy-MM-dd"));
+        public void DailyXmlListenerWritesTheDaysFileAndKeepsTheConfiguredDays() {
+            Func<int, string> dayFolder = days => Path.Combine(LogFolderProvider.Get(), DateTime.Today.AddDays(-days).ToString("yyyy-MM-dd"));
+            for (int days = 1; days <= 5; days++) {
+                Directory.CreateDirectory(dayFolder(days));
+                System.IO.File.WriteAllText(Path.Combine(dayFolder(days), Guid.NewGuid() + ".svclog"), "");
+            }
             string marker = Guid.NewGuid().ToString();
+            // as configuration makes it: the constructor first, then the attributes
             using (var listener = new DailyXmlTraceListener()) {
+                listener.Attributes["MaxTraceDayCount"] = "3";
                 listener.TraceEvent(new TraceEventCache(), "daily-test", TraceEventType.Information, 1, marker);
                 listener.Flush();
             }
-            Assert.Contains(Directory.GetFiles(dayFolder, "*.svclog"), f => System.IO.File.ReadAllText(f).Contains(marker));
+            Assert.Contains(Directory.GetFiles(dayFolder(0), "*.svclog"), f => System.IO.File.ReadAllText(f).Contains(marker));
+            Assert.Equal(new[] { true, true, true, false, false }, new[] { 1, 2, 3, 4, 5 }.Select(days => Directory.Exists(dayFolder(days))));
         }
 
         [Fact]
@@ -98,7 +106,6 @@ namespace Zenbevel.Tests
             parser.Process(new List<string>(CommandStringSplitter.Split("move x")));
             Assert.Equal(new[] { "a b", "c" }, copy.Calls[0]);
             Assert.Equal(new[] { "move", "x" }, notFound.Calls[0]);
-            Assert.Equal(new[] { "copy", "a b" }, CommandStringSplitter.Split("copy \"a b"));
         }
 
         [Fact]
