@@ -14,7 +14,9 @@ namespace Zenbevel.Sharepoint.Wcf
 		{
 			Guid result= Guid.NewGuid();
 			lock (AsyncOperationsResult)
+			{
 				AsyncOperationsResult[result] = asyncOperation;
+			}
 
 			return (result);
 		}
@@ -26,8 +28,10 @@ namespace Zenbevel.Sharepoint.Wcf
 		public bool IsAsyncOperationComplete(Guid asyncOperationID)
 		{					
 			lock (AsyncOperationsResult)
-			return (!AsyncOperationsResult.ContainsKey(asyncOperationID) ||											
-				    AsyncOperationsResult[asyncOperationID].IsCompleted);			
+			{
+				return (!AsyncOperationsResult.ContainsKey(asyncOperationID) ||											
+					    AsyncOperationsResult[asyncOperationID].IsCompleted);			
+			}
 		}
 
 		/// <summary>
@@ -39,14 +43,18 @@ namespace Zenbevel.Sharepoint.Wcf
 			IAsyncResult result = null;
 
 			lock (AsyncOperationsResult)
-			if (AsyncOperationsResult.ContainsKey(asyncOperationID))
-			{													
-				result = AsyncOperationsResult[asyncOperationID];
-				AsyncOperationsResult.Remove(asyncOperationID);
+			{
+				if (AsyncOperationsResult.ContainsKey(asyncOperationID))
+				{													
+					result = AsyncOperationsResult[asyncOperationID];
+					AsyncOperationsResult.Remove(asyncOperationID);
+				}
 			}
 
 			if (result != null)
+			{
 				result.AsyncWaitHandle.WaitOne();
+			}
 
 			return (result);
 		}

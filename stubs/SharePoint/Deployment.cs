@@ -79,9 +79,9 @@ namespace Microsoft.SharePoint.Deployment
 
     public class SPExportObjectCollection : IEnumerable<SPExportObject>
     {
-        readonly List<SPExportObject> L = new List<SPExportObject>();
-        public void Add(SPExportObject exportObject) => L.Add(exportObject);
-        public IEnumerator<SPExportObject> GetEnumerator() => L.GetEnumerator();
+        readonly List<SPExportObject> Objects = new List<SPExportObject>();
+        public void Add(SPExportObject exportObject) => Objects.Add(exportObject);
+        public IEnumerator<SPExportObject> GetEnumerator() => Objects.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
@@ -131,21 +131,21 @@ namespace Microsoft.SharePoint.Deployment
 
     public class SPImportObjectCollection : IEnumerable<SPImportObject>
     {
-        readonly List<SPImportObject> L;
-        internal SPImportObjectCollection(IEnumerable<SPImportObject> l) { L = l.ToList(); }
-        public IEnumerator<SPImportObject> GetEnumerator() => L.GetEnumerator();
+        readonly List<SPImportObject> Objects;
+        internal SPImportObjectCollection(IEnumerable<SPImportObject> objects) { Objects = objects.ToList(); }
+        public IEnumerator<SPImportObject> GetEnumerator() => Objects.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     /// <summary>A top object of the package (an SPObject of its manifest) and where it goes.</summary>
     public class SPImportObject
     {
-        internal readonly XElement E;
-        internal SPImportObject(XElement spObject, string targetParentUrl) { E = spObject; TargetParentUrl = targetParentUrl; }
-        public SPDeploymentObjectType Type => (SPDeploymentObjectType)Enum.Parse(typeof(SPDeploymentObjectType), E.A("Type"));
-        public Guid Id => E.Id();
-        public Guid ParentId => Guid.Parse(E.A("ParentId"));
-        public string SourceUrl => E.A("Url");
+        internal readonly XElement Element;
+        internal SPImportObject(XElement spObject, string targetParentUrl) { Element = spObject; TargetParentUrl = targetParentUrl; }
+        public SPDeploymentObjectType Type => (SPDeploymentObjectType)Enum.Parse(typeof(SPDeploymentObjectType), Element.AttributeValue("Type"));
+        public Guid Id => Element.Id();
+        public Guid ParentId => Guid.Parse(Element.AttributeValue("ParentId"));
+        public string SourceUrl => Element.AttributeValue("Url");
         public string TargetParentUrl { get; }
         public string TargetName { get; set; }
     }
@@ -166,45 +166,45 @@ namespace Microsoft.SharePoint.Deployment
         public void Run()
         {
             var farm = SPFarm.Local;
-            var source = Settings.UnattachedContentDatabase == null ? farm.E.Elements("WebService").Descendants() : Settings.UnattachedContentDatabase.E.Descendants();
+            var source = Settings.UnattachedContentDatabase == null ? farm.Element.Elements("WebService").Descendants() : Settings.UnattachedContentDatabase.Element.Descendants();
             var objects = Settings.ExportObjects.ToList();
             var folder = Settings.WorkFolder();
             var chosen = new HashSet<XElement>();
             Started?.Invoke(this, new SPDeploymentEventArgs(SPDeploymentStatus.Started, 0, objects.Count, folder, null));
             for (int i = 0; i < objects.Count; i++)
             {
-                var o = objects[i];
-                var e = source.FirstOrDefault(x => Kind(x) != null && o.Id != Guid.Empty && x.Id() == o.Id);
-                if (e?.Name == "Site") e = e.Element("Web");
-                if (e == null)
-                    Error?.Invoke(this, new SPDeploymentErrorEventArgs("Cannot find the object " + o.Url + " to export."));
-                else if (o.ExcludeChildren || o.IncludeDescendants == SPIncludeDescendants.None)
-                    chosen.Add(e);
+                var exportObject = objects[i];
+                var element = source.FirstOrDefault(candidate => Kind(candidate) != null && exportObject.Id != Guid.Empty && candidate.Id() == exportObject.Id);
+                if (element?.Name == "Site") element = element.Element("Web");
+                if (element == null)
+                    Error?.Invoke(this, new SPDeploymentErrorEventArgs("Cannot find the object " + exportObject.Url + " to export."));
+                else if (exportObject.ExcludeChildren || exportObject.IncludeDescendants == SPIncludeDescendants.None)
+                    chosen.Add(element);
                 else
-                    chosen.UnionWith(e.DescendantsAndSelf().Where(x => Kind(x) != null && (o.IncludeDescendants == SPIncludeDescendants.All
-                        || x.AncestorsAndSelf("Web").FirstOrDefault() == e.AncestorsAndSelf("Web").FirstOrDefault())));
+                    chosen.UnionWith(element.DescendantsAndSelf().Where(descendant => Kind(descendant) != null && (exportObject.IncludeDescendants == SPIncludeDescendants.All
+                        || descendant.AncestorsAndSelf("Web").FirstOrDefault() == element.AncestorsAndSelf("Web").FirstOrDefault())));
                 ProgressUpdated?.Invoke(this, new SPDeploymentEventArgs(SPDeploymentStatus.InProgress, i + 1, objects.Count, folder, null));
             }
 
             int files = 0;
-            XElement Copy(XElement e)
+            XElement Copy(XElement original)
             {
-                var copy = new XElement(e.Name, e.Attributes(), e.Elements().Where(c => chosen.Contains(c) || c.Name == "Attachment"
-                    || c.Name == "Version" && (Settings.IncludeVersions == SPIncludeVersions.All || c == e.Elements("Version").Last())).Select(Copy));
-                if (e.Attribute("Content") != null)
+                var copy = new XElement(original.Name, original.Attributes(), original.Elements().Where(child => chosen.Contains(child) || child.Name == "Attachment"
+                    || child.Name == "Version" && (Settings.IncludeVersions == SPIncludeVersions.All || child == original.Elements("Version").Last())).Select(Copy));
+                if (original.Attribute("Content") != null)
                 {
                     copy.SetAttributeValue("Content", ++files + ".dat");
-                    File.Copy(farm.ContentPath(e.A("Content")), Path.Combine(folder, copy.A("Content")), true);
+                    File.Copy(farm.ContentPath(original.AttributeValue("Content")), Path.Combine(folder, copy.AttributeValue("Content")), true);
                 }
                 return copy;
             }
 
-            var roots = chosen.Where(e => !chosen.Contains(e.Parent)).ToList();
-            new XElement("SPObjects", roots.Select(r => new XElement("SPObject", Describe(r), Copy(r)))).Save(Path.Combine(folder, "Manifest.xml"));
-            new XElement("RootObjects", roots.Select(r => new XElement("RootObject", Describe(r), new XAttribute("IsDependency", false)))).Save(Path.Combine(folder, "RootObjectMap.xml"));
-            new XElement("ExportSettings", new XAttribute("SiteUrl", Settings.SiteUrl ?? ""), objects.Select(o => new XElement("DeploymentObject",
-                new XAttribute("Id", o.Id), new XAttribute("ParentId", o.ParentId), new XAttribute("Type", o.Type), new XAttribute("Url", o.Url ?? ""),
-                new XAttribute("ExcludeChildren", o.ExcludeChildren), new XAttribute("IncludeDescendants", o.IncludeDescendants)))).Save(Path.Combine(folder, "ExportSettings.xml"));
+            var roots = chosen.Where(element => !chosen.Contains(element.Parent)).ToList();
+            new XElement("SPObjects", roots.Select(root => new XElement("SPObject", Describe(root), Copy(root)))).Save(Path.Combine(folder, "Manifest.xml"));
+            new XElement("RootObjects", roots.Select(root => new XElement("RootObject", Describe(root), new XAttribute("IsDependency", false)))).Save(Path.Combine(folder, "RootObjectMap.xml"));
+            new XElement("ExportSettings", new XAttribute("SiteUrl", Settings.SiteUrl ?? ""), objects.Select(exportObject => new XElement("DeploymentObject",
+                new XAttribute("Id", exportObject.Id), new XAttribute("ParentId", exportObject.ParentId), new XAttribute("Type", exportObject.Type), new XAttribute("Url", exportObject.Url ?? ""),
+                new XAttribute("ExcludeChildren", exportObject.ExcludeChildren), new XAttribute("IncludeDescendants", exportObject.IncludeDescendants)))).Save(Path.Combine(folder, "ExportSettings.xml"));
 
             if (Settings.FileCompression)
             {
@@ -218,11 +218,11 @@ namespace Microsoft.SharePoint.Deployment
         }
 
         /// <summary>The deployment type of an element of the farm file; null for what is not an object.</summary>
-        internal static string Kind(XElement e)
+        internal static string Kind(XElement element)
         {
-            switch (e.Name.LocalName)
+            switch (element.Name.LocalName)
             {
-                case "Site": case "Web": case "List": case "Folder": return e.Name.LocalName;
+                case "Site": case "Web": case "List": case "Folder": return element.Name.LocalName;
                 case "Item": return "ListItem";
                 case "Attachment": case "File": return "File";
                 default: return null;
@@ -230,10 +230,10 @@ namespace Microsoft.SharePoint.Deployment
         }
 
         /// <summary>Type, id, parent id (none for a root web), URL and web URL of a top object.</summary>
-        static IEnumerable<XAttribute> Describe(XElement r) => new[]
+        static IEnumerable<XAttribute> Describe(XElement root) => new[]
         {
-            new XAttribute("Type", Kind(r)), new XAttribute("Id", r.Id()), new XAttribute("ParentId", r.Parent.Name == "Site" ? Guid.Empty : r.Parent.Id()),
-            new XAttribute("Url", r.Url()), new XAttribute("WebUrl", r.AncestorsAndSelf("Web").First().Url())
+            new XAttribute("Type", Kind(root)), new XAttribute("Id", root.Id()), new XAttribute("ParentId", root.Parent.Name == "Site" ? Guid.Empty : root.Parent.Id()),
+            new XAttribute("Url", root.Url()), new XAttribute("WebUrl", root.AncestorsAndSelf("Web").First().Url())
         };
 
         public void Dispose() { }
@@ -262,32 +262,32 @@ namespace Microsoft.SharePoint.Deployment
                 ZipFile.ExtractToDirectory(Path.Combine(Settings.FileLocation, Settings.BaseFileName), folder);
             var targetWeb = new SPSite(Settings.SiteUrl).OpenWeb(Settings.WebUrl ?? Settings.SiteUrl).ServerRelativeUrl;
             var objects = XElement.Load(Path.Combine(folder, "Manifest.xml")).Elements("SPObject").ToList();
-            var roots = new SPImportObjectCollection(objects.Select(o => new SPImportObject(o, TargetParent(o, targetWeb))));
+            var roots = new SPImportObjectCollection(objects.Select(spObject => new SPImportObject(spObject, TargetParent(spObject, targetWeb))));
             Started?.Invoke(this, new SPDeploymentEventArgs(SPDeploymentStatus.Started, 0, objects.Count, folder, roots));
 
             int processed = 0;
             foreach (var root in roots)
             {
-                var web = new SPSite(Settings.SiteUrl).OpenWeb(root.TargetParentUrl).E;
-                var parent = root.Type == SPDeploymentObjectType.Web || root.Type == SPDeploymentObjectType.List ? web : X.Find(web, root.TargetParentUrl);
+                var web = new SPSite(Settings.SiteUrl).OpenWeb(root.TargetParentUrl).Element;
+                var parent = root.Type == SPDeploymentObjectType.Web || root.Type == SPDeploymentObjectType.List ? web : FarmXml.Find(web, root.TargetParentUrl);
                 if (parent == null)
                 {
                     Error?.Invoke(this, new SPDeploymentErrorEventArgs("Cannot find " + root.TargetParentUrl + " to import " + root.SourceUrl + " into."));
                     continue;
                 }
 
-                var copy = new XElement(root.E.Elements().First());
-                foreach (var e in copy.DescendantsAndSelf())
+                var copy = new XElement(root.Element.Elements().First());
+                foreach (var element in copy.DescendantsAndSelf())
                 {
-                    if (e.Attribute("Content") != null)
+                    if (element.Attribute("Content") != null)
                     {
                         var content = "content/" + Guid.NewGuid() + ".dat";
                         Directory.CreateDirectory(farm.ContentPath("content"));
-                        File.Copy(Path.Combine(folder, e.A("Content")), farm.ContentPath(content));
-                        e.SetAttributeValue("Content", content);
+                        File.Copy(Path.Combine(folder, element.AttributeValue("Content")), farm.ContentPath(content));
+                        element.SetAttributeValue("Content", content);
                     }
-                    if (!Settings.RetainObjectIdentity && SPExport.Kind(e) != null)
-                        e.SetAttributeValue("Id", Guid.NewGuid());
+                    if (!Settings.RetainObjectIdentity && SPExport.Kind(element) != null)
+                        element.SetAttributeValue("Id", Guid.NewGuid());
                 }
 
                 if (root.Type == SPDeploymentObjectType.Web && root.ParentId == Guid.Empty && string.IsNullOrEmpty(root.TargetName) && web.Parent.Name == "Site")
@@ -310,12 +310,12 @@ namespace Microsoft.SharePoint.Deployment
         }
 
         /// <summary>The target web for a web or list, else the target web's match of the source parent.</summary>
-        static string TargetParent(XElement o, string targetWeb)
+        static string TargetParent(XElement spObject, string targetWeb)
         {
-            if (o.A("Type") == "Web" || o.A("Type") == "List")
+            if (spObject.AttributeValue("Type") == "Web" || spObject.AttributeValue("Type") == "List")
                 return targetWeb;
-            var url = o.A("Url").Substring(o.A("WebUrl").TrimEnd('/').Length).Trim('/');
-            return X.Join(targetWeb, url.Substring(0, Math.Max(0, url.LastIndexOf('/'))));
+            var url = spObject.AttributeValue("Url").Substring(spObject.AttributeValue("WebUrl").TrimEnd('/').Length).Trim('/');
+            return FarmXml.Join(targetWeb, url.Substring(0, Math.Max(0, url.LastIndexOf('/'))));
         }
 
         public void Dispose() { }

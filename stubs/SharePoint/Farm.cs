@@ -21,35 +21,35 @@ using Microsoft.Win32;
 namespace Microsoft.SharePoint
 {
     /// <summary>Reading the farm file: attributes, ids and the URLs of its elements.</summary>
-    internal static class X
+    internal static class FarmXml
     {
-        internal const StringComparison OIC = StringComparison.OrdinalIgnoreCase;
+        internal const StringComparison IgnoreCase = StringComparison.OrdinalIgnoreCase;
 
-        internal static string A(this XElement e, string name) => (string)e.Attribute(name);
-        internal static Guid Id(this XElement e) => e.Attribute("Id") == null ? Guid.Empty : Guid.Parse(e.A("Id"));
-        internal static bool Flag(this XElement e, string name, bool byDefault) => e.Attribute(name) == null ? byDefault : (bool)e.Attribute(name);
-        internal static SPFarm Farm(this XElement e) => e.Document.Annotation<SPFarm>();
-        internal static string Join(string a, string b) => a.TrimEnd('/') + "/" + b;
+        internal static string AttributeValue(this XElement element, string name) => (string)element.Attribute(name);
+        internal static Guid Id(this XElement element) => element.Attribute("Id") == null ? Guid.Empty : Guid.Parse(element.AttributeValue("Id"));
+        internal static bool Flag(this XElement element, string name, bool byDefault) => element.Attribute(name) == null ? byDefault : (bool)element.Attribute(name);
+        internal static SPFarm Farm(this XElement element) => element.Document.Annotation<SPFarm>();
+        internal static string Join(string parentUrl, string relativeUrl) => parentUrl.TrimEnd('/') + "/" + relativeUrl;
         static string Trim(string url) => url.Length > 1 ? url.TrimEnd('/') : url;
 
         /// <summary>Server-relative URL of a site, web, list, folder, item, attachment or file.</summary>
-        internal static string Url(this XElement e)
+        internal static string Url(this XElement element)
         {
-            switch (e.Name.LocalName)
+            switch (element.Name.LocalName)
             {
-                case "Site": return Trim(Uri.UnescapeDataString(new Uri(e.A("Url")).AbsolutePath));
-                case "Web": return e.Parent.Name == "Site" ? e.Parent.Url() : Join(e.Parent.Url(), e.A("Name"));
-                case "List": return Join(e.Parent.Url(), e.A("Url"));
-                case "Attachment": return Join(e.Parent.Ancestors("List").First().Url(), "Attachments/" + e.Parent.Id() + "/" + e.A("Name"));
-                default: return Join(e.Parent.Url(), e.A("Name"));
+                case "Site": return Trim(Uri.UnescapeDataString(new Uri(element.AttributeValue("Url")).AbsolutePath));
+                case "Web": return element.Parent.Name == "Site" ? element.Parent.Url() : Join(element.Parent.Url(), element.AttributeValue("Name"));
+                case "List": return Join(element.Parent.Url(), element.AttributeValue("Url"));
+                case "Attachment": return Join(element.Parent.Ancestors("List").First().Url(), "Attachments/" + element.Parent.Id() + "/" + element.AttributeValue("Name"));
+                default: return Join(element.Parent.Url(), element.AttributeValue("Name"));
             }
         }
 
         /// <summary>URL relative to the web that holds the element.</summary>
-        internal static string Rel(this XElement e) => e.Url().Substring(e.Ancestors("Web").First().Url().TrimEnd('/').Length).TrimStart('/');
+        internal static string WebRelativeUrl(this XElement element) => element.Url().Substring(element.Ancestors("Web").First().Url().TrimEnd('/').Length).TrimStart('/');
 
         /// <summary>An absolute, server-relative or web-relative URL as a server-relative one.</summary>
-        internal static string Norm(XElement web, string url)
+        internal static string ToServerRelativeUrl(XElement web, string url)
         {
             url = url.Replace('\\', '/');
             if (url.Contains("://")) url = Uri.UnescapeDataString(new Uri(url).AbsolutePath);
@@ -61,21 +61,21 @@ namespace Microsoft.SharePoint
         {
             url = url.TrimEnd('/');
             prefix = prefix.TrimEnd('/');
-            return url.Equals(prefix, OIC) || url.StartsWith(prefix + "/", OIC);
+            return url.Equals(prefix, IgnoreCase) || url.StartsWith(prefix + "/", IgnoreCase);
         }
 
         /// <summary>The list, folder, item, attachment or file of this web at the URL, or null.</summary>
         internal static XElement Find(XElement web, string url)
         {
-            url = Norm(web, url);
-            return web.Descendants().FirstOrDefault(e => e.Name != "Version" && e.Name != "Web"
-                && e.Ancestors("Web").First() == web && e.Url().Equals(url, OIC));
+            url = ToServerRelativeUrl(web, url);
+            return web.Descendants().FirstOrDefault(element => element.Name != "Version" && element.Name != "Web"
+                && element.Ancestors("Web").First() == web && element.Url().Equals(url, IgnoreCase));
         }
 
-        internal static void Remove(XElement e)
+        internal static void Remove(XElement element)
         {
-            var farm = e.Farm();
-            e.Remove();
+            var farm = element.Farm();
+            element.Remove();
             farm.Save();
         }
     }
@@ -87,12 +87,11 @@ namespace Microsoft.SharePoint.Administration
 
     public class SPPersistedObject
     {
-        internal readonly XElement E;
-        internal SPPersistedObject(XElement e) { E = e; }
-        public string Name => E.A("Name") ?? "";
-        public string DisplayName => E.A("DisplayName") ?? Name;
-        public Guid Id => E.Id();
-        public SPFarm Farm => E.Farm();
+        internal readonly XElement Element;
+        internal SPPersistedObject(XElement element) { Element = element; }
+        public string Name => Element.AttributeValue("Name") ?? "";
+        public string DisplayName => Element.AttributeValue("DisplayName") ?? Name;
+        public Guid Id => Element.Id();
     }
 
     public class SPFarm : SPPersistedObject
@@ -103,7 +102,7 @@ namespace Microsoft.SharePoint.Administration
         SPFarm(string folder) : base(XDocument.Load(Path.Combine(folder, "farm.xml")).Root)
         {
             Folder = folder;
-            E.Document.AddAnnotation(this);
+            Element.Document.AddAnnotation(this);
         }
 
         /// <summary>The farm this process opened, else the one the registry names; null if none.</summary>
@@ -114,8 +113,8 @@ namespace Microsoft.SharePoint.Administration
                 if (Current == null)
                     using (var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions"))
                     {
-                        var dsn = key?.GetSubKeyNames().Select(n => key.OpenSubKey(n + @"\Secure\ConfigDB")?.GetValue("dsn") as string).FirstOrDefault(v => v != null);
-                        if (dsn != null) Open(dsn);
+                        var dataSourceName = key?.GetSubKeyNames().Select(version => key.OpenSubKey(version + @"\Secure\ConfigDB")?.GetValue("dsn") as string).FirstOrDefault(value => value != null);
+                        if (dataSourceName != null) Open(dataSourceName);
                     }
                 return Current;
             }
@@ -132,32 +131,32 @@ namespace Microsoft.SharePoint.Administration
 
         /// <summary>The administrators are read from the file at each check, as a live group would be.</summary>
         public bool CurrentUserIsAdministrator() =>
-            (XDocument.Load(Path.Combine(Folder, "farm.xml")).Root.A("Administrators") ?? "").Split(',')
-                .Any(u => u.Trim().Equals(Environment.UserName, X.OIC));
+            (XDocument.Load(Path.Combine(Folder, "farm.xml")).Root.AttributeValue("Administrators") ?? "").Split(',')
+                .Any(user => user.Trim().Equals(Environment.UserName, FarmXml.IgnoreCase));
 
-        public Version BuildVersion => new Version(E.A("BuildVersion"));
-        public SPServiceCollection Services => new SPServiceCollection(E);
+        public Version BuildVersion => new Version(Element.AttributeValue("BuildVersion"));
+        public SPServiceCollection Services => new SPServiceCollection(Element);
 
         internal string ContentPath(string content) => Path.Combine(Folder, content);
-        internal void Save() { lock (this) E.Document.Save(Path.Combine(Folder, "farm.xml")); }
+        internal void Save() { lock (this) Element.Document.Save(Path.Combine(Folder, "farm.xml")); }
     }
 
     public class SPServiceCollection : IEnumerable<SPService>
     {
         readonly XElement Farm;
         internal SPServiceCollection(XElement farm) { Farm = farm; }
-        public TValue GetValue<TValue>(string name) where TValue : SPService => this.OfType<TValue>().FirstOrDefault(s => s.Name.Equals(name ?? "", X.OIC));
-        public IEnumerator<SPService> GetEnumerator() => Farm.Elements().Where(e => e.Name.LocalName.EndsWith("Service"))
-            .Select(e => e.Name == "WebService" ? new SPWebService(e) : new SPService(e)).GetEnumerator();
+        public TValue GetValue<TValue>(string name) where TValue : SPService => this.OfType<TValue>().FirstOrDefault(service => service.Name.Equals(name ?? "", FarmXml.IgnoreCase));
+        public IEnumerator<SPService> GetEnumerator() => Farm.Elements().Where(element => element.Name.LocalName.EndsWith("Service"))
+            .Select(service => service.Name == "WebService" ? new SPWebService(service) : new SPService(service)).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class SPService : SPPersistedObject { internal SPService(XElement e) : base(e) { } }
+    public class SPService : SPPersistedObject { internal SPService(XElement element) : base(element) { } }
 
     public class SPWebService : SPService
     {
-        internal SPWebService(XElement e) : base(e) { }
-        public SPWebApplicationCollection WebApplications => new SPWebApplicationCollection(E.Elements("WebApplication").Select(e => new SPWebApplication(e)).ToList());
+        internal SPWebService(XElement element) : base(element) { }
+        public SPWebApplicationCollection WebApplications => new SPWebApplicationCollection(Element.Elements("WebApplication").Select(application => new SPWebApplication(application)).ToList());
     }
 
     public class SPWebServiceCollection : IEnumerable<SPWebService>
@@ -170,35 +169,35 @@ namespace Microsoft.SharePoint.Administration
 
     public class SPWebApplicationCollection : IEnumerable<SPWebApplication>
     {
-        readonly List<SPWebApplication> L;
-        internal SPWebApplicationCollection(List<SPWebApplication> l) { L = l; }
-        public int Count => L.Count;
-        public IEnumerator<SPWebApplication> GetEnumerator() => L.GetEnumerator();
+        readonly List<SPWebApplication> Applications;
+        internal SPWebApplicationCollection(List<SPWebApplication> applications) { Applications = applications; }
+        public int Count => Applications.Count;
+        public IEnumerator<SPWebApplication> GetEnumerator() => Applications.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class SPWebApplication : SPPersistedObject
     {
-        internal SPWebApplication(XElement e) : base(e) { }
+        internal SPWebApplication(XElement element) : base(element) { }
 
         /// <summary>The web application of the local farm that serves the URL's host and port.</summary>
-        public static SPWebApplication Lookup(Uri requestUri) => SPFarm.Local.E.Descendants("WebApplication")
-            .Where(e => new Uri(e.A("Url")).GetLeftPart(UriPartial.Authority).Equals(requestUri.GetLeftPart(UriPartial.Authority), X.OIC))
-            .Select(e => new SPWebApplication(e)).FirstOrDefault();
+        public static SPWebApplication Lookup(Uri requestUri) => SPFarm.Local.Element.Descendants("WebApplication")
+            .Where(application => new Uri(application.AttributeValue("Url")).GetLeftPart(UriPartial.Authority).Equals(requestUri.GetLeftPart(UriPartial.Authority), FarmXml.IgnoreCase))
+            .Select(application => new SPWebApplication(application)).FirstOrDefault();
 
-        public Uri GetResponseUri(SPUrlZone zone) => new Uri(E.A("Url"));
-        public SPSiteCollection Sites => new SPSiteCollection(E.Descendants("Site"));
-        public SPContentDatabaseCollection ContentDatabases => new SPContentDatabaseCollection(E);
+        public Uri GetResponseUri(SPUrlZone zone) => new Uri(Element.AttributeValue("Url"));
+        public SPSiteCollection Sites => new SPSiteCollection(Element.Descendants("Site"));
+        public SPContentDatabaseCollection ContentDatabases => new SPContentDatabaseCollection(Element);
     }
 
     public class SPSiteCollection : IEnumerable<SPSite>
     {
-        readonly List<XElement> L;
-        internal SPSiteCollection(IEnumerable<XElement> sites) { L = sites.ToList(); }
-        public int Count => L.Count;
-        public SPSite this[string url] => new SPSite(L.FirstOrDefault(s => s.A("Url").TrimEnd('/').Equals(url.TrimEnd('/'), X.OIC))
+        readonly List<XElement> Sites;
+        internal SPSiteCollection(IEnumerable<XElement> sites) { Sites = sites.ToList(); }
+        public int Count => Sites.Count;
+        public SPSite this[string url] => new SPSite(Sites.FirstOrDefault(site => site.AttributeValue("Url").TrimEnd('/').Equals(url.TrimEnd('/'), FarmXml.IgnoreCase))
             ?? throw new ArgumentException("No site collection at " + url));
-        public IEnumerator<SPSite> GetEnumerator() => L.Select(s => new SPSite(s)).GetEnumerator();
+        public IEnumerator<SPSite> GetEnumerator() => Sites.Select(site => new SPSite(site)).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
@@ -220,7 +219,7 @@ namespace Microsoft.SharePoint.Administration
         /// <summary>Detaches the database: it stays in the farm's files, under no web application.</summary>
         public void Delete(Guid id)
         {
-            var database = Application.Elements("ContentDatabase").First(e => e.Id() == id);
+            var database = Application.Elements("ContentDatabase").First(candidate => candidate.Id() == id);
             database.Remove();
             Application.Document.Root.Add(database);
             Application.Document.Root.Farm().Save();
@@ -229,16 +228,17 @@ namespace Microsoft.SharePoint.Administration
 
     public class SPContentDatabase : SPPersistedObject
     {
-        internal SPContentDatabase(XElement e) : base(e) { }
-        public SPSiteCollection Sites => new SPSiteCollection(E.Elements("Site"));
-        public SPDatabaseServiceInstance ServiceInstance => new SPDatabaseServiceInstance(E);
+        internal SPContentDatabase(XElement element) : base(element) { }
+        public SPFarm Farm => Element.Farm();
+        public SPSiteCollection Sites => new SPSiteCollection(Element.Elements("Site"));
+        public SPDatabaseServiceInstance ServiceInstance => new SPDatabaseServiceInstance(Element);
 
         /// <summary>Opens a database of the farm's files, attached or not, by the data source and catalog.</summary>
         public static SPContentDatabase CreateUnattachedContentDatabase(SqlConnectionStringBuilder connectionString) =>
-            new SPContentDatabase(Find(SPFarm.Local.E, connectionString.DataSource, connectionString.InitialCatalog));
+            new SPContentDatabase(Find(SPFarm.Local.Element, connectionString.DataSource, connectionString.InitialCatalog));
 
         internal static XElement Find(XElement farm, string dataSource, string name) => farm.Descendants("ContentDatabase")
-            .FirstOrDefault(e => e.A("Name").Equals(name, X.OIC) && new SPDatabaseServiceInstance(e).DataSource.Equals(dataSource, X.OIC))
+            .FirstOrDefault(database => database.AttributeValue("Name").Equals(name, FarmXml.IgnoreCase) && new SPDatabaseServiceInstance(database).DataSource.Equals(dataSource, FarmXml.IgnoreCase))
             ?? throw new ArgumentException("No content database " + name + " on " + dataSource);
     }
 
@@ -246,9 +246,9 @@ namespace Microsoft.SharePoint.Administration
     {
         readonly XElement Database;
         internal SPDatabaseServiceInstance(XElement database) { Database = database; }
-        public string Instance => Database.A("Instance") ?? "";
-        public SPServer Server => new SPServer(Database.A("Server"));
-        internal string DataSource => Instance == "" || Instance.Equals("MSSQLSERVER", X.OIC) ? Server.Address : Server.Address + "\\" + Instance;
+        public string Instance => Database.AttributeValue("Instance") ?? "";
+        public SPServer Server => new SPServer(Database.AttributeValue("Server"));
+        internal string DataSource => Instance == "" || Instance.Equals("MSSQLSERVER", FarmXml.IgnoreCase) ? Server.Address : Server.Address + "\\" + Instance;
     }
 
     public class SPServer

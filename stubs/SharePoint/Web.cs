@@ -27,26 +27,26 @@ namespace Microsoft.SharePoint
 
     public class SPSite : IDisposable
     {
-        internal readonly XElement E;
-        internal SPSite(XElement e) { E = e; }
+        internal readonly XElement Element;
+        internal SPSite(XElement element) { Element = element; }
 
         /// <summary>Opens the site collection of the local farm that holds the URL.</summary>
-        public SPSite(string requestUrl) : this(SPFarm.Local.E.Descendants("WebApplication").Descendants("Site").Where(s => X.Under(requestUrl, s.A("Url")))
-            .OrderBy(s => s.A("Url").Length).Last()) { }
+        public SPSite(string requestUrl) : this(SPFarm.Local.Element.Descendants("WebApplication").Descendants("Site").Where(site => FarmXml.Under(requestUrl, site.AttributeValue("Url")))
+            .OrderBy(site => site.AttributeValue("Url").Length).Last()) { }
 
-        public string Url => E.A("Url").TrimEnd('/');
-        public string ServerRelativeUrl => E.Url();
-        public SPWeb RootWeb => new SPWeb(E.Element("Web"));
-        public SPContentDatabase ContentDatabase => new SPContentDatabase(E.Parent);
-        public Guid ID => E.Id();
-        public SPWebCollection AllWebs => new SPWebCollection(E.Descendants("Web"));
+        public string Url => Element.AttributeValue("Url").TrimEnd('/');
+        public string ServerRelativeUrl => Element.Url();
+        public SPWeb RootWeb => new SPWeb(Element.Element("Web"));
+        public SPContentDatabase ContentDatabase => new SPContentDatabase(Element.Parent);
+        public Guid ID => Element.Id();
+        public SPWebCollection AllWebs => new SPWebCollection(Element.Descendants("Web"));
         public string MakeFullUrl(string strUrl) => new Uri(Url).GetLeftPart(UriPartial.Authority) + strUrl;
 
         /// <summary>Opens the web at the URL, or the deepest web above it.</summary>
         public SPWeb OpenWeb(string strUrl)
         {
-            var url = X.Norm(E.Element("Web"), strUrl);
-            return new SPWeb(E.Descendants("Web").Where(w => X.Under(url, w.Url())).OrderBy(w => w.Url().Length).Last());
+            var url = FarmXml.ToServerRelativeUrl(Element.Element("Web"), strUrl);
+            return new SPWeb(Element.Descendants("Web").Where(web => FarmXml.Under(url, web.Url())).OrderBy(web => web.Url().Length).Last());
         }
 
         public void Dispose() { }
@@ -54,79 +54,79 @@ namespace Microsoft.SharePoint
 
     public class SPWeb : IDisposable
     {
-        internal readonly XElement E;
-        internal SPWeb(XElement e) { E = e; }
-        public string ServerRelativeUrl => E.Url();
+        internal readonly XElement Element;
+        internal SPWeb(XElement element) { Element = element; }
+        public string ServerRelativeUrl => Element.Url();
         public string Url => Site.MakeFullUrl(ServerRelativeUrl);
-        public Guid ID => E.Id();
-        public string Name => E.A("Name") ?? "";
-        public bool IsRootWeb => E.Parent.Name == "Site";
-        public SPWeb ParentWeb => IsRootWeb ? null : new SPWeb(E.Parent);
-        public SPSite Site => new SPSite(E.Ancestors("Site").First());
-        public SPListCollection Lists => new SPListCollection(E.Elements("List"));
-        public SPWebCollection Webs => new SPWebCollection(E.Elements("Web"));
-        public string WebTemplate => E.A("WebTemplate");
-        public short Configuration => short.Parse(E.A("Configuration") ?? "0");
+        public Guid ID => Element.Id();
+        public string Name => Element.AttributeValue("Name") ?? "";
+        public bool IsRootWeb => Element.Parent.Name == "Site";
+        public SPWeb ParentWeb => IsRootWeb ? null : new SPWeb(Element.Parent);
+        public SPSite Site => new SPSite(Element.Ancestors("Site").First());
+        public SPListCollection Lists => new SPListCollection(Element.Elements("List"));
+        public SPWebCollection Webs => new SPWebCollection(Element.Elements("Web"));
+        public string WebTemplate => Element.AttributeValue("WebTemplate");
+        public short Configuration => short.Parse(Element.AttributeValue("Configuration") ?? "0");
         public bool AllowUnsafeUpdates { get; set; }
 
         /// <summary>Files kept at the web's root.</summary>
-        public SPFileCollection Files => new SPFileCollection(E, E.Elements("File"));
+        public SPFileCollection Files => new SPFileCollection(Element, Element.Elements("File"));
 
         /// <summary>Folders at the web's root: the root folders of its lists.</summary>
-        public SPFolderCollection Folders => new SPFolderCollection(E.Elements("List"));
+        public SPFolderCollection Folders => new SPFolderCollection(Element.Elements("List"));
 
         /// <summary>The list whose root folder is at the URL, or null.</summary>
-        public SPList GetList(string strUrl) => E.Elements("List").Where(l => l.Url().Equals(X.Norm(E, strUrl), X.OIC)).Select(SPList.Of).FirstOrDefault();
+        public SPList GetList(string strUrl) => Element.Elements("List").Where(list => list.Url().Equals(FarmXml.ToServerRelativeUrl(Element, strUrl), FarmXml.IgnoreCase)).Select(SPList.FromElement).FirstOrDefault();
 
         /// <summary>The file (a document or attachment), folder or list item at the URL, or null.</summary>
         public object GetObject(string strUrl)
         {
-            var e = X.Find(E, strUrl);
-            if (e == null) return null;
-            if (e.Name == "List" || e.Name == "Folder") return new SPFolder(e);
-            return e.Name == "Item" && SPList.Of(e.Ancestors("List").First()).BaseType == SPBaseType.GenericList ? (object)new SPListItem(e) : new SPFile(e);
+            var element = FarmXml.Find(Element, strUrl);
+            if (element == null) return null;
+            if (element.Name == "List" || element.Name == "Folder") return new SPFolder(element);
+            return element.Name == "Item" && SPList.FromElement(element.Ancestors("List").First()).BaseType == SPBaseType.GenericList ? (object)new SPListItem(element) : new SPFile(element);
         }
 
-        public SPFile GetFile(string strUrl) => new SPFile(X.Find(E, strUrl) ?? throw new FileNotFoundException("No file at " + strUrl));
-        public void Update() => E.Farm().Save();
-        public void Delete() => X.Remove(E);
+        public SPFile GetFile(string strUrl) => new SPFile(FarmXml.Find(Element, strUrl) ?? throw new FileNotFoundException("No file at " + strUrl));
+        public void Update() => Element.Farm().Save();
+        public void Delete() => FarmXml.Remove(Element);
         public void Dispose() { }
     }
 
     public class SPWebCollection : IEnumerable<SPWeb>
     {
-        readonly List<XElement> L;
-        internal SPWebCollection(IEnumerable<XElement> webs) { L = webs.ToList(); }
-        public int Count => L.Count;
-        public SPWeb this[int index] => new SPWeb(L[index]);
-        public string[] Names => L.Select(w => w.A("Name") ?? "").ToArray();
-        public void Delete(string strWebUrl) => X.Remove(L.First(w => strWebUrl.Equals(w.A("Name"), X.OIC)));
-        public IEnumerator<SPWeb> GetEnumerator() => L.Select(w => new SPWeb(w)).GetEnumerator();
+        readonly List<XElement> Webs;
+        internal SPWebCollection(IEnumerable<XElement> webs) { Webs = webs.ToList(); }
+        public int Count => Webs.Count;
+        public SPWeb this[int index] => new SPWeb(Webs[index]);
+        public string[] Names => Webs.Select(web => web.AttributeValue("Name") ?? "").ToArray();
+        public void Delete(string strWebUrl) => FarmXml.Remove(Webs.First(web => strWebUrl.Equals(web.AttributeValue("Name"), FarmXml.IgnoreCase)));
+        public IEnumerator<SPWeb> GetEnumerator() => Webs.Select(web => new SPWeb(web)).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class SPList
     {
-        internal readonly XElement E;
-        internal SPList(XElement e) { E = e; }
-        internal static SPList Of(XElement e) => e.A("BaseType") == "DocumentLibrary" ? new SPDocumentLibrary(e) : new SPList(e);
+        internal readonly XElement Element;
+        internal SPList(XElement element) { Element = element; }
+        internal static SPList FromElement(XElement list) => list.AttributeValue("BaseType") == "DocumentLibrary" ? new SPDocumentLibrary(list) : new SPList(list);
 
-        public SPWeb ParentWeb => new SPWeb(E.Parent);
-        public string ParentWebUrl => E.Parent.Url();
-        public SPFolder RootFolder => new SPFolder(E);
-        public Guid ID => E.Id();
-        public string Title => E.A("Title");
-        public SPBaseType BaseType => (SPBaseType)Enum.Parse(typeof(SPBaseType), E.A("BaseType") ?? "GenericList");
+        public SPWeb ParentWeb => new SPWeb(Element.Parent);
+        public string ParentWebUrl => Element.Parent.Url();
+        public SPFolder RootFolder => new SPFolder(Element);
+        public Guid ID => Element.Id();
+        public string Title => Element.AttributeValue("Title");
+        public SPBaseType BaseType => (SPBaseType)Enum.Parse(typeof(SPBaseType), Element.AttributeValue("BaseType") ?? "GenericList");
         public SPListTemplateType BaseTemplate => (SPListTemplateType)Enum.Parse(typeof(SPListTemplateType), BaseType.ToString());
-        public bool EnableAttachments => E.Flag("EnableAttachments", BaseType == SPBaseType.GenericList);
-        public bool EnableVersioning => E.Flag("EnableVersioning", false);
-        public bool AllowDeletion { get => E.Flag("AllowDeletion", true); set => E.SetAttributeValue("AllowDeletion", value); }
-        public int ItemCount => Rows(E, "RecursiveAll").Count();
+        public bool EnableAttachments => Element.Flag("EnableAttachments", BaseType == SPBaseType.GenericList);
+        public bool EnableVersioning => Element.Flag("EnableVersioning", false);
+        public bool AllowDeletion { get => Element.Flag("AllowDeletion", true); set => Element.SetAttributeValue("AllowDeletion", value); }
+        public int ItemCount => Rows(Element, "RecursiveAll").Count();
         public SPListItemCollection Items => GetItems(new SPQuery { ViewAttributes = "Scope='Recursive'" });
-        public void Update() => E.Farm().Save();
-        public void Delete() => X.Remove(E);
+        public void Update() => Element.Farm().Save();
+        public void Delete() => FarmXml.Remove(Element);
 
-        public SPListItem GetItemByUniqueId(Guid uniqueId) => new SPListItem(Rows(E, "RecursiveAll").FirstOrDefault(e => e.Id() == uniqueId)
+        public SPListItem GetItemByUniqueId(Guid uniqueId) => new SPListItem(Rows(Element, "RecursiveAll").FirstOrDefault(row => row.Id() == uniqueId)
             ?? throw new ArgumentException("No item " + uniqueId + " in the list " + Title));
 
         /// <summary>
@@ -138,14 +138,14 @@ namespace Microsoft.SharePoint
         {
             var scope = Regex.Match(query.ViewAttributes ?? "", "Scope=[\"'](\\w+)").Groups[1].Value;
             var where = string.IsNullOrEmpty(query.Query) ? null : XElement.Parse(query.Query);
-            var rows = Rows(query.Folder?.E ?? E, scope).Where(r => where == null || Match(where, r)).ToList();
+            var rows = Rows(query.Folder?.Element ?? Element, scope).Where(row => where == null || Match(where, row)).ToList();
             var start = query.ListItemCollectionPosition?.Row ?? 0;
             var count = query.RowLimit == 0 ? rows.Count - start : (int)Math.Min(query.RowLimit, rows.Count - start);
             return new SPListItemCollection(rows.GetRange(start, count), start + count < rows.Count ? new SPListItemCollectionPosition(start + count) : null);
         }
 
         static IEnumerable<XElement> Rows(XElement folder, string scope) => scope == "Recursive" ? folder.Descendants("Item")
-            : (scope == "RecursiveAll" ? folder.Descendants() : folder.Elements()).Where(e => e.Name == "Item" || e.Name == "Folder");
+            : (scope == "RecursiveAll" ? folder.Descendants() : folder.Elements()).Where(element => element.Name == "Item" || element.Name == "Folder");
 
         static bool Match(XElement caml, XElement row)
         {
@@ -155,11 +155,11 @@ namespace Microsoft.SharePoint
             switch (caml.Name.LocalName)
             {
                 case "Where":
-                case "And": return caml.Elements().All(c => Match(c, row));
+                case "And": return caml.Elements().All(condition => Match(condition, row));
                 case "IsNotNull": return field != null;
-                case "Eq": return string.Equals(field, value, X.OIC);
+                case "Eq": return string.Equals(field, value, FarmXml.IgnoreCase);
                 case "Gt": return field != null && int.Parse(field) > int.Parse(value);
-                case "Contains": return field != null && field.IndexOf(value, X.OIC) >= 0;
+                case "Contains": return field != null && field.IndexOf(value, FarmXml.IgnoreCase) >= 0;
                 default: throw new NotSupportedException("CAML element " + caml.Name);
             }
         }
@@ -169,23 +169,23 @@ namespace Microsoft.SharePoint
             switch (name)
             {
                 case "UniqueId": return row.Id().ToString("B");
-                case "FileLeafRef": return row.A("Name");
+                case "FileLeafRef": return row.AttributeValue("Name");
                 case "Attachments": return row.Elements("Attachment").Count().ToString();
-                case "DocIcon": return row.Name == "Item" && row.Ancestors("List").First().A("BaseType") == "DocumentLibrary" ? Path.GetExtension(row.A("Name")).TrimStart('.') : null;
-                default: return row.A(name);
+                case "DocIcon": return row.Name == "Item" && row.Ancestors("List").First().AttributeValue("BaseType") == "DocumentLibrary" ? Path.GetExtension(row.AttributeValue("Name")).TrimStart('.') : null;
+                default: return row.AttributeValue(name);
             }
         }
     }
 
-    public class SPDocumentLibrary : SPList { internal SPDocumentLibrary(XElement e) : base(e) { } }
+    public class SPDocumentLibrary : SPList { internal SPDocumentLibrary(XElement element) : base(element) { } }
 
     public class SPListCollection : IEnumerable<SPList>
     {
-        readonly List<XElement> L;
-        internal SPListCollection(IEnumerable<XElement> lists) { L = lists.ToList(); }
-        public int Count => L.Count;
-        public SPList this[int index] => SPList.Of(L[index]);
-        public IEnumerator<SPList> GetEnumerator() => L.Select(SPList.Of).GetEnumerator();
+        readonly List<XElement> Lists;
+        internal SPListCollection(IEnumerable<XElement> lists) { Lists = lists.ToList(); }
+        public int Count => Lists.Count;
+        public SPList this[int index] => SPList.FromElement(Lists[index]);
+        public IEnumerator<SPList> GetEnumerator() => Lists.Select(SPList.FromElement).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
@@ -210,44 +210,44 @@ namespace Microsoft.SharePoint
 
     public class SPListItemCollection : IEnumerable<SPListItem>
     {
-        readonly List<XElement> L;
+        readonly List<XElement> Rows;
 
         internal SPListItemCollection(List<XElement> rows, SPListItemCollectionPosition next)
         {
-            L = rows;
+            Rows = rows;
             ListItemCollectionPosition = next;
         }
 
-        public int Count => L.Count;
-        public SPListItem this[int index] => new SPListItem(L[index]);
+        public int Count => Rows.Count;
+        public SPListItem this[int index] => new SPListItem(Rows[index]);
         public SPListItemCollectionPosition ListItemCollectionPosition { get; }
-        public IEnumerator<SPListItem> GetEnumerator() => L.Select(e => new SPListItem(e)).GetEnumerator();
+        public IEnumerator<SPListItem> GetEnumerator() => Rows.Select(row => new SPListItem(row)).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     /// <summary>An Item (a document in a library) or a Folder.</summary>
     public class SPListItem
     {
-        internal readonly XElement E;
-        internal SPListItem(XElement e) { E = e; }
-        public Guid UniqueId => E.Id();
-        public string Name => E.A("Name");
-        public string DisplayName => E.A("Title") ?? Path.GetFileNameWithoutExtension(Name);
-        public string Url => E.Rel();
-        public SPFileSystemObjectType FileSystemObjectType => E.Name == "Folder" ? SPFileSystemObjectType.Folder : SPFileSystemObjectType.File;
-        public SPList ParentList => SPList.Of(E.Ancestors("List").First());
-        public SPWeb Web => new SPWeb(E.Ancestors("Web").First());
-        public SPFolder Folder => E.Name == "Folder" ? new SPFolder(E) : null;
-        public SPFile File => E.Name == "Item" && ParentList.BaseType == SPBaseType.DocumentLibrary ? new SPFile(E) : null;
-        public SPAttachmentCollection Attachments => new SPAttachmentCollection(E);
-        public SPFieldCollection Fields => new SPFieldCollection(E.Ancestors("List").First());
-        public SPListItemVersionCollection Versions => new SPListItemVersionCollection(E.Elements("Version"));
-        public SPContentType ContentType => new SPContentType(E.A("ContentType") ?? (E.Name == "Folder" ? "Folder" : File != null ? "Document" : "Item"));
+        internal readonly XElement Element;
+        internal SPListItem(XElement element) { Element = element; }
+        public Guid UniqueId => Element.Id();
+        public string Name => Element.AttributeValue("Name");
+        public string DisplayName => Element.AttributeValue("Title") ?? Path.GetFileNameWithoutExtension(Name);
+        public string Url => Element.WebRelativeUrl();
+        public SPFileSystemObjectType FileSystemObjectType => Element.Name == "Folder" ? SPFileSystemObjectType.Folder : SPFileSystemObjectType.File;
+        public SPList ParentList => SPList.FromElement(Element.Ancestors("List").First());
+        public SPWeb Web => new SPWeb(Element.Ancestors("Web").First());
+        public SPFolder Folder => Element.Name == "Folder" ? new SPFolder(Element) : null;
+        public SPFile File => Element.Name == "Item" && ParentList.BaseType == SPBaseType.DocumentLibrary ? new SPFile(Element) : null;
+        public SPAttachmentCollection Attachments => new SPAttachmentCollection(Element);
+        public SPFieldCollection Fields => new SPFieldCollection(Element.Ancestors("List").First());
+        public SPListItemVersionCollection Versions => new SPListItemVersionCollection(Element.Elements("Version"));
+        public SPContentType ContentType => new SPContentType(Element.AttributeValue("ContentType") ?? (Element.Name == "Folder" ? "Folder" : File != null ? "Document" : "Item"));
 
         /// <summary>A field: ServerUrl, or the item's attribute of that name (null if it has none).</summary>
-        public object this[string fieldName] => fieldName == "ServerUrl" ? E.Url() : E.A(fieldName);
+        public object this[string fieldName] => fieldName == "ServerUrl" ? Element.Url() : Element.AttributeValue(fieldName);
 
-        public void Delete() => X.Remove(E);
+        public void Delete() => FarmXml.Remove(Element);
     }
 
     public class SPFieldCollection
@@ -256,8 +256,8 @@ namespace Microsoft.SharePoint
         internal SPFieldCollection(XElement list) { List = list; }
 
         /// <summary>Generic lists have the Attachments field; other fields are the items' attributes.</summary>
-        public bool ContainsField(string strName) => strName == "Attachments" ? SPList.Of(List).BaseType == SPBaseType.GenericList
-            : List.Descendants("Item").Any(i => i.Attribute(strName) != null);
+        public bool ContainsField(string strName) => strName == "Attachments" ? SPList.FromElement(List).BaseType == SPBaseType.GenericList
+            : List.Descendants("Item").Any(item => item.Attribute(strName) != null);
     }
 
     public class SPContentType
@@ -270,97 +270,97 @@ namespace Microsoft.SharePoint
     {
         readonly XElement Item;
         internal SPAttachmentCollection(XElement item) { Item = item; }
-        public string UrlPrefix => X.Join(Item.Ancestors("List").First().Url(), "Attachments/" + Item.Id() + "/");
+        public string UrlPrefix => FarmXml.Join(Item.Ancestors("List").First().Url(), "Attachments/" + Item.Id() + "/");
         public int Count => Item.Elements("Attachment").Count();
-        public IEnumerator<string> GetEnumerator() => Item.Elements("Attachment").Select(a => a.A("Name")).GetEnumerator();
+        public IEnumerator<string> GetEnumerator() => Item.Elements("Attachment").Select(attachment => attachment.AttributeValue("Name")).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     /// <summary>A list's root folder, a Folder, or an item's attachment folder.</summary>
     public class SPFolder
     {
-        internal readonly XElement E;
-        internal SPFolder(XElement e) { E = e; }
-        public string ServerRelativeUrl => E.Url();
-        public string Url => E.Rel();
-        public Guid ParentListId => E.AncestorsAndSelf("List").First().Id();
-        public SPWeb ParentWeb => new SPWeb(E.Ancestors("Web").First());
-        public void Delete() => X.Remove(E);
+        internal readonly XElement Element;
+        internal SPFolder(XElement element) { Element = element; }
+        public string ServerRelativeUrl => Element.Url();
+        public string Url => Element.WebRelativeUrl();
+        public Guid ParentListId => Element.AncestorsAndSelf("List").First().Id();
+        public SPWeb ParentWeb => new SPWeb(Element.Ancestors("Web").First());
+        public void Delete() => FarmXml.Remove(Element);
     }
 
     public class SPFolderCollection
     {
-        readonly List<XElement> L;
-        internal SPFolderCollection(IEnumerable<XElement> folders) { L = folders.ToList(); }
-        public int Count => L.Count;
-        public SPFolder this[int index] => new SPFolder(L[index]);
+        readonly List<XElement> Folders;
+        internal SPFolderCollection(IEnumerable<XElement> folders) { Folders = folders.ToList(); }
+        public int Count => Folders.Count;
+        public SPFolder this[int index] => new SPFolder(Folders[index]);
     }
 
     /// <summary>A document (its current version), an attachment or a file at a web's root.</summary>
     public class SPFile
     {
-        internal readonly XElement E;
-        internal SPFile(XElement e) { E = e; }
-        XElement Current => E.Name == "Item" ? E.Elements("Version").Last() : E;
-        string Path => E.Farm().ContentPath(Current.A("Content"));
-        public string Name => E.A("Name");
-        public Guid UniqueId => E.Id();
-        public string Url => E.Rel();
+        internal readonly XElement Element;
+        internal SPFile(XElement element) { Element = element; }
+        XElement Current => Element.Name == "Item" ? Element.Elements("Version").Last() : Element;
+        string Path => Element.Farm().ContentPath(Current.AttributeValue("Content"));
+        public string Name => Element.AttributeValue("Name");
+        public Guid UniqueId => Element.Id();
+        public string Url => Element.WebRelativeUrl();
         public long Length => new FileInfo(Path).Length;
         public int UIVersion => (int)Current.Attribute("Id");
-        public SPFolder ParentFolder => new SPFolder(E.Parent);
-        public SPFileVersionCollection Versions => new SPFileVersionCollection(E.Elements("Version").Where(v => v != Current));
+        public SPFolder ParentFolder => new SPFolder(Element.Parent);
+        public SPFileVersionCollection Versions => new SPFileVersionCollection(Element.Elements("Version").Where(version => version != Current));
         public Stream OpenBinaryStream() => File.OpenRead(Path);
         public Stream OpenBinaryStream(SPOpenBinaryOptions openOptions) => OpenBinaryStream();
-        public void Delete() => X.Remove(E);
+        public void Delete() => FarmXml.Remove(Element);
     }
 
     public class SPFileCollection
     {
         readonly XElement Web;
-        readonly List<XElement> L;
-        internal SPFileCollection(XElement web, IEnumerable<XElement> files) { Web = web; L = files.ToList(); }
-        public int Count => L.Count;
-        public SPFile this[int index] => new SPFile(L[index]);
-        public void Delete(string urlOfFile) => X.Remove(X.Find(Web, urlOfFile));
+        readonly List<XElement> Files;
+        internal SPFileCollection(XElement web, IEnumerable<XElement> files) { Web = web; Files = files.ToList(); }
+        public int Count => Files.Count;
+        public SPFile this[int index] => new SPFile(Files[index]);
+        public void Delete(string urlOfFile) => FarmXml.Remove(FarmXml.Find(Web, urlOfFile));
     }
 
     /// <summary>An earlier version of a document.</summary>
     public class SPFileVersion
     {
-        readonly XElement E;
-        internal SPFileVersion(XElement e) { E = e; }
-        string Path => E.Farm().ContentPath(E.A("Content"));
+        readonly XElement Element;
+        internal SPFileVersion(XElement element) { Element = element; }
+        string Path => Element.Farm().ContentPath(Element.AttributeValue("Content"));
         public long Size => new FileInfo(Path).Length;
         public byte[] OpenBinary() => File.ReadAllBytes(Path);
     }
 
     public class SPFileVersionCollection
     {
-        readonly List<XElement> L;
-        internal SPFileVersionCollection(IEnumerable<XElement> versions) { L = versions.ToList(); }
-        public SPFileVersion GetVersionFromID(int VersionId) => L.Where(v => (int)v.Attribute("Id") == VersionId).Select(v => new SPFileVersion(v)).FirstOrDefault();
+        readonly List<XElement> Versions;
+        internal SPFileVersionCollection(IEnumerable<XElement> versions) { Versions = versions.ToList(); }
+        public SPFileVersion GetVersionFromID(int VersionId) => Versions.Where(version => (int)version.Attribute("Id") == VersionId).Select(version => new SPFileVersion(version)).FirstOrDefault();
     }
 
     /// <summary>A Version element: its Id is major * 512 + minor, as in 512 for 1.0.</summary>
     public class SPListItemVersion
     {
-        readonly XElement E;
-        internal SPListItemVersion(XElement e) { E = e; }
-        public int VersionId => (int)E.Attribute("Id");
+        readonly XElement Element;
+        internal SPListItemVersion(XElement element) { Element = element; }
+        public int VersionId => (int)Element.Attribute("Id");
         public string VersionLabel => VersionId / 512 + "." + VersionId % 512;
-        public SPListItem ListItem => new SPListItem(E.Parent);
+        public SPListItem ListItem => new SPListItem(Element.Parent);
 
         /// <summary>The current version is the item itself; earlier ones are under _vti_history.</summary>
-        public string Url => E == E.Parent.Elements("Version").Last() ? ListItem.Url : "_vti_history/" + VersionId + "/" + ListItem.Url;
+        public string Url => Element == Element.Parent.Elements("Version").Last() ? ListItem.Url : "_vti_history/" + VersionId + "/" + ListItem.Url;
     }
 
     public class SPListItemVersionCollection : IEnumerable<SPListItemVersion>
     {
-        readonly List<XElement> L;
-        internal SPListItemVersionCollection(IEnumerable<XElement> versions) { L = versions.ToList(); }
-        public SPListItemVersion GetVersionFromID(int versionId) => this.FirstOrDefault(v => v.VersionId == versionId);
-        public IEnumerator<SPListItemVersion> GetEnumerator() => L.Select(v => new SPListItemVersion(v)).GetEnumerator();
+        readonly List<XElement> Versions;
+        internal SPListItemVersionCollection(IEnumerable<XElement> versions) { Versions = versions.ToList(); }
+        public SPListItemVersion GetVersionFromID(int versionId) => this.FirstOrDefault(version => version.VersionId == versionId);
+        public IEnumerator<SPListItemVersion> GetEnumerator() => Versions.Select(version => new SPListItemVersion(version)).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }

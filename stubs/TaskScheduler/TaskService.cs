@@ -1,14 +1,14 @@
 // Stand-in of the Windows Task Scheduler and its managed wrapper (Microsoft.Win32.TaskScheduler),
 // which need the Windows service: only the members the agent service (018) calls. A task keeps
 // its action; running it starts the action's program with the action's arguments, at once and
-// without waiting, under the caller's account. Triggers, the user and the logon type are kept
-// as given and have no effect here.
+// without waiting, under the caller's account. AddTask ignores the trigger, the user, the
+// password and the logon type, and Run ignores its parameters.
 using System;
 using System.Diagnostics;
 
 namespace Microsoft.Win32.TaskScheduler
 {
-    public enum TaskLogonType { None, Password, S4U, InteractiveToken, Group, ServiceAccount, InteractiveTokenOrPassword }
+    public enum TaskLogonType { ServiceAccount }
 
     public abstract class Trigger { }
 
@@ -29,11 +29,9 @@ namespace Microsoft.Win32.TaskScheduler
 
     public class Task
     {
-        public readonly string Name;
         public readonly ExecAction Action;
 
-        internal Task(string name, ExecAction action) {
-            Name = name;
+        internal Task(ExecAction action) {
             Action = action;
         }
 
@@ -45,7 +43,7 @@ namespace Microsoft.Win32.TaskScheduler
     public class TaskService : IDisposable
     {
         public Task AddTask(string path, Trigger trigger, Action action, string userId, string password, TaskLogonType logonType) {
-            return new Task(path, (ExecAction)action);
+            return new Task((ExecAction)action);
         }
 
         public void Dispose() { }

@@ -17,35 +17,66 @@ namespace Zenbevel.Wcf
     {
         private static readonly TraceSource TraceSource = new TraceSource("Zenbevel.Wcf.Service");
 
+        /// <summary>
+        /// Adds this attribute as error handler and message inspector of every endpoint of the host.
+        /// </summary>
         public void ApplyDispatchBehavior(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase)
         {
             foreach (ChannelDispatcher channelDispatcher in serviceHostBase.ChannelDispatchers)
             {
                 channelDispatcher.ErrorHandlers.Add(this);
                 foreach (EndpointDispatcher endpointDispatcher in channelDispatcher.Endpoints)
+                {
                     endpointDispatcher.DispatchRuntime.MessageInspectors.Add(this);
+                }
             }
         }
 
+        /// <summary>
+        /// Adds no binding parameters.
+        /// </summary>
         public void AddBindingParameters(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase,
-            Collection<ServiceEndpoint> endpoints, BindingParameterCollection bindingParameters) { }
+            Collection<ServiceEndpoint> endpoints, BindingParameterCollection bindingParameters)
+        {
+        }
 
-        public void Validate(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase) { }
+        /// <summary>
+        /// Accepts every service.
+        /// </summary>
+        public void Validate(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase)
+        {
+        }
 
+        /// <summary>
+        /// Traces the action and address of an incoming call.
+        /// </summary>
         public object AfterReceiveRequest(ref Message request, IClientChannel channel, InstanceContext instanceContext)
         {
             TraceSource.TraceEvent(TraceEventType.Verbose, 0, "Call {0} to {1}", request.Headers.Action, request.Headers.To);
             return null;
         }
 
-        public void BeforeSendReply(ref Message reply, object correlationState) { }
+        /// <summary>
+        /// Leaves the reply as it is.
+        /// </summary>
+        public void BeforeSendReply(ref Message reply, object correlationState)
+        {
+        }
 
+        /// <summary>
+        /// Traces the exception a call ended with; other handlers still see it.
+        /// </summary>
         public bool HandleError(Exception error)
         {
             TraceSource.TraceEvent(TraceEventType.Error, 0, error.ToString());
             return false;
         }
 
-        public void ProvideFault(Exception error, MessageVersion version, ref Message fault) { }
+        /// <summary>
+        /// Leaves the fault to the other handlers.
+        /// </summary>
+        public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
+        {
+        }
     }
 }

@@ -12,16 +12,40 @@ namespace Zenbevel.Wcf
         private readonly Uri Address;
         private readonly NetworkCredential Credentials;
 
-        public WcfEndpoint(Uri address) : this(address, null) { }
+        /// <summary>
+        /// Creates the endpoint called without credentials.
+        /// </summary>
+        /// <param name="address">The service base address.</param>
+        public WcfEndpoint(Uri address)
+            : this(address, null)
+        {
+        }
 
+        /// <summary>
+        /// Creates the endpoint called with the given credentials.
+        /// </summary>
+        /// <param name="address">The service base address.</param>
+        /// <param name="credentials">Windows crdentials for authentication on remote host, or null.</param>
         public WcfEndpoint(Uri address, NetworkCredential credentials)
         {
             Address = address;
             Credentials = credentials;
         }
 
-        public Uri GetEndpointAddress() { return Address; }
+        /// <summary>
+        /// Gets the service base address.
+        /// </summary>
+        public Uri GetEndpointAddress()
+        {
+            return Address;
+        }
 
-        public NetworkCredential GetEndpointCredentials() { return Credentials; }
+        /// <summary>
+        /// Gets the credentials to call the service with, or null.
+        /// </summary>
+        public NetworkCredential GetEndpointCredentials()
+        {
+            return Credentials;
+        }
     }
 }

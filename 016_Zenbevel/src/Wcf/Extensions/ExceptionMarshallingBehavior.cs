@@ -20,24 +20,53 @@ namespace Zenbevel.Wcf.Extensions
     /// message inspector sees them.</remarks>
     public class ExceptionMarshallingBehavior : IEndpointBehavior, IErrorHandler
     {
-        public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime) { }
+        /// <summary>
+        /// Changes nothing on the client; the client half is <see cref="Marshal"/>.
+        /// </summary>
+        public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime)
+        {
+        }
 
+        /// <summary>
+        /// Adds this behavior as error handler of the endpoint's channel dispatcher.
+        /// </summary>
         public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
         {
             endpointDispatcher.ChannelDispatcher.ErrorHandlers.Add(this);
         }
 
-        public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters) { }
+        /// <summary>
+        /// Adds no binding parameters.
+        /// </summary>
+        public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters)
+        {
+        }
 
-        public void Validate(ServiceEndpoint endpoint) { }
+        /// <summary>
+        /// Accepts every endpoint.
+        /// </summary>
+        public void Validate(ServiceEndpoint endpoint)
+        {
+        }
 
-        public bool HandleError(Exception error) { return false; }
+        /// <summary>
+        /// Leaves the exception to the other handlers.
+        /// </summary>
+        public bool HandleError(Exception error)
+        {
+            return false;
+        }
 
+        /// <summary>
+        /// Turns the exception into a fault carrying its ExceptionDetail.
+        /// </summary>
         public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
         {
             // Faults the service throws itself keep their own form.
             if (error is FaultException)
+            {
                 return;
+            }
             var faultException = new FaultException<ExceptionDetail>(new ExceptionDetail(error), error.Message);
             fault = Message.CreateMessage(version, faultException.CreateMessageFault(), faultException.Action);
         }
@@ -45,6 +74,9 @@ namespace Zenbevel.Wcf.Extensions
         /// <summary>
         /// The channel behind a proxy that rethrows marshalled service exceptions.
         /// </summary>
+        /// <typeparam name="I">contract interface type</typeparam>
+        /// <param name="channel">The channel created by the channel factory.</param>
+        /// <returns>The proxy used in place of the channel.</returns>
         public static I Marshal<I>(I channel)
         {
             return (I)new MarshallingProxy(typeof(I), channel).GetTransparentProxy();
@@ -54,12 +86,19 @@ namespace Zenbevel.Wcf.Extensions
         {
             private readonly object Channel;
 
-            public MarshallingProxy(Type type, object channel) : base(type) { Channel = channel; }
+            public MarshallingProxy(Type type, object channel)
+                : base(type)
+            {
+                Channel = channel;
+            }
 
             public string TypeName { get; set; }
 
             // Casts to the channel's other interfaces (ICommunicationObject, IClientChannel) pass through.
-            public bool CanCastTo(Type type, object o) { return type.IsInstanceOfType(Channel); }
+            public bool CanCastTo(Type type, object o)
+            {
+                return type.IsInstanceOfType(Channel);
+            }
 
             public override IMessage Invoke(IMessage msg)
             {
@@ -79,14 +118,20 @@ namespace Zenbevel.Wcf.Extensions
         private static Exception ToException(ExceptionDetail detail)
         {
             if (detail == null)
+            {
                 return null;
+            }
             Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(detail.Type)).FirstOrDefault(t => t != null);
             if (type == null)
+            {
                 return null;
+            }
             Exception inner = ToException(detail.InnerException);
             var withInner = type.GetConstructor(new[] { typeof(string), typeof(Exception) });
             if (withInner != null)
+            {
                 return (Exception)withInner.Invoke(new object[] { detail.Message, inner });
+            }
             var withMessage = type.GetConstructor(new[] { typeof(string) });
             return withMessage != null ? (Exception)withMessage.Invoke(new object[] { detail.Message }) : null;
         }
