@@ -82,7 +82,7 @@ namespace Zenbevel.Sharepoint.Client.Tests
                     WaitUntil(importer.IsFinished);
                     Assert.Empty(importer.GetAllImportErrors());
                 }
-                Assert.NotNull(Find(b, TestFarm.Target, list));
+                Assert.Contains(b.GetChildren(Find(b, TestFarm.Target)), o => o.Name == list);
             }
         }
 
@@ -113,8 +113,18 @@ namespace Zenbevel.Sharepoint.Client.Tests
             {
                 using (AgentLogon logon = AgentLogonProvider.Logon(new WcfEndpoint(address, new NetworkCredential(Environment.UserName, "", ""))))
                 {
-                    using (Farm farm = AgentServicesProvider.GetFarm(logon))
-                        RunFarmJobs(farm, "Tasks");
+                    // Mono's net.tcp listener now and then drops a connection that comes in while it closes
+                    // another (a race in the runtime): after such a failure the jobs run once more.
+                    for (int attempt = 1; ; attempt++)
+                    {
+                        try
+                        {
+                            using (Farm farm = AgentServicesProvider.GetFarm(logon))
+                                RunFarmJobs(farm, "Tasks");
+                            break;
+                        }
+                        catch (Exception e) when (attempt == 1 && (e is IOException || e is System.ServiceModel.CommunicationException || e is TimeoutException)) { }
+                    }
                     Assert.True(heartbeats > 0);
 
                     TheFarm.SetAdministrators("someone-else");
