@@ -82,24 +82,38 @@ namespace Zenbevel.Wcf.Extensions
             return (I)new MarshallingProxy(typeof(I), channel).GetTransparentProxy();
         }
 
+        /// <summary>
+        /// Passes each call to the channel and turns a marshalled fault back into its exception.
+        /// </summary>
         private class MarshallingProxy : RealProxy, IRemotingTypeInfo
         {
             private readonly object Channel;
 
+            /// <summary>
+            /// Creates the proxy of the contract type for the channel.
+            /// </summary>
             public MarshallingProxy(Type type, object channel)
                 : base(type)
             {
                 Channel = channel;
             }
 
+            /// <summary>
+            /// Type name of the proxy, as remoting asks for it.
+            /// </summary>
             public string TypeName { get; set; }
 
-            // Casts to the channel's other interfaces (ICommunicationObject, IClientChannel) pass through.
+            /// <summary>
+            /// Casts to the channel's other interfaces (ICommunicationObject, IClientChannel) pass through.
+            /// </summary>
             public bool CanCastTo(Type type, object o)
             {
                 return type.IsInstanceOfType(Channel);
             }
 
+            /// <summary>
+            /// Calls the channel; an exception it throws is returned in place of a result.
+            /// </summary>
             public override IMessage Invoke(IMessage msg)
             {
                 var call = (IMethodCallMessage)msg;
