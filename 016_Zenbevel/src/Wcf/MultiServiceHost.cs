@@ -20,11 +20,11 @@ namespace Zenbevel.Wcf
             : base(typeof(T), baseAddress)
         {
             System.ServiceModel.Channels.Binding shared = null;
+            bool tcp = baseAddress.Scheme == Uri.UriSchemeNetTcp;
             foreach (ImplementsServiceContractAttribute implements in typeof(T).GetCustomAttributes(typeof(ImplementsServiceContractAttribute), true))
             {
                 Type contract = implements.ServiceInterfaceType;
                 var bindingAttribute = (ServiceContractBindingAttribute)Attribute.GetCustomAttribute(contract, typeof(ServiceContractBindingAttribute), true);
-                bool tcp = baseAddress.Scheme == Uri.UriSchemeNetTcp;
                 // Mono opens one TCP listener per endpoint: net.tcp endpoints share one binding and listen on the base address.
                 if (shared == null || !tcp)
                 {
