@@ -32,8 +32,12 @@ namespace DataExtractor.MainWizard
                 {
                     if (!FolderChecker.IsNetworkPath(TheTargetPath))
                     {
+                        // The share is granted only to the account that reaches it: the folder
+                        // credentials' account, else the current user.
+                        var account = credentials != null ? Tools.ParseUserPathIntoDomainAndUserName(credentials.UserName)
+                            : Tuple.Create(Environment.UserDomainName, Environment.UserName);
                         targetPath = Zenbevel.Net.ShareFolderUtility.ShareFolder(TheTargetPath, "ZenbevelShare",
-                            System.Security.Principal.WellKnownSidType.WorldSid);
+                            account.Item1, account.Item2);
                     }
 
                     settings.FileLocation = targetPath;

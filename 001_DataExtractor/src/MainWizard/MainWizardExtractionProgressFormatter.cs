@@ -125,8 +125,8 @@ namespace DataExtractor.MainWizard
         {
             ProcessStartInfo winMerge = new ProcessStartInfo();
             winMerge.FileName = "explorer.exe";
-            // The folder path is passed unquoted on the command line.
-            winMerge.Arguments = TheOnlyOneLink;
+            // The folder path is quoted, so commas and spaces in it stay part of the path.
+            winMerge.Arguments = "\"" + TheOnlyOneLink + "\"";
             winMerge.UseShellExecute = false;
             winMerge.RedirectStandardOutput = true;
             winMerge.RedirectStandardError = true;

@@ -398,7 +398,8 @@ namespace DataExtractor.MainWizard
         }
 
         /// <summary>
-        /// A local path is shared temporarily to everyone so the agent can reach it through a
+        /// A local path is shared temporarily to the account that reaches it (the given
+        /// credentials' account, else the current user) so the agent can reach it through a
         /// share. The finally block removes that share whenever a shared path was substituted,
         /// whether or not the check succeeded.
         /// </summary>
@@ -425,7 +426,8 @@ namespace DataExtractor.MainWizard
                 {
                     if (!FolderChecker.IsNetworkPath(path))
                     {
-                        localPath = ShareFolderUtility.ShareFolder(localPath, "ZenbevelShare", System.Security.Principal.WellKnownSidType.WorldSid);
+                        localPath = ShareFolderUtility.ShareFolder(localPath, "ZenbevelShare",
+                            credentials != null ? domain : Environment.UserDomainName, credentials != null ? username : Environment.UserName);
                     }
 
                     var tmpCred = new NetCredentials();
@@ -445,11 +447,12 @@ namespace DataExtractor.MainWizard
         }
 
         /// <summary>
-        /// Disposes the previous agent farm and logon before storing the new ones, so replacing the
-        /// agent never leaves the old connection open.
+        /// Disposes the previous database farm, agent farm and logon before storing the new ones,
+        /// so replacing the agent never leaves the old connection open or cached.
         /// </summary>
         public void SetPageSpecifyAgentAddressData(AgentLogon logon, Farm farm, FarmVersion farmVersion, System.Net.NetworkCredential credential, Uri uri)
         {
+            this.TryToDisposeFarmWithDB();
             this.TryToDisposeFarm();
             this.TheLogon = logon;
             this.TheFarm = farm;
@@ -701,7 +704,11 @@ namespace DataExtractor.MainWizard
                     this.DisposeSilently(this.TheFarmWithDB);
                 }
                 this.TheFarmWithDB = null;
-                this.TheObjectsToExtract.Clear();
+                // Null until objects to extract have been chosen.
+                if (this.TheObjectsToExtract != null)
+                {
+                    this.TheObjectsToExtract.Clear();
+                }
             }
         }
 

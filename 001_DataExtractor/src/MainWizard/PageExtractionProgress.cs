@@ -84,8 +84,9 @@ namespace DataExtractor.MainWizard
         public void PageActivated(bool goForward)
         {
             // A failure from an earlier run must be cleared, or the export loop would stop before
-            // reading anything.
+            // reading anything. Skipped items of an earlier run are cleared for every mode.
             TheFailedFlag = false;
+            SkippedAttachments.Clear();
 
             // Set up the 'Next' button to act as an 'Extract' button.
             TheController.SetNextText(DataExtractor.Properties.Resources.CommonExtractText);

@@ -174,7 +174,10 @@ namespace DataExtractor.MainWizard
                      TheFarmObjectImage.Source = new BitmapImage(icon);
                   }
                }
-
+               else
+               {
+                  TheInfoPanel.Visibility = Visibility.Collapsed;
+               }
             }
          }
 

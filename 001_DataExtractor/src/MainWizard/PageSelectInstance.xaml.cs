@@ -95,14 +95,15 @@ namespace DataExtractor.MainWizard
                 try
                 {
                     // The result is discarded, so this call serves only as a credential test. Any
-                    // exception asks for credentials again.
+                    // exception is shown, then credentials are asked for again.
                     DatabaseInfoProvider.GetDatabaseInfoCollection(TheInstanceList.SelectedInstance, credentials);
                     // Credentials are stored only after they have worked.
                     TheModel.CredentialStorage.SetCredentials(TheInstanceList.SelectedInstance.Name, credentials);
                     return true;
                 }
-                catch
+                catch (Exception e)
                 {
+                    TheController.DisplayCriticalError(e);
                     needCredentials = true;
                 }
             }

@@ -221,9 +221,9 @@ namespace DataExtractor.MainWizard
           TheController.CanGoNext = true;
           TheLoadingIndicator.Visibility = Visibility.Hidden;
 
-          // Navigation depends on farm alone, which is assigned once logon and GetFarm have
-          // returned.
-          if (farm != null)
+          // Navigation depends on the version, which is assigned only once logon, GetFarm and
+          // GetVersion have all returned.
+          if (agentVersion != null)
           {
             // Запоминаем выбранный адрес агента и логин-пароль
             TheModel.SetPageSpecifyAgentAddressData(

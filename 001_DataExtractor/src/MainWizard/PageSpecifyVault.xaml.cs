@@ -229,13 +229,14 @@ namespace DataExtractor.MainWizard
 
         /// <summary>
         /// Builds a full path and trims one trailing separator, so "C:\Backups\" and "C:\Backups"
-        /// give the same credential key. Relative paths resolve against the current directory.
+        /// give the same credential key. A drive root such as "C:\" keeps its separator. Relative
+        /// paths resolve against the current directory.
         /// </summary>
         private string FixPath(string path)
         {
             path = System.IO.Path.GetFullPath(path);
 
-            if (path.Last() == System.IO.Path.DirectorySeparatorChar)
+            if (path.Last() == System.IO.Path.DirectorySeparatorChar && path != System.IO.Path.GetPathRoot(path))
             {
                 path = path.Remove(path.Length - 1);
             }

@@ -64,9 +64,7 @@ namespace DataExtractor.MainWizard
         {
             if ( TheController.GetCurrentPageName() != ThePageName )
                 return;
-            // The caller's forceFlag is dropped, so a forced move through this proxy only happens
-            // via GoNextForce.
-            TheController.GoNext( false );
+            TheController.GoNext( forceFlag );
         }
 
         public virtual bool CanGoBack

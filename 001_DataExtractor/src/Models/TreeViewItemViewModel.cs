@@ -99,8 +99,9 @@ namespace DataExtractor.Models {
 
         public bool IsSelected {
             get {
-                // The placeholder never reports itself as selected.
-                if (this == DummyChild) {
+                // The placeholder never reports itself as selected. Only a placeholder has no
+                // placeholder of its own.
+                if (DummyChild == null) {
                     return false;
                 }
                 return _isSelected;

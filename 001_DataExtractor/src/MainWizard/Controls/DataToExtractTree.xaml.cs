@@ -457,12 +457,16 @@ namespace DataExtractor.MainWizard.Controls
             // Enables/Disable other child items in different sites if current item which is checked is
             // belongs to some site collection
             DataSiteCollectionViewModel siteCollectionViewModel = this;
-            // Climbs parents until it reaches the node of type Site (a site collection). Calling
-            // this on a node with no Site ancestor, such as the root or a web application, walks
-            // past the top and reads FarmObject of a null parent.
-            while (siteCollectionViewModel.FarmObject.FarmObjectType != FarmObject.ObjectType.Site)
+            // Climbs parents until it reaches the node of type Site (a site collection). A node
+            // with no Site ancestor, such as a web application, stops at the root and is itself
+            // the one branch kept.
+            while (siteCollectionViewModel.FarmObject != null && siteCollectionViewModel.FarmObject.FarmObjectType != FarmObject.ObjectType.Site)
             {
                 siteCollectionViewModel = siteCollectionViewModel.ParentViewModel;
+            }
+            if (siteCollectionViewModel.FarmObject == null)
+            {
+                siteCollectionViewModel = this;
             }
 
             // Root with site collections
