@@ -74,19 +74,21 @@ namespace Zenbevel.CommandLine.Parser {
                     int lastQuote = str.IndexOf("\"", 1, str.Length - 1);
                     // A quote preceded by a backslash is part of the token, so the search moves on
                     // to the next quote of the same kind.
-                    while (str[lastQuote - 1] == '\\') { //for the inside quote "a \" b", we must take "a \" b" as a token
+                    while (lastQuote > 0 && str[lastQuote - 1] == '\\') { //for the inside quote "a \" b", we must take "a \" b" as a token
                         lastQuote = str.IndexOf("\"", lastQuote + 1, str.Length - lastQuote - 1);
                         continue;
                     }
+                    if (lastQuote == -1) lastQuote = str.Length - 1; // unclosed quote: the rest of the line is the token
                     endLastArgIndex = lastQuote + 1;
                 }
                 if (str[0] == '\'') {
                     int lastQuote = str.IndexOf("'", 1, str.Length - 1);
-                    while (str[lastQuote - 1] == '\\') { //for the inside quote "a \" b", we must take "a \" b" as a token
+                    while (lastQuote > 0 && str[lastQuote - 1] == '\\') { //for the inside quote "a \" b", we must take "a \" b" as a token
                         lastQuote = str.IndexOf("'", lastQuote + 1, str.Length - lastQuote - 1);
                         continue;
 
                     }
+                    if (lastQuote == -1) lastQuote = str.Length - 1;
                     endLastArgIndex = lastQuote + 1;
                 }
 

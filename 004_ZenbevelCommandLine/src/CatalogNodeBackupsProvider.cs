@@ -38,7 +38,16 @@ namespace Zenbevel.CommandLine
             getNodeChildren.UserName = userName;
             getNodeChildren.Password = password;
             CommandLine.Execute(getNodeChildren);
-            GetNodeBackupsResult parserResult = LogParser.ParseGetNodeBackups(getNodeChildren.LogFile);
+            GetNodeBackupsResult parserResult;
+            try
+            {
+                parserResult = LogParser.ParseGetNodeBackups(getNodeChildren.LogFile);
+            }
+            finally
+            {
+                // Deleted even when a missing, empty or malformed log makes the parser throw.
+                TemporaryFileUtilities.TryDelete(getNodeChildren.LogFile);
+            }
             if (parserResult != null && parserResult.NodeBackupList != null)
             {
                 result = parserResult.NodeBackupList;
@@ -48,9 +57,6 @@ namespace Zenbevel.CommandLine
                     b.Location = ArchiveLocation;
                 }
             }
-            // Not reached if the parser throws, because a missing, empty or malformed log raises
-            // an exception before this line.
-            TemporaryFileUtilities.TryDelete(getNodeChildren.LogFile);
 
             if (parserResult != null)
             {

@@ -51,7 +51,16 @@ namespace Zenbevel.CommandLine
             getNodeChildren.UserName = userName;
             getNodeChildren.Password = password;
             CommandLine.Execute(getNodeChildren);
-            GetNodeChildrenResult parserResult = LogParser.ParseGetNodeChildren(getNodeChildren.LogFile);
+            GetNodeChildrenResult parserResult;
+            try
+            {
+                parserResult = LogParser.ParseGetNodeChildren(getNodeChildren.LogFile);
+            }
+            finally
+            {
+                // Deleted even when the parser throws.
+                TemporaryFileUtilities.TryDelete(getNodeChildren.LogFile);
+            }
             if (parserResult != null && parserResult.NodeChildrenList != null)
             {
                 result = parserResult.NodeChildrenList;
@@ -63,8 +72,6 @@ namespace Zenbevel.CommandLine
                     n.Projection = parentNode.Projection;
                 }
             }
-            // Not reached if the parser throws.
-            TemporaryFileUtilities.TryDelete(getNodeChildren.LogFile);
 
             if (parserResult != null)
             {

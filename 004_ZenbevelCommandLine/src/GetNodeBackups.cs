@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 
 namespace Zenbevel.CommandLine
 {
@@ -57,18 +58,19 @@ namespace Zenbevel.CommandLine
         {
             if (!String.IsNullOrEmpty(argumentValue))
             {
-                arguments = String.Format("{0} --{1}=\"{2},{3}\"", arguments, argumentName, ScreenQuotas(argumentValue), ScreenQuotas(secondArgumentValue));
+                arguments = String.Format("{0} --{1}=\"{2}\"", arguments, argumentName, ScreenQuotas(argumentValue + "," + secondArgumentValue));
             }
             return arguments;
         }
 
         /// <summary>
-        /// Escapes double quotes with a backslash so a value cannot end its quoted argument early.
-        /// For example, a"b becomes a\"b.
+        /// Escapes double quotes with a backslash, and doubles the backslashes before a quote or at
+        /// the end, so a value cannot end its quoted argument early. For example, a"b becomes a\"b
+        /// and C:\Dir\ becomes C:\Dir\\.
         /// </summary>
         private String ScreenQuotas(String theString)
         {
-            return theString == null ? theString : theString.Replace("\"", "\\\"");
+            return theString == null ? theString : Regex.Replace(Regex.Replace(theString, @"(\\*)""", @"$1$1\"""), @"(\\+)$", "$1$1");
         }
     }
 }

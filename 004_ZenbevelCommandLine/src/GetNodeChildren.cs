@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 
 namespace Zenbevel.CommandLine
 {
@@ -60,14 +61,14 @@ namespace Zenbevel.CommandLine
         {
             if (!String.IsNullOrEmpty(argumentValue))
             {
-                arguments = String.Format("{0} --{1}=\"{2},{3}\"", arguments, argumentName, ScreenQuotas(argumentValue), ScreenQuotas(secondArgumentValue));
+                arguments = String.Format("{0} --{1}=\"{2}\"", arguments, argumentName, ScreenQuotas(argumentValue + "," + secondArgumentValue));
             }
             return arguments;
         }
 
         private String ScreenQuotas(String theString)
         {
-            return theString == null ? theString : theString.Replace("\"", "\\\"");
+            return theString == null ? theString : Regex.Replace(Regex.Replace(theString, @"(\\*)""", @"$1$1\"""), @"(\\+)$", "$1$1");
         }
     }
 }

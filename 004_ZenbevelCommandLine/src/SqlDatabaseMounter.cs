@@ -40,13 +40,21 @@ namespace Zenbevel.CommandLine
                 mountSqlDatabase.SqlCredentials = instanceCredentials;
 
             CommandLine.Execute(mountSqlDatabase);
-            MountDatabaseResult parserResult = LogParser.ParseMountDatabase(mountSqlDatabase.LogFile);
-            if (parserResult != null && parserResult.MountedItems != null)
+            MountDatabaseResult parserResult;
+            try
+            {
+                parserResult = LogParser.ParseMountDatabase(mountSqlDatabase.LogFile);
+            }
+            finally
+            {
+                TemporaryFileUtilities.TryDelete(mountSqlDatabase.LogFile);
+            }
+            // An empty list, from a list with no valid rows, leaves result null as a failed mount.
+            if (parserResult != null && parserResult.MountedItems != null && parserResult.MountedItems.Count > 0)
             {
                 result = new MountedDatabase();
                 result.MountedSqlNodeBackup = sqlNodeBackup;
-                // Only the first row is used. An empty list, from a list with no valid rows,
-                // throws ArgumentOutOfRangeException here.
+                // Only the first row is used.
                 result.SourceDatabaseItem = parserResult.MountedItems[0].SourceDatabaseItem;
                 result.TargetDatabaseItem = parserResult.MountedItems[0].TargetDatabaseItem;
 
@@ -55,7 +63,6 @@ namespace Zenbevel.CommandLine
                 // "MyDb_mounted". A path with no '/' throws.
                 result.Database.Name = result.TargetDatabaseItem.Split(new Char[] { '/' })[1];
             }
-            TemporaryFileUtilities.TryDelete(mountSqlDatabase.LogFile);
 
             if (parserResult != null)
             {
@@ -75,8 +82,15 @@ namespace Zenbevel.CommandLine
             umountDatabase.TargetDatabaseItem = mountedDatabase.TargetDatabaseItem;
             umountDatabase.LogFile = TemporaryFileUtilities.CreateFileName("xml");
             CommandLine.Execute(umountDatabase);
-            UmountDatabaseResult parserResult = LogParser.ParseUmountDatabase(umountDatabase.LogFile);
-            TemporaryFileUtilities.TryDelete(umountDatabase.LogFile);
+            UmountDatabaseResult parserResult;
+            try
+            {
+                parserResult = LogParser.ParseUmountDatabase(umountDatabase.LogFile);
+            }
+            finally
+            {
+                TemporaryFileUtilities.TryDelete(umountDatabase.LogFile);
+            }
 
             if (parserResult != null)
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 
 namespace Zenbevel.CommandLine
 {
@@ -35,7 +36,7 @@ namespace Zenbevel.CommandLine
 
         private String ScreenQuotas(String theString)
         {
-            return theString == null ? theString : theString.Replace("\"", "\\\"");
+            return theString == null ? theString : Regex.Replace(Regex.Replace(theString, @"(\\*)""", @"$1$1\"""), @"(\\+)$", "$1$1");
         }
     }
 }

@@ -22,9 +22,9 @@ namespace Zenbevel.Net
             co.EnablePrivileges = true;
 
             // If the machine name is local then do not supply the login informatiion
-            if (machineName.ToUpper() == Environment.MachineName.ToUpper())
+            if (machineName.ToUpper() == Environment.MachineName.ToUpper() || machineName == "." || machineName.ToUpper() == "LOCALHOST")
             {
-               ms = new ManagementScope(@"\\ROOT\\CIMV2", co);
+               ms = new ManagementScope(@"\\.\root\CIMV2", co);
             }
             else
             {

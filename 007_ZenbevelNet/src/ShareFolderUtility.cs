@@ -61,8 +61,8 @@ namespace Zenbevel.Net
          folder = Path.GetFullPath(folder);
          if (String.IsNullOrEmpty(Path.GetFileName(folder)))
          {
-            // For a drive root such as "C:\" GetDirectoryName returns null.
-            folder = Path.GetDirectoryName(folder); // for correct sharing path mapping -- Trim '\' at end
+            // For a drive root such as "C:\" GetDirectoryName returns null, and the root is kept.
+            folder = Path.GetDirectoryName(folder) ?? folder; // for correct sharing path mapping -- Trim '\' at end
          }
          return folder;
       }

@@ -96,6 +96,16 @@ namespace BackupTests
         }
 
         [Fact]
+        public void ValuesEndingInABackslashReachTheToolWhole() {
+            File.AppendAllText(Path.Combine(vault, "credentials.txt"), User + ",p w\\\n");
+            Assert.Equal(new[] { "B-1", "B-2" }, Backups("p w\\").Select(b => b.BackupID));
+            MountedDatabase db;
+            Assert.Null(new SqlDatabaseMounter().Mount(Backups()[0], "SQLEXPRESS",
+                CredentialsFactory.CreateSqlServerCredentials("sa", "s q\\"), out db, User, Pwd));
+            Assert.Equal("SQLEXPRESS/WSS_Content_mounted", db.TargetDatabaseItem);
+        }
+
+        [Fact]
         public void WrongVaultPasswordGivesAccessDenied() {
             Assert.Throws<AccessDeniedException>(() => Backups("wrong"));
         }

@@ -109,6 +109,13 @@ namespace Zenbevel.Tests
         }
 
         [Fact]
+        public void SplitterTakesAnUnclosedQuoteToTheEndOfTheLine() {
+            Assert.Equal(new[] { "copy", "a b" }, CommandStringSplitter.Split("copy \"a b"));
+            Assert.Equal(new[] { "copy", "a \\\" b" }, CommandStringSplitter.Split("copy \"a \\\" b"));
+            Assert.Equal(new[] { "copy", "'a b" }, CommandStringSplitter.Split("copy 'a b"));
+        }
+
+        [Fact]
         public void InputHandlerStopsAtEndOfInput() {
             var parser = new CommandLineParser();
             var copy = new Command("copy");
