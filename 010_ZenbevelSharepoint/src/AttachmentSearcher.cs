@@ -52,7 +52,8 @@ namespace Zenbevel.Sharepoint
         {
             foreach (SPSite site in item.Sites)
             {
-                Visit(site, FarmItemUriBuilder.CreateChildUri(uri, FarmItemUriBuilder.CreateUriValue(site)));
+                using (site)
+                    Visit(site, FarmItemUriBuilder.CreateChildUri(uri, FarmItemUriBuilder.CreateUriValue(site)));
             }
         }
 
@@ -60,7 +61,8 @@ namespace Zenbevel.Sharepoint
         {
             foreach (SPSite siteCollection in item.Sites)
             {
-                Visit(siteCollection, FarmItemUriBuilder.CreateChildUri(uri, FarmItemUriBuilder.CreateUriValue(siteCollection)));
+                using (siteCollection)
+                    Visit(siteCollection, FarmItemUriBuilder.CreateChildUri(uri, FarmItemUriBuilder.CreateUriValue(siteCollection)));
             }
         }
 
@@ -72,7 +74,8 @@ namespace Zenbevel.Sharepoint
         {
             foreach (SPWeb web in item.AllWebs)
             {
-                Visit(web, FarmItemUriBuilder.CreateChildUri(uri, FarmItemUriBuilder.CreateUriValue(web)));
+                using (web)
+                    Visit(web, FarmItemUriBuilder.CreateChildUri(uri, FarmItemUriBuilder.CreateUriValue(web)));
             }
         }
 

@@ -103,8 +103,16 @@ namespace Zenbevel.Sharepoint
             try
             {
                 // A list is tried first because its root folder URL identifies the whole list; the
-                // early return skips the second lookup once the list is found.
-                var list = item.GetList(ServerRelativeUrl);
+                // early return skips the second lookup once the list is found. GetList throws for a
+                // URL that is no list, which must not skip the second lookup.
+                SPList list = null;
+                try
+                {
+                    list = item.GetList(ServerRelativeUrl);
+                }
+                catch
+                {
+                }
                 if (list != null)
                 {
                     IsDetected = true;

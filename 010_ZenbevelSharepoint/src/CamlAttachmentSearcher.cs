@@ -168,7 +168,7 @@ namespace Zenbevel.Sharepoint
         {
             foreach (string part in SoughtParts)
             {
-                if (attachement.IndexOf(part, StringComparison.OrdinalIgnoreCase) < 0)
+                if (attachement.IndexOf(part.Trim(), StringComparison.OrdinalIgnoreCase) < 0)
                 {
                     return false;
                 }

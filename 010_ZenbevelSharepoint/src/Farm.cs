@@ -114,7 +114,7 @@ namespace Zenbevel.Sharepoint
         /// <returns>Connection string to configuration database.</returns>
         private static string GetDefaultConnectionString()
         {
-            var sharedToolsRegKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions");
+            using (var sharedToolsRegKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions"))
             if (sharedToolsRegKey != null)
             {
                 // Only version named subkeys such as 14.0 are considered; the first one that has a
@@ -125,8 +125,7 @@ namespace Zenbevel.Sharepoint
                 {
                     if (regExp.Matches(subKeyName).Count == 1)
                     {
-                        var configDbRegKey = sharedToolsRegKey.OpenSubKey(subKeyName + @"\Secure\ConfigDB");
-
+                        using (var configDbRegKey = sharedToolsRegKey.OpenSubKey(subKeyName + @"\Secure\ConfigDB"))
                         if (configDbRegKey != null)
                         {
                             var regValue = configDbRegKey.GetValue("dsn");

@@ -218,16 +218,18 @@ namespace Zenbevel.Sharepoint
 		public bool IsSiteContainObject(FarmItemUri webSiteObjectUri, string objectServerRelativeUrl)
 		{
 			ByServerUrlItemDetector detector = new ByServerUrlItemDetector(objectServerRelativeUrl);
-			SPFarmItemResolver itemResolver = new SPFarmItemResolver(detector, webSiteObjectUri);
 			SPSecurity.RunWithElevatedPrivileges(delegate
 			{
-				if (this.Farm != null)
+				using (SPFarmItemResolver itemResolver = new SPFarmItemResolver(detector, webSiteObjectUri))
 				{
-					itemResolver.Visit(this.Farm, webSiteObjectUri);
-				}
-				else
-				{
-					itemResolver.Visit(this.DatabaseProvider.GetDatabase(), webSiteObjectUri);
+					if (this.Farm != null)
+					{
+						itemResolver.Visit(this.Farm, webSiteObjectUri);
+					}
+					else
+					{
+						itemResolver.Visit(this.DatabaseProvider.GetDatabase(), webSiteObjectUri);
+					}
 				}
 			});
 			return detector.IsDetected;

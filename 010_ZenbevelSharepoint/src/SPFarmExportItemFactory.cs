@@ -196,7 +196,7 @@ namespace Zenbevel.Sharepoint
         public void Visit(SPListItem listItem, FarmItemUri parentUri)
         {
             ItemFactory.Visit(listItem, parentUri);
-            var objectUrl = listItem.ParentList.ParentWebUrl + "/" + listItem.Url;
+            var objectUrl = listItem.ParentList.ParentWebUrl.TrimEnd('/') + "/" + listItem.Url;
 
             ExportItemConsumer.Process(
                 CreateExportItem(
@@ -289,8 +289,8 @@ namespace Zenbevel.Sharepoint
         {
             ItemFactory.Visit(documentLibraryItem, parentUri);
             // As for list items, the item URL is relative to the web and is prefixed with the
-            // parent web URL and a slash.
-            var objectUrl = documentLibraryItem.Value.ParentList.ParentWebUrl + "/" + documentLibraryItem.Value.Url;
+            // parent web URL (without the trailing slash of a root web at "/") and a slash.
+            var objectUrl = documentLibraryItem.Value.ParentList.ParentWebUrl.TrimEnd('/') + "/" + documentLibraryItem.Value.Url;
 
             ExportItemConsumer.Process(
                 CreateExportItem(

@@ -77,6 +77,10 @@ namespace Zenbevel.Sharepoint
 			catch (Exception ex)
 			{
 				Tracer.TraceEvent(TraceEventType.Error, 0, "Cannot read stream of attachment '{0}':\n{1}", item.AttachementListItem.Url, ex.ToString());
+				if (itemStream != null)
+				{
+					itemStream.Dispose();
+				}
 				itemStream = null;
 			}
 
@@ -113,7 +117,7 @@ namespace Zenbevel.Sharepoint
 				// OpenBinaryStream is looked up at run time because not every object model version
 				// has it on a file version; the byte-array read is the fallback.
 				var fileVersion = file.Versions.GetVersionFromID(item.Version.VersionId);
-				if (fileVersion != null)
+				if (itemStream == null && fileVersion != null)
 				{
 					MethodInfo method = fileVersion.GetType().GetMethod("OpenBinaryStream");
 					if (method != null)
@@ -131,6 +135,10 @@ namespace Zenbevel.Sharepoint
 			catch (Exception ex)
 			{
 				Tracer.TraceEvent(TraceEventType.Error, 0, "Cannot read stream of document item '{0}' version '{1}':\n{2}", item.Version.ListItem.Url, item.Version.VersionLabel, ex.ToString());
+				if (itemStream != null)
+				{
+					itemStream.Dispose();
+				}
 				itemStream = null;
 			}
 

@@ -19,6 +19,8 @@ namespace Zenbevel.Sharepoint
         {
             List = list;
             Query = query;
+            // A new enumeration starts from the first page, not where an earlier one stopped.
+            Query.ListItemCollectionPosition = null;
         }
 
         object IEnumerator.Current

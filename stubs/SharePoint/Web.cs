@@ -75,8 +75,9 @@ namespace Microsoft.SharePoint
         /// <summary>Folders at the web's root: the root folders of its lists.</summary>
         public SPFolderCollection Folders => new SPFolderCollection(Element.Elements("List"));
 
-        /// <summary>The list whose root folder is at the URL, or null.</summary>
-        public SPList GetList(string strUrl) => Element.Elements("List").Where(list => list.Url().Equals(FarmXml.ToServerRelativeUrl(Element, strUrl), FarmXml.IgnoreCase)).Select(SPList.FromElement).FirstOrDefault();
+        /// <summary>The list whose root folder is at the URL; as in SharePoint, FileNotFoundException if there is none.</summary>
+        public SPList GetList(string strUrl) => Element.Elements("List").Where(list => list.Url().Equals(FarmXml.ToServerRelativeUrl(Element, strUrl), FarmXml.IgnoreCase)).Select(SPList.FromElement).FirstOrDefault()
+            ?? throw new FileNotFoundException("No list at " + strUrl);
 
         /// <summary>The file (a document or attachment), folder or list item at the URL, or null.</summary>
         public object GetObject(string strUrl)

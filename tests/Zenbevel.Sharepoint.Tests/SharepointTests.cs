@@ -3,13 +3,15 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Microsoft.SharePoint;
 using Xunit;
 using Zenbevel.Exceptions.Agent;
 using Zenbevel.Sharepoint.Deployment;
 
 namespace Zenbevel.Sharepoint.Tests
 {
-    public class SharepointTests : IClassFixture<TestFarm>
+    [Collection(TestFarm.Collection)]
+    public class SharepointTests
     {
         readonly TestFarm Farm;
         public SharepointTests(TestFarm farm) { Farm = farm; }
@@ -17,7 +19,7 @@ namespace Zenbevel.Sharepoint.Tests
         static FarmItem Child(FarmBrowser b, FarmItem parent, string name) => b.GetChildren(parent.Uri).Single(i => i.Name == name);
 
         /// <summary>The root web of the site, then the named items below it.</summary>
-        static FarmItem Find(FarmBrowser b, string site, params string[] path)
+        internal static FarmItem Find(FarmBrowser b, string site, params string[] path)
         {
             var item = Child(b, Child(b, Child(b, Child(b, b.GetRoot(), "WSS"), "SharePoint - 80"), site), "Root Site");
             return path.Aggregate(item, (parent, name) => Child(b, parent, name));
@@ -162,6 +164,43 @@ namespace Zenbevel.Sharepoint.Tests
                 var version = Find(b, TestFarm.Target, "Documents", "report.txt", "2.0");
                 Assert.Equal("report 2.0", Read(b.GetFileItemStream(version.Uri)));
             }
+        }
+    }
+
+    [Collection(TestFarm.Collection)]
+    public class BrowseAndSearchTests
+    {
+        static FarmItem Find(FarmBrowser b, string site, params string[] path) => SharepointTests.Find(b, site, path);
+
+        [Fact]
+        public void FindsFilesAndFoldersThatAreNoList()
+        {
+            using (var b = FarmBrowserFactory.CreateLocalFarmBrowser())
+            {
+                Assert.True(b.IsSiteContainObject(Find(b, TestFarm.Source).Uri, "/sites/source/Shared Documents/Archive"));
+                Assert.True(b.IsSiteContainObject(Find(b, TestFarm.Root).Uri, "/Shared Documents/root.txt"));
+                Assert.False(b.IsSiteContainObject(Find(b, TestFarm.Root).Uri, "/Shared Documents/missing.txt"));
+            }
+        }
+
+        [Fact]
+        public void ExportsItemsOfTheRootSiteCollectionByTheirUrls()
+        {
+            using (var b = FarmBrowserFactory.CreateLocalFarmBrowser())
+            {
+                Assert.Equal("/Shared Documents/root.txt", b.GetExportItem(Find(b, TestFarm.Root, "Documents", "root.txt")).ObjectUrl);
+                Assert.Equal("/Lists/Tasks/1_.000", b.GetExportItem(Find(b, TestFarm.Root, "Tasks", "1_.000")).ObjectUrl);
+                Assert.Equal("/sites/source/Shared Documents/report.txt", b.GetExportItem(Find(b, TestFarm.Source, "Documents", "report.txt")).ObjectUrl);
+            }
+        }
+
+        [Fact]
+        public void EnumeratesASearchAgainFromItsFirstPage()
+        {
+            var list = new SPSite(TestFarm.Source).RootWeb.GetList("/sites/source/Shared Documents");
+            var search = new SPListSearch(list, new SPQuery { RowLimit = 1 });
+            Assert.Equal("report.txt", search.First().Single().Name);
+            Assert.Equal(new[] { "report.txt", "Archive", "Empty" }, search.Select(page => page.Single().Name));
         }
     }
 }

@@ -11,11 +11,14 @@ namespace Zenbevel.Sharepoint.Tests
     /// once per process, so use one instance per test run (a class or collection fixture).
     /// http://localhost/sites/source holds the library "Shared Documents" (report.txt in versions
     /// 1.0 and 2.0, the folders Archive with old.txt, and Empty) and the list "Lists/Tasks" (an item
-    /// with the attachment notes.txt); http://localhost/sites/target is an empty site.
+    /// with the attachment notes.txt); http://localhost/sites/target is an empty site; the root site
+    /// collection http://localhost holds the library "Shared Documents" (root.txt) and the list
+    /// "Lists/Tasks" (an item).
     /// </summary>
     public sealed class TestFarm : IDisposable
     {
-        public const string FarmName = "TestFarm", Source = "http://localhost/sites/source", Target = "http://localhost/sites/target";
+        public const string FarmName = "TestFarm", Source = "http://localhost/sites/source", Target = "http://localhost/sites/target", Root = "http://localhost";
+        public const string Collection = "Farm";
         const string Key = @"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\14.0";
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "farm-" + Guid.NewGuid());
 
@@ -34,6 +37,10 @@ namespace Zenbevel.Sharepoint.Tests
                                 new XElement("List", Id(), new XAttribute("Title", "Tasks"), new XAttribute("Url", "Lists/Tasks"),
                                     new XElement("Item", Id(), new XAttribute("Name", "1_.000"), new XAttribute("Title", "Task one"),
                                         new XElement("Attachment", Id(), new XAttribute("Name", "notes.txt"), Content("notes"))))),
+                            Site(Root,
+                                new XElement("List", Id(), new XAttribute("Title", "Documents"), new XAttribute("Url", "Shared Documents"), new XAttribute("BaseType", "DocumentLibrary"), Item("root.txt", "root 1.0")),
+                                new XElement("List", Id(), new XAttribute("Title", "Tasks"), new XAttribute("Url", "Lists/Tasks"),
+                                    new XElement("Item", Id(), new XAttribute("Name", "1_.000"), new XAttribute("Title", "Root task")))),
                             Site(Target))))).Save(Path.Combine(Folder, "farm.xml"));
             using (var key = Registry.LocalMachine.CreateSubKey(Key + @"\Secure\ConfigDB"))
                 key.SetValue("dsn", Folder);
@@ -74,4 +81,10 @@ namespace Zenbevel.Sharepoint.Tests
             Directory.Delete(Folder, true);
         }
     }
+
+    /// <summary>
+    /// The test classes share one farm: the layer opens the local farm once per process.
+    /// </summary>
+    [Xunit.CollectionDefinition(TestFarm.Collection)]
+    public class TestFarmCollection : Xunit.ICollectionFixture<TestFarm> { }
 }
