@@ -165,6 +165,99 @@ namespace Zenbevel.Sharepoint.Tests
                 Assert.Equal("report 2.0", Read(b.GetFileItemStream(version.Uri)));
             }
         }
+
+        /// <summary>Runs the job with the deployment class's trace written to a string, and returns it.</summary>
+        static string Traced(Type type, Action job)
+        {
+            var tracer = (System.Diagnostics.TraceSource)type.GetField("Tracer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            var level = tracer.Switch.Level;
+            var text = new StringWriter();
+            var listener = new System.Diagnostics.TextWriterTraceListener(text);
+            tracer.Switch.Level = System.Diagnostics.SourceLevels.All;
+            tracer.Listeners.Add(listener);
+            try { job(); }
+            finally { tracer.Listeners.Remove(listener); tracer.Switch.Level = level; }
+            return text.ToString();
+        }
+
+        /// <summary>Starts the export or import and waits until it completes; false on time-out.</summary>
+        static bool Run(FarmExport export) { var done = new ManualResetEventSlim(); export.ExportCompletedHandler += done.Set; export.StartExport(); return done.Wait(60000); }
+        static bool Run(FarmImport import) { var done = new ManualResetEventSlim(); import.ImportCompletedHandler += done.Set; import.StartImport(); return done.Wait(60000); }
+
+        [Fact]
+        public void RunFailuresAreTracedWithNoErrorHandler()
+        {
+            using (var b = FarmBrowserFactory.CreateLocalFarmBrowser())
+            {
+                var export = new FarmExport(b);
+                var settings = export.GetSettings();
+                settings.FileLocation = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+                settings.ExportItems = new FarmExportItemCollection { b.GetExportItem(Find(b, TestFarm.Source, "Tasks")) };
+                var trace = Traced(typeof(FarmExport), () => Assert.True(Run(export)));
+                Assert.Contains("DirectoryNotFoundException", trace);
+                Assert.DoesNotContain("NullReferenceException", trace);
+
+                var import = new FarmImport(b);
+                import.GetSettings().FileLocation = Directory.CreateDirectory(settings.FileLocation).FullName;
+                import.GetSettings().RootObject = Find(b, TestFarm.Target);
+                trace = Traced(typeof(FarmImport), () => Assert.True(Run(import)));
+                Assert.Contains("FileNotFoundException", trace);
+                Assert.DoesNotContain("NullReferenceException", trace);
+                var errors = new List<DeploymentErrorEventArgs>();
+                import.ErrorEventHandler += (o, e) => errors.Add(e);
+                Assert.True(Run(import));
+                Assert.Single(errors);
+                Directory.Delete(settings.FileLocation, true);
+            }
+        }
+
+        [Fact]
+        public void ShareMappingFailuresAreReportedAsErrors()
+        {
+            using (var b = FarmBrowserFactory.CreateLocalFarmBrowser())
+            {
+                var errors = new List<DeploymentErrorEventArgs>();
+                var export = new FarmExport(b);
+                export.GetSettings().FileLocation = @"\\server\share";
+                export.GetSettings().FileLocationCredentials = new System.Net.NetworkCredential("user", "password", "domain");
+                export.GetSettings().ExportItems = new FarmExportItemCollection { b.GetExportItem(Find(b, TestFarm.Source, "Tasks")) };
+                export.ErrorEventHandler += (o, e) => errors.Add(e);
+                Assert.True(Run(export));
+                var import = new FarmImport(b);
+                import.GetSettings().FileLocation = @"\\server\share";
+                import.GetSettings().FileLocationCredentials = new System.Net.NetworkCredential("user", "password", "domain");
+                import.GetSettings().RootObject = Find(b, TestFarm.Target);
+                import.ErrorEventHandler += (o, e) => errors.Add(e);
+                Assert.True(Run(import));
+                Assert.Equal("FatalError,FatalError", string.Join(",", errors.Select(e => e.ErrorType)));
+            }
+        }
+
+        [Fact]
+        public void RootToRootImportRemovesEveryChildWeb()
+        {
+            using (var b = FarmBrowserFactory.CreateLocalFarmBrowser())
+            {
+                var folder = Export(b, new[] { b.GetExportItem(Find(b, TestFarm.Source)) });
+                var package = File.ReadAllBytes(Path.Combine(folder, "aspe_exported_data.cmp"));
+                var site = Child(b, Child(b, Child(b, b.GetRoot(), "WSS"), "SharePoint - 80"), TestFarm.Target);
+                // Twice into the target's root web as a subweb, then over the whole target site.
+                foreach (var root in new[] { Find(b, TestFarm.Target), Find(b, TestFarm.Target), site })
+                {
+                    File.WriteAllBytes(Path.Combine(folder, "aspe_exported_data.cmp"), package);
+                    var import = new FarmImport(b);
+                    import.GetSettings().FileLocation = folder;
+                    import.GetSettings().RootObject = root;
+                    var errors = new List<DeploymentErrorEventArgs>();
+                    import.ErrorEventHandler += (o, e) => errors.Add(e);
+                    Assert.True(Run(import));
+                    Assert.Empty(errors);
+                }
+                var farm = System.Xml.Linq.XDocument.Load(Path.Combine(Farm.Folder, "farm.xml"));
+                Assert.Single(farm.Descendants("Site").Single(e => (string)e.Attribute("Url") == TestFarm.Target).Descendants("Web"));
+                Directory.Delete(folder, true);
+            }
+        }
     }
 
     [Collection(TestFarm.Collection)]

@@ -46,9 +46,15 @@ namespace Zenbevel.Sharepoint.Deployment
         public void Dispose()
         {
             // The web is updated before the flag is restored, so pending changes are saved while
-            // unsafe updates are still allowed.
-            Web.Update();
-            Web.AllowUnsafeUpdates = AllowUnsafeUpdates;
+            // unsafe updates are still allowed; the flag is restored even if the update throws.
+            try
+            {
+                Web.Update();
+            }
+            finally
+            {
+                Web.AllowUnsafeUpdates = AllowUnsafeUpdates;
+            }
         }
     }
 
@@ -120,9 +126,10 @@ namespace Zenbevel.Sharepoint.Deployment
             }
             catch (XmlException exception)
             {
-                // Malformed XML only writes a console message, so callers receive whatever was
-                // processed before the error with no exception.
+                // Malformed XML writes a console message and is rethrown, so callers do not go on
+                // with whatever was processed before the error.
                 Console.WriteLine("Error occured at the time of processing the deployment package xml file: " + exception.Message);
+                throw;
             }
         }
     }

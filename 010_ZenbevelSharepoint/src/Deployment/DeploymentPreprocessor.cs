@@ -251,9 +251,9 @@ namespace Zenbevel.Sharepoint.Deployment
                         break;
                     case SPDeploymentObjectType.List:
                         string objectName = Path.GetFileName(importObject.SourceUrl);
-                        // Path.Combine joins with a backslash, so the list URL is built the way
-                        // Windows file paths are.
-                        string objectUrl = Path.Combine(importObject.TargetParentUrl, objectName);
+                        // The list URL is joined with a slash, whether or not the parent URL ends
+                        // with one.
+                        string objectUrl = importObject.TargetParentUrl.TrimEnd('/') + "/" + objectName;
                         SPList list = TryGetSPList(targetWeb, objectUrl);
                         if (list != null)
                         {
@@ -358,17 +358,20 @@ namespace Zenbevel.Sharepoint.Deployment
 
         /// <summary>
         /// Removes grandchildren first, because a web that still has subwebs cannot be deleted.
+        /// Goes backwards because a deleted web leaves the collection.
         /// </summary>
         private void RemoveChildrenWebs(SPWeb web)
         {
             if (web.Webs != null)
             {
-                for (int i = 0; i < web.Webs.Count; i++)
+                for (int i = (web.Webs.Count - 1); i > -1; i--)
                 {
-                    SPWeb childWeb = web.Webs[i];
-                    childWeb.AllowUnsafeUpdates = true;
-                    RemoveChildrenWebs(childWeb);
-                    childWeb.Delete();
+                    using (SPWeb childWeb = web.Webs[i])
+                    {
+                        childWeb.AllowUnsafeUpdates = true;
+                        RemoveChildrenWebs(childWeb);
+                        childWeb.Delete();
+                    }
                 }
             }
         }

@@ -32,6 +32,7 @@ namespace Zenbevel.Sharepoint.Deployment
         EventHandler<DeploymentEventArgs> progress;
         EventHandler<DeploymentEventArgs> started;
         ExportCompleted exportCompleted;
+        Exception ReportedError;
         int LastTracedProgress;
 
         public event EventHandler<DeploymentEventArgs> CanceledEventHandler
@@ -326,10 +327,10 @@ namespace Zenbevel.Sharepoint.Deployment
             ret.IncludeSecurity       = IncludeSecurity.All;
             ret.FileCompression       = true;
             ret.BaseFileName          = "aspe_exported_data.cmp";
-            // Writes to the process temp folder and logs beside the package unless settings are
-            // replaced.
+            // Writes to the process temp folder and logs to a file beside the package unless
+            // settings are replaced.
             ret.FileLocation          = System.IO.Path.GetTempPath();
-            ret.LogFilePath           = ret.FileLocation;
+            ret.LogFilePath           = System.IO.Path.Combine(ret.FileLocation, "aspe_export.log");
             // Empty credentials make StartExport skip mapping a network connection, because the
             // user name is empty.
             ret.FileLocationCredentials = new NetworkCredential();
@@ -515,12 +516,14 @@ namespace Zenbevel.Sharepoint.Deployment
                 catch (Exception e)
                 {
                     // Exceptions are traced and swallowed here, so callers learn of failure only
-                    // through the error event.
+                    // through the error event; a failure the run has not reported itself, such as
+                    // preparing the settings or mapping the share, is reported here.
                     Tracer.TraceEvent(TraceEventType.Error, 0, "Exported failed:\n" + e.ToString());
+                    if (e != this.ReportedError)
+                        Fire(this.error, handler => handler(this, new DeploymentErrorEventArgs(DeploymentErrorType.FatalError, e.Message, "")));
                 }
-                // Raised after both success and failure, but throws if no handler subscribed, and
-                // on a pool thread that ends the process.
-                this.exportCompleted();
+                // Raised after both success and failure, and only when a handler is subscribed.
+                Fire(this.exportCompleted, handler => handler());
             });
         }        
 
@@ -536,7 +539,7 @@ namespace Zenbevel.Sharepoint.Deployment
         void Export()
         {
             // Settings are built before the export object; a settings failure propagates without
-            // raising the error event.
+            // raising the error event here, and StartExport reports it.
             using (var export = new SPExport(GetSPExportSettings()))
             {
                 try
@@ -550,9 +553,10 @@ namespace Zenbevel.Sharepoint.Deployment
                 catch (Exception e)
                 {
                     var args = new DeploymentErrorEventArgs(DeploymentErrorType.FatalError, e.Message, "");
-                    // Turns any exception from the run into a fatal error event before rethrowing;
-                    // throws if no error handler is subscribed.
-                    this.error(this, args);
+                    // Turns any exception from the run into a fatal error event before rethrowing,
+                    // and marks it reported so that StartExport does not report it again.
+                    this.ReportedError = e;
+                    Fire(this.error, handler => handler(this, args));
                     throw;
                 }
             }

@@ -56,6 +56,7 @@ namespace Zenbevel.Sharepoint.Deployment
         private static TraceSource Tracer = new TraceSource("Zenbevel.Sharepoint.Deployment.FarmImport");
         private FarmBrowser FarmBrowser = null;
         private ImportSettings Settings = null;
+        private Exception ReportedError = null;
 
         public FarmImport(FarmBrowser farmBrowser)
         {
@@ -74,9 +75,9 @@ namespace Zenbevel.Sharepoint.Deployment
             defaults.IncludeSecurity = IncludeSecurity.All;
             defaults.FileCompression = true;
             defaults.BaseFileName = @"aspe_exported_data.cmp";
-            // Both the package and the import log default to the machine's temp folder.
+            // Both the package and the import log file default to the machine's temp folder.
             defaults.FileLocation = Path.GetTempPath();
-            defaults.LogFilePath = defaults.FileLocation;
+            defaults.LogFilePath = Path.Combine(defaults.FileLocation, "aspe_import.log");
             // An empty credential means no share connection is made. StartImport checks UserName,
             // not null.
             defaults.FileLocationCredentials = new NetworkCredential();
@@ -162,12 +163,19 @@ namespace Zenbevel.Sharepoint.Deployment
                 catch (Exception ex)
                 {
                     Tracer.TraceEvent(TraceEventType.Error, 0, "Import failed:\n{0}", ex.ToString()); ;
+                    // A failure that Import has not reported itself, such as preparing the
+                    // settings or mapping the share, is reported here as a fatal error.
+                    if (ex != this.ReportedError)
+                    {
+                        Fire(ErrorEventHandler, delegate(EventHandler<DeploymentErrorEventArgs> threadSafeHandler) { threadSafeHandler(this, new DeploymentErrorEventArgs(DeploymentErrorType.FatalError, ex.Message, String.Empty)); });
+                    }
                 }
 
                 // This is reached after both success and failure, because the catch above swallows
                 // the exception after logging it. Listeners therefore cannot tell the outcome from
-                // this call alone and need the Error or Completed events for that.
-                ImportCompletedHandler();
+                // this call alone and need the Error or Completed events for that. It is raised
+                // only when a handler is subscribed.
+                Fire(ImportCompletedHandler, delegate(ImportCompleted handler) { handler(); });
             });
         }
 
@@ -200,12 +208,11 @@ namespace Zenbevel.Sharepoint.Deployment
             catch (Exception ex)
             {
                 DeploymentErrorEventArgs de = new DeploymentErrorEventArgs(DeploymentErrorType.FatalError, ex.Message, String.Empty);
-                // This is raised directly, not through Fire, so it needs at least one subscriber
-                // attached.
-                ErrorEventHandler(this, de);
+                this.ReportedError = ex;
+                Fire(ErrorEventHandler, delegate(EventHandler<DeploymentErrorEventArgs> threadSafeHandler) { threadSafeHandler(this, de); });
 
                 // The error is first reported to subscribers as a fatal error, then rethrown so
-                // the outer worker catch logs it too.
+                // the outer worker catch logs it too, without reporting it again.
                 throw;
             }
             finally
