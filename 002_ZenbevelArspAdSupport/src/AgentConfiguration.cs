@@ -41,11 +41,12 @@ namespace Zenbevel.ArspAdSupport
         public static int GetCustomPort()
         {
             int port = 0;
+            RegistryKey confKey = null;
             try
             {
                 // Every failure here, including a missing key or value, is logged and swallowed so
                 // callers only ever see 0 and fall back to the default port.
-                RegistryKey confKey = GetBaseRegistryKey().OpenSubKey(GetConfigurationKey());
+                confKey = GetBaseRegistryKey().OpenSubKey(GetConfigurationKey());
                 if (confKey == null)
                 {
                     throw new ApplicationException("Cannot open the registry agent configuration.");
@@ -64,6 +65,11 @@ namespace Zenbevel.ArspAdSupport
             catch (Exception e)
             {
                 Console.WriteLine("Error reading the agent configuration from registry: \n {0}", e.ToString());
+            }
+            finally
+            {
+                if (confKey != null)
+                    confKey.Close();
             }
             return port;
         }

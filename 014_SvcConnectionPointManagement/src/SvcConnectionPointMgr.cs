@@ -172,11 +172,12 @@ namespace SvcConnectionPointManagement
             ds.PropertiesToLoad.AddRange(ptl.ToArray());
 
             // Search and convert into native list.
+            SearchResultCollection src = null;
             try
             {
                 // Results are turned into entries one at a time while enumerating, so a failure
                 // partway through also yields null rather than a partial list.
-                SearchResultCollection src = ds.FindAll();
+                src = ds.FindAll();
 
                 if (src == null)
                 {
@@ -198,6 +199,15 @@ namespace SvcConnectionPointManagement
                 // Any search error is reported as null, distinct from an empty list, which means
                 // no SCP matched.
                 return null;
+            }
+            finally
+            {
+                // The results hold unmanaged search handles that the collector does not free; the
+                // entries made from them stay usable.
+                if (src != null)
+                {
+                    src.Dispose();
+                }
             }
         }
 

@@ -28,9 +28,10 @@ namespace Zenbevel.Sharepoint.Agent
             // Stays zero on any failure, because every error is caught and only written to the
             // console.
             int port = 0;
+            RegistryKey key = null;
             try
             {
-                RegistryKey key = GetBaseRegistryKey().OpenSubKey(GetConfigurationKey());
+                key = GetBaseRegistryKey().OpenSubKey(GetConfigurationKey());
                 if (key == null)
                     throw new ApplicationException("Cannot open the registry agent configuration.");
                 // Registry value names are not case sensitive, so the upper-case form finds the
@@ -45,6 +46,11 @@ namespace Zenbevel.Sharepoint.Agent
             catch (Exception e)
             {
                 Console.WriteLine("Error reading the agent configuration from registry: \n {0}", e.ToString());
+            }
+            finally
+            {
+                if (key != null)
+                    key.Close();
             }
 
             return port;

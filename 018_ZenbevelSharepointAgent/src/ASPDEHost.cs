@@ -43,7 +43,7 @@ namespace Zenbevel.Sharepoint.Agent
 
                     TraceSource.TraceEvent(TraceEventType.Information, 0, "Creating ServiceHost object...");
                     // The host is stored before Open, so if Open throws, Stop can still find and
-                    // close it.
+                    // abort it.
                     AspdeHost = new MultiServiceHost<AgentServicesProxyHost>(uri);
                     
                     TraceSource.TraceEvent(TraceEventType.Information, 0, "Opening hosting...");
@@ -66,8 +66,14 @@ namespace Zenbevel.Sharepoint.Agent
             {
                 // Stop may run before Run ever set the host, or after Run failed before creating
                 // it.
+                // A faulted host, e.g. one whose Open failed, cannot be closed, only aborted.
                 if (null != AspdeHost)
-                    AspdeHost.Close();
+                {
+                    if (AspdeHost.State == CommunicationState.Faulted)
+                        AspdeHost.Abort();
+                    else
+                        AspdeHost.Close();
+                }
 
                 // Cleared so a second Stop call does nothing and a later Run starts from a fresh
                 // host.

@@ -84,11 +84,13 @@ namespace Zenbevel.Sharepoint.Agent
                     // points at an agent that is not listening.
                     ADManageSCP(regstring);
                 }
-                catch
+                catch (Exception ex)
                 {
                     
-                    // Inner error happens: close serice process
-                    System.Environment.Exit(0);
+                    // Inner error happens: trace it and close serice process with a failure code,
+                    // so the failed start is seen and service recovery can act
+                    TraceSource.TraceEvent(TraceEventType.Critical, 0, ex.ToString());
+                    System.Environment.Exit(1);
 
                 }
             });
@@ -144,7 +146,7 @@ namespace Zenbevel.Sharepoint.Agent
                 if (!EventLog.SourceExists("ASPDEService"))
                 {
                     EventLog.CreateEventSource("ASPDEService",
-                        "ASPDEService");
+                        "Application");
                     
                 }
 

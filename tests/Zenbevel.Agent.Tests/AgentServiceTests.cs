@@ -34,12 +34,16 @@ namespace Zenbevel.Agent.Tests
             try { using (new TcpClient("localhost", Port)) return true; } catch (SocketException) { return false; }
         }
 
-        [Fact]
-        public void ServiceStartsServesRegistersAndStops() {
-            // bin/<configuration>/net48 of this project -> the agent's own folder of the same configuration
+        // bin/<configuration>/net48 of this project -> the agent's own folder of the same configuration
+        static string AgentDir() {
             var bin = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/'));
             string root = bin.Parent.Parent.Parent.Parent.Parent.FullName;
-            string agentDir = Path.Combine(root, "018_ZenbevelSharepointAgent", "bin", bin.Parent.Name, "net48");
+            return Path.Combine(root, "018_ZenbevelSharepointAgent", "bin", bin.Parent.Name, "net48");
+        }
+
+        [Fact]
+        public void ServiceStartsServesRegistersAndStops() {
+            string agentDir = AgentDir();
             string lockFile = Path.Combine(Path.GetTempPath(), "agent-test-" + Guid.NewGuid() + ".lock");
             using (var key = Registry.LocalMachine.CreateSubKey(AgentKey)) key.SetValue("PORT", Port);
             try {
@@ -64,6 +68,27 @@ namespace Zenbevel.Agent.Tests
                 Assert.True(Until(() => !Registered() && !Listening()), "the entry is removed and the port closed");
             } finally {
                 Registry.LocalMachine.DeleteSubKeyTree(AgentKey, false);
+            }
+        }
+
+        [Fact]
+        public void ServiceThatCannotOpenItsPortEndsWithAFailureCode() {
+            string lockFile = Path.Combine(Path.GetTempPath(), "agent-test-" + Guid.NewGuid() + ".lock");
+            var busy = new TcpListener(System.Net.IPAddress.Loopback, Port);
+            busy.Start();
+            using (var key = Registry.LocalMachine.CreateSubKey(AgentKey)) key.SetValue("PORT", Port);
+            try {
+                using (var service = Process.Start(new ProcessStartInfo("mono-service", "--no-daemon -l:" + lockFile + " -d:" + AgentDir() + " Zenbevel.Sharepoint.Agent.exe") { UseShellExecute = false })) {
+                    bool exited = service.WaitForExit(60000);
+                    if (!exited)
+                        service.Kill();
+                    Assert.True(exited);
+                    Assert.NotEqual(0, service.ExitCode);
+                }
+            } finally {
+                busy.Stop();
+                Registry.LocalMachine.DeleteSubKeyTree(AgentKey, false);
+                File.Delete(lockFile);
             }
         }
     }

@@ -60,5 +60,32 @@ namespace Zenbevel.Core.Tests
                 host.Close();
             }
         }
+
+        [Fact]
+        public void ClientsInUseOutliveLaterRequestsAndOtherProviders() {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var baseAddress = new Uri("http://localhost:" + port);
+            var host = new MultiServiceHost<TestService>(baseAddress);
+            host.Open();
+            try {
+                using (var provider = new ClientChannelProvider())
+                using (var first = provider.CreateClient<IEcho>(baseAddress)) {
+                    // a second request without credentials reuses the factory of the first
+                    using (var second = provider.CreateClient<IEcho>(baseAddress))
+                        Assert.Equal("echo:second", second.GetProxy().Echo("second"));
+                    Assert.Equal("echo:first", first.GetProxy().Echo("first"));
+                    // disposing another provider leaves this one's factories open
+                    using (var other = new ClientChannelProvider())
+                    using (var echo = other.CreateClient<IEcho>(baseAddress))
+                        Assert.Equal("echo:other", echo.GetProxy().Echo("other"));
+                    Assert.Equal("echo:again", first.GetProxy().Echo("again"));
+                }
+            } finally {
+                host.Close();
+            }
+        }
     }
 }

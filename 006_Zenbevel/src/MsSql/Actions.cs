@@ -129,7 +129,7 @@ namespace Zenbevel.MsSql
                if (tableType.Equals("BASE TABLE", StringComparison.OrdinalIgnoreCase) &&
                    IsContainTable(necessaryTables, tableName))
                {
-                  necessaryTables.Remove(tableName);
+                  necessaryTables.RemoveAll(table => table.Equals(tableName, StringComparison.OrdinalIgnoreCase));
                }
             }
 

@@ -46,7 +46,7 @@ namespace Zenbevel.MsSql
 
    /// <summary>
    /// Order: read the current user access, switch to single user, run the change, then put back the
-   /// earlier access mode unless it was Default.
+   /// earlier access mode unless it was Default, also when the change fails.
    /// </summary>
    internal class InternalDatabasePropertySetter : InstanceAction
    {
@@ -70,15 +70,20 @@ namespace Zenbevel.MsSql
             command.CommandText = ScriptBuilder.SetSingleUserScript(Database);
             command.ExecuteNonQuery();
 
-            command.CommandText = SqlScript;
-            command.ExecuteNonQuery();
-
-            // When the saved mode is Default, the database is left in the state SqlScript and the
-            // single-user switch produced.
-            if (access.Value != DatabaseUserAccess.Default)
+            try
             {
-               command.CommandText = ScriptBuilder.SetDatabaseUserAccessScript(Database, access.Value);
+               command.CommandText = SqlScript;
                command.ExecuteNonQuery();
+            }
+            finally
+            {
+               // The saved mode is put back even when SqlScript fails. When it is Default, the
+               // database is left in the state SqlScript and the single-user switch produced.
+               if (access.Value != DatabaseUserAccess.Default)
+               {
+                  command.CommandText = ScriptBuilder.SetDatabaseUserAccessScript(Database, access.Value);
+                  command.ExecuteNonQuery();
+               }
             }
          }
       }

@@ -21,8 +21,9 @@ namespace Zenbevel.Wcf
     {
         /// <summary>
         /// The collection of already opened ChannelFactory objects for communication with service providers.
+        /// Each provider keeps its own, so disposing one provider closes no other provider's factories.
         /// </summary>
-        private static Hashtable ChannelFactoryTable = new Hashtable();
+        private Hashtable ChannelFactoryTable = new Hashtable();
 
         #region Public Methods
 
@@ -49,7 +50,7 @@ namespace Zenbevel.Wcf
         public Communication<I> CreateClient<I>(Uri endpoint)
         {
             // Passing null credentials forces a cached factory that holds credentials to be
-            // recreated.
+            // recreated; one made without credentials is reused.
             ChannelFactory<I> channelFactory = GetChannelFactory<I>(endpoint, new ChannelFactoryFactory(), null);
 
             return new Communication<I>(ExceptionMarshallingBehavior.Marshal(channelFactory.CreateChannel()));
@@ -67,13 +68,14 @@ namespace Zenbevel.Wcf
         /// <param name="factory">Object implements IChannelFactoryFactory interface to create the concrete ChannelFactory.</param>
         /// <param name="endpointCredentials">Windows crdentials for authentication on remote host.</param>
         /// <returns>Configured and opened factory which may be used to establish communicaton with service.</returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private ChannelFactory<I> GetChannelFactory<I>(Uri baseAddress, IChannelFactoryFactory factory, NetworkCredential endpointCredentials)
         {
             // get need address
             Uri endpointAddress = EndpointAddressUtilities.CreateEndpointUri(baseAddress, typeof(I));
 
-            // Check and insert are not locked, so concurrent callers may each create a factory for
-            // the same address.
+            // Check and insert run under the provider's lock, so concurrent callers share one
+            // factory for the same address.
             if (!ChannelFactoryTable.ContainsKey(endpointAddress))
             {
                 // Create channel factory for given service if not exist
@@ -127,9 +129,12 @@ namespace Zenbevel.Wcf
         /// <returns>True - if credentials are equals.</returns>
         private bool IsCredentialsEquals(NetworkCredential oldCredentials, NetworkCredential newCredentials)
         {
-            // Domain and user name compare without case, the password exactly; any null makes the
-            // result false.
-            return (oldCredentials != null) && (newCredentials != null) &&
+            // Domain and user name compare without case, the password exactly. No new credentials
+            // match a factory made without credentials, whose credential has no user name; a
+            // missing old credential makes the result false.
+            if (newCredentials == null)
+                return (oldCredentials == null) || string.IsNullOrEmpty(oldCredentials.UserName);
+            return (oldCredentials != null) &&
                     string.Equals(oldCredentials.Domain, newCredentials.Domain, StringComparison.InvariantCultureIgnoreCase) &&
                     string.Equals(oldCredentials.UserName, newCredentials.UserName, StringComparison.InvariantCultureIgnoreCase) &&
                     string.Equals(oldCredentials.Password, newCredentials.Password, StringComparison.Ordinal);
@@ -243,6 +248,7 @@ namespace Zenbevel.Wcf
         /// Uses <see cref="Communication"/> instance to call nesessary abort/close helper method
         /// if some problems occurs with closing opened ChannelFactory.
         /// </remarks>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void Dispose()
         {
             // Each factory is closed, or aborted if closing fails.
