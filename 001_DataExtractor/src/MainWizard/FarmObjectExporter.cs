@@ -49,7 +49,7 @@ namespace DataExtractor.MainWizard
                     settings.FileLocationCredentials.Password = credentials.Password;
                 }
 
-                settings.LogFilePath = settings.FileLocation;
+                settings.LogFilePath = System.IO.Path.Combine(settings.FileLocation, "aspe_export.log");
 
                 // Obtain objects to export
                 var exportObjects = GetExportObjects(enumerator);
