@@ -27,6 +27,11 @@ namespace Zenbevel.Sharepoint.Client
             var objectUri = FarmObjectConverter.GetFarmItemUri(attachementObject.FileObject.ObjectUri);
             var fileItemStream = FarmBrowser.GetFileItemStream(objectUri);
 
+            // Locked because several requests may run at once; the item stream is kept so Dispose
+            // can release it after the caller has finished reading, or when reading it fails.
+            lock (ObjectsToDispose)
+                ObjectsToDispose.Add((IDisposable)fileItemStream);
+
             AttachementStream result = new AttachementStream();
             // The stream is read before its length so that a missing stream fails with a clear
             // message instead of a null reference.
@@ -34,11 +39,6 @@ namespace Zenbevel.Sharepoint.Client
             if (result.Stream == null)
                 throw new ApplicationException("Cannot resolve farm item file stream.");
             result.Length = result.Stream.Length;
-
-            // Locked because several requests may run at once; the item stream is kept so Dispose
-            // can release it after the caller has finished reading.
-            lock (ObjectsToDispose)
-                ObjectsToDispose.Add((IDisposable)fileItemStream);
 
             return result;
         }

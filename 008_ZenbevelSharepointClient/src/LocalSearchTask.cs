@@ -108,6 +108,11 @@ namespace Zenbevel.Sharepoint.Client
                             count = 1;
                             quantumLeft = Infinite;
                         }
+                        else
+                        {
+                            // The quantum is over: the items read so far are returned.
+                            quantumLeft = TimeSpan.Zero;
+                        }
                         break;
                 }
             }
@@ -160,8 +165,8 @@ namespace Zenbevel.Sharepoint.Client
                 }
                 catch (Exception e)
                 {
-                    // The error is rethrown to the next reader; results already queued before the
-                    // error are not returned.
+                    // The error is rethrown to the next reader, and to a reader waiting when the
+                    // queue closes; results still queued at the next read are not returned.
                     SaveException(e);
                 }
                 // Closing ends the readers' wait, on success or failure alike.
@@ -185,7 +190,14 @@ namespace Zenbevel.Sharepoint.Client
                 if (TheException != null)
                     throw TheException;
 
-            return ResponseQueue.Read(count, quantum);
+            List<SearchResult> results = ResponseQueue.Read(count, quantum);
+
+            // An empty list may mean that the search failed while this reader waited.
+            lock (this)
+                if (results.Count == 0 && TheException != null)
+                    throw TheException;
+
+            return results;
         }
 
         void SaveException(Exception e)

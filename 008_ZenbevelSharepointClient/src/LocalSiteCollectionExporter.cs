@@ -89,7 +89,8 @@ namespace Zenbevel.Sharepoint.Client
         {
             // Errors are kept in arrival order; GetLastError takes the final entry and
             // GetAllExportErrors returns the whole list.
-            DeploymentErrors.Add(e);
+            lock (DeploymentErrors)
+                DeploymentErrors.Add(e);
         }
 
         void OnExportCompleted()
@@ -142,17 +143,20 @@ namespace Zenbevel.Sharepoint.Client
         public DeploymentError GetLastError()
         {
             // With no recorded errors, null is what gets passed to the converter.
-            DeploymentErrorEventArgs error = DeploymentErrors.Count > 0 ? DeploymentErrors[DeploymentErrors.Count - 1] : null;
+            DeploymentErrorEventArgs error;
+            lock (DeploymentErrors)
+                error = DeploymentErrors.Count > 0 ? DeploymentErrors[DeploymentErrors.Count - 1] : null;
             return ArgsConverter.Convert(error);
         }
 
         public List<DeploymentError> GetAllExportErrors()
         {
             List<DeploymentError> errors = new List<DeploymentError>();
-            foreach (DeploymentErrorEventArgs error in DeploymentErrors)
-            {
-                errors.Add(ArgsConverter.Convert(error));
-            }
+            lock (DeploymentErrors)
+                foreach (DeploymentErrorEventArgs error in DeploymentErrors)
+                {
+                    errors.Add(ArgsConverter.Convert(error));
+                }
             return errors;
         }
 

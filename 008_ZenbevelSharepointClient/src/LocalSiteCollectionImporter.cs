@@ -60,7 +60,8 @@ namespace Zenbevel.Sharepoint.Client
 
         void OnDeploymentError(object o, DeploymentErrorEventArgs e)
         {
-            DeploymentErrors.Add(e);
+            lock (DeploymentErrors)
+                DeploymentErrors.Add(e);
         }
 
         void OnImportCompleted()
@@ -111,17 +112,20 @@ namespace Zenbevel.Sharepoint.Client
         public DeploymentError GetLastError()
         {
             // Null reaches the converter when no error has been reported.
-            DeploymentErrorEventArgs error = DeploymentErrors.Count > 0 ? DeploymentErrors[DeploymentErrors.Count - 1] : null;
+            DeploymentErrorEventArgs error;
+            lock (DeploymentErrors)
+                error = DeploymentErrors.Count > 0 ? DeploymentErrors[DeploymentErrors.Count - 1] : null;
             return ArgsConverter.Convert(error);
         }
 
         public List<DeploymentError> GetAllImportErrors()
         {
             List<DeploymentError> errors = new List<DeploymentError>();
-            foreach (DeploymentErrorEventArgs error in DeploymentErrors)
-            {
-                errors.Add(ArgsConverter.Convert(error));
-            }
+            lock (DeploymentErrors)
+                foreach (DeploymentErrorEventArgs error in DeploymentErrors)
+                {
+                    errors.Add(ArgsConverter.Convert(error));
+                }
             return errors;
         }
 

@@ -13,10 +13,12 @@ namespace Zenbevel.Sharepoint.Client
     internal class LocalStreamSearchChannel : StreamSearchChannel, IDisposable
     {
         private StreamingQueue<StreamSearchResult> ResponseQueue = new StreamingQueue<StreamSearchResult>();
+        private LocalStreamSearchTask Search;
 
-        public LocalStreamSearchChannel(StreamingQueue<StreamSearchResult> responseQueue)
+        public LocalStreamSearchChannel(StreamingQueue<StreamSearchResult> responseQueue, LocalStreamSearchTask search)
         {
             ResponseQueue = responseQueue;
+            Search = search;
         }
 
         #region IDisposable Members
@@ -29,7 +31,8 @@ namespace Zenbevel.Sharepoint.Client
         #endregion
 
         /// <summary>
-        /// An empty result signals that the queue is closed and drained.
+        /// An empty result signals that the queue is closed and drained; a failed search throws
+        /// its error instead.
         /// </summary>
         public StreamSearchResult ReadNext()
         {
@@ -37,7 +40,13 @@ namespace Zenbevel.Sharepoint.Client
             if (ResponseQueue.Dequeue(out item))
                 return item;
             else
+            {
+                lock (Search)
+                    if (Search.TheException != null)
+                        throw Search.TheException;
+
                 return new StreamSearchResult();
+            }
         }
     }
 
@@ -47,7 +56,7 @@ namespace Zenbevel.Sharepoint.Client
     /// </summary>
     public class LocalStreamSearchTask : StreamSearchTask, IDisposable
     {
-        private Exception TheException;
+        internal Exception TheException;
         private StreamingQueue<StreamSearchResult> ResponseQueue = new StreamingQueue<StreamSearchResult>();
 
         public LocalStreamSearchTask(Zenbevel.Sharepoint.FarmBrowser browser, FarmItemUri root, List<string> substrings)
@@ -97,8 +106,8 @@ namespace Zenbevel.Sharepoint.Client
         #endregion
 
         /// <summary>
-        /// A search error is reported when a channel is created; all channels share one queue, so
-        /// each result goes to only one of them.
+        /// A search error is reported when a channel is created, and by a channel that reaches the
+        /// end of the results; all channels share one queue, so each result goes to only one of them.
         /// </summary>
         public StreamSearchChannel CreateChannel()
         {
@@ -106,7 +115,7 @@ namespace Zenbevel.Sharepoint.Client
                 if (TheException != null)
                     throw TheException;
 
-            return new LocalStreamSearchChannel(ResponseQueue);
+            return new LocalStreamSearchChannel(ResponseQueue, this);
         }
 
         void SaveException(Exception e)

@@ -31,21 +31,24 @@ namespace Zenbevel.Sharepoint.Client {
         }
 
         public void Heartbeat( ) {
-            try {
-                // Zero makes the first wait return at once, so the first heartbeat goes out
-                // immediately after construction.
-                int nextCallInSeconds = 0;
-                // The agent's reply sets the next delay; for example a reply of 30 waits 30000 ms.
-                // Setting the event ends the loop before the next call.
-                while ( !HeartbeatEvent.WaitOne( nextCallInSeconds * 1000 ) ) {
+            // Zero makes the first wait return at once, so the first heartbeat goes out
+            // immediately after construction.
+            int nextCallInSeconds = 0;
+            // The agent's reply sets the next delay; for example a reply of 30 waits 30000 ms.
+            // Setting the event ends the loop before the next call.
+            while ( !HeartbeatEvent.WaitOne( nextCallInSeconds * 1000 ) ) {
+                try {
                     // A fresh channel is opened and closed for every heartbeat, so no connection
                     // is held between calls.
                     using ( Communication<ILogonService> communication = ChannelProvider.CreateClient<ILogonService>( WcfEndpoint ) ) {
                         Guid nextHeartbeatID = communication.GetProxy().StartGetSecondsToNextAliveRequest();
                         nextCallInSeconds = communication.GetProxy().EndGetSecondsToNextAliveRequest( nextHeartbeatID );
                     }
+                } catch ( Exception ) {
+                    // A failed call does not end the heartbeat: the next one goes out after the
+                    // agent's usual interval, before the logon's host gives up on the client.
+                    nextCallInSeconds = AgentServicesHost.GetHeartbeatSeconds();
                 }
-            } catch ( Exception ) {
             }
         }
 

@@ -21,7 +21,13 @@ namespace Zenbevel.Sharepoint.Client {
             // The channel is bound to the farm before being handed over, so the browser needs no
             // farm ID itself.
             Communication<IFarmBrowseService> communication = ChannelProvider.CreateClient<IFarmBrowseService>( Endpoint );
-            communication.GetProxy().BindFarm( FarmID );
+            try {
+                communication.GetProxy().BindFarm( FarmID );
+            } catch {
+                // The channel passes to the returned object only after the bind succeeds.
+                communication.Dispose();
+                throw;
+            }
             return new RemoteFarmBrowser( communication );
         }
 
@@ -43,13 +49,25 @@ namespace Zenbevel.Sharepoint.Client {
         public SiteCollectionExporter GetExporter() {
             Communication<IFarmExportService> communication = ChannelProvider.CreateClient<IFarmExportService>( Endpoint );
             // Export and import use their own bind calls rather than BindFarm.
-            communication.GetProxy().BindExportService( FarmID );
+            try {
+                communication.GetProxy().BindExportService( FarmID );
+            } catch {
+                // The channel passes to the returned object only after the bind succeeds.
+                communication.Dispose();
+                throw;
+            }
             return new RemoteSiteCollectionExporter( communication );
         }
 
         public SiteCollectionImporter GetImporter() {
             Communication<IFarmImportService> communication = ChannelProvider.CreateClient<IFarmImportService>( Endpoint );
-            communication.GetProxy().BindImportService( FarmID );
+            try {
+                communication.GetProxy().BindImportService( FarmID );
+            } catch {
+                // The channel passes to the returned object only after the bind succeeds.
+                communication.Dispose();
+                throw;
+            }
             return new RemoteSiteCollectionImporter( communication );
         }
 

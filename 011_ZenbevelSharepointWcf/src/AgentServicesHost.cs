@@ -102,7 +102,12 @@ namespace Zenbevel.Sharepoint.Wcf
 
         static int GetSecondsAndEmitHeartbeat(object sender)
         {
-            ClientHeartbeatDelegate(sender);
+            // Read once: a handler may be removed on another thread, and there may be none.
+            ClientHeartbeatHandler handler = ClientHeartbeatDelegate;
+            if (handler != null)
+            {
+                handler(sender);
+            }
             return GetHeartbeatSeconds();
         }
 

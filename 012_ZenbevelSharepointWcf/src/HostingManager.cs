@@ -110,8 +110,9 @@ namespace Zenbevel.Sharepoint.Wcf
                 IntPtr dupToken = sc.GetDuplicatedToken();
 
                 // The endpoint uri is passed as the single command-line argument, so the process
-                // can report back with the same key.
-                string executableName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"ASPDEHost.exe") + " " + endpoint.GetEndpointAddress().AbsoluteUri;
+                // can report back with the same key; both are quoted, so a folder with spaces stays
+                // one path.
+                string executableName = "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"ASPDEHost.exe") + "\" \"" + endpoint.GetEndpointAddress().AbsoluteUri + "\"";
 
                 return ProcessLauncher.LaunchProcessAsUserWithEnvironment(executableName, dupToken);            
             }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 using Zenbevel.Exceptions.Agent;
 using Zenbevel.Sharepoint.Tests;
@@ -131,6 +132,98 @@ namespace Zenbevel.Sharepoint.Client.Tests
                     try { Assert.Throws<CannotOpenFarmCurrentUserIsNotSharepointAdministrator>(() => AgentServicesProvider.GetFarm(logon)); }
                     finally { TheFarm.SetAdministrators(Environment.UserName); }
                 }
+            }
+            finally
+            {
+                AgentServicesHost.ClientHeartbeatEvent -= onHeartbeat;
+                host.Close();
+            }
+        }
+
+        /// <summary>The local farm's search: it yields its results, then waits for Finish, then fails if told to.</summary>
+        sealed class HeldSearchBrowser : Zenbevel.Sharepoint.FarmBrowser
+        {
+            readonly Zenbevel.Sharepoint.FarmBrowser Inner = Zenbevel.Sharepoint.FarmBrowserFactory.CreateLocalFarmBrowser();
+            public readonly ManualResetEvent Finish = new ManualResetEvent(false);
+            public Exception Failure;
+
+            public Zenbevel.Sharepoint.FarmItemUri Root => Inner.GetRoot().Uri;
+
+            public void Search(Zenbevel.Sharepoint.FarmItemUri root, List<string> substrings, Action<Zenbevel.Sharepoint.FarmItem> sink, bool includeStreams)
+            {
+                Inner.Search(root, substrings, sink, includeStreams);
+                Finish.WaitOne();
+                if (Failure != null) throw Failure;
+            }
+
+            public void Dispose() { Finish.Set(); Inner.Dispose(); }
+            public Zenbevel.Sharepoint.FarmItem GetRoot() => throw new NotSupportedException();
+            public Zenbevel.Sharepoint.FarmItem GetItem(Zenbevel.Sharepoint.FarmItemUri sought) => throw new NotSupportedException();
+            public IEnumerable<Zenbevel.Sharepoint.FarmItem> GetChildren(Zenbevel.Sharepoint.FarmItemUri sought) => throw new NotSupportedException();
+            public Zenbevel.Sharepoint.FarmItem GetParentItem(Zenbevel.Sharepoint.FarmItemUri child) => throw new NotSupportedException();
+            public Zenbevel.Sharepoint.Deployment.FarmExportItemCollection GetExportItems(Zenbevel.Sharepoint.FarmItemCollection items) => throw new NotSupportedException();
+            public Zenbevel.Sharepoint.Deployment.ExportItem GetExportItem(Zenbevel.Sharepoint.FarmItem exportItem) => throw new NotSupportedException();
+            public Zenbevel.Sharepoint.FileItemStream GetFileItemStream(Zenbevel.Sharepoint.FarmItemUri sought) => throw new NotSupportedException();
+            public Zenbevel.Sharepoint.FarmVersion GetVersion() => throw new NotSupportedException();
+            public bool IsSiteContainObject(Zenbevel.Sharepoint.FarmItemUri webSiteObjectUri, string objectServerRelativeUrl) => throw new NotSupportedException();
+        }
+
+        [Fact]
+        public void SearchReturnsWhatArrivedWithinTheQuantumWhileItRuns()
+        {
+            using (var browser = new HeldSearchBrowser())
+            using (var search = new LocalSearchTask(browser, browser.Root, new List<string> { "report" }))
+            {
+                var read = Task.Run(() => search.ReadResults(16, TimeSpan.FromSeconds(1)));
+                Assert.True(read.Wait(TimeSpan.FromSeconds(30)));
+                Assert.NotEmpty(read.Result);
+            }
+        }
+
+        [Fact]
+        public void SearchThatFailsWhileAReaderWaitsReportsItsError()
+        {
+            var failure = new InvalidOperationException("search failed");
+            using (var browser = new HeldSearchBrowser { Failure = failure })
+            using (var search = new LocalSearchTask(browser, browser.Root, new List<string> { "no such name" }))
+            {
+                var read = Task.Run(() => search.ReadResults(16, TimeSpan.FromMinutes(1)));
+                Thread.Sleep(500);
+                browser.Finish.Set();
+                Assert.Same(failure, Assert.Throws<AggregateException>(() => read.Wait(TimeSpan.FromSeconds(30))).InnerException);
+            }
+
+            failure = new InvalidOperationException("stream search failed");
+            using (var browser = new HeldSearchBrowser { Failure = failure })
+            using (var search = new LocalStreamSearchTask(browser, browser.Root, new List<string> { "notes" }))
+            using (StreamSearchChannel channel = search.CreateChannel())
+            {
+                browser.Finish.Set();
+                Assert.Same(failure, Assert.Throws<InvalidOperationException>(() => { for (StreamSearchResult r; (r = channel.ReadNext()).Item != null; ) r.Dispose(); }));
+            }
+        }
+
+        [Fact]
+        public void HeartbeatAnswersWithNoHandlerAndGoesOnAfterAFailedCall()
+        {
+            var idle = new AgentServicesHost();
+            Assert.Equal(AgentServicesHost.GetHeartbeatSeconds(), idle.EndGetSecondsToNextAliveRequest(idle.StartGetSecondsToNextAliveRequest()));
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var address = new Uri("net.tcp://localhost:" + port + "/local/" + Guid.NewGuid() + "/");
+            var host = new MultiServiceHost<AgentServicesHost>(address);
+            int heartbeats = 0;
+            // The first heartbeat call fails on the agent's side.
+            AgentServicesHost.ClientHeartbeatHandler onHeartbeat = sender => { if (Interlocked.Increment(ref heartbeats) == 1) throw new InvalidOperationException("heartbeat failed"); };
+            AgentServicesHost.ClientHeartbeatEvent += onHeartbeat;
+            host.Open();
+            try
+            {
+                using (new AgentLogon(new ClientChannelProvider(), new WcfEndpoint(address, new NetworkCredential(Environment.UserName, "", ""))))
+                    WaitUntil(() => heartbeats > 1);
             }
             finally
             {
