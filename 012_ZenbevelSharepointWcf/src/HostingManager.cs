@@ -32,9 +32,10 @@ namespace Zenbevel.Sharepoint.Wcf
                 HostingList[endpointString] = new Hosting(endpoint);
             }
 
+            WaitHandle processExited;
             try
             {
-                if (!CreateFarmHostingProcess(farmUser, endpoint))
+                if (!CreateFarmHostingProcess(farmUser, endpoint, out processExited))
                 {
                     throw new ApplicationException("Cannot create farm hosting process.");
                 }
@@ -48,10 +49,16 @@ namespace Zenbevel.Sharepoint.Wcf
                 throw;
             }
 
-            WaitUntilReady(endpoint);
+            bool ready = WaitUntilReady(endpoint, processExited);
             // The entry is only needed until the ready signal arrives, so it is removed once the
             // wait ends.
             CloseHosting(endpoint);
+            processExited.Close();
+
+            if (!ready)
+            {
+                throw new ApplicationException("Farm hosting process ended before it was ready.");
+            }
 
             return endpoint;
         }
@@ -77,7 +84,7 @@ namespace Zenbevel.Sharepoint.Wcf
             }
         }
 
-        private void WaitUntilReady(WcfEndpoint endpoint)
+        private bool WaitUntilReady(WcfEndpoint endpoint, WaitHandle processExited)
         {
             EventWaitHandle readyEvent;
 
@@ -86,9 +93,9 @@ namespace Zenbevel.Sharepoint.Wcf
                 readyEvent = HostingList[GetID(endpoint)].ReadyEvent;
             }
 
-            // Waits with no timeout; if the process never calls HostingReady, this thread stays
-            // blocked.
-            readyEvent.WaitOne();
+            // Waits with no timeout until the process calls HostingReady; false if the process
+            // ends first.
+            return WaitHandle.WaitAny(new WaitHandle[] { readyEvent, processExited }) == 0;
         }
 
         private static string GetID(WcfEndpoint endpoint)
@@ -103,7 +110,7 @@ namespace Zenbevel.Sharepoint.Wcf
             return resultUri.AbsoluteUri;
         }
 
-        private bool CreateFarmHostingProcess(Part.NetCredentials farmUser, WcfEndpoint endpoint)
+        private bool CreateFarmHostingProcess(Part.NetCredentials farmUser, WcfEndpoint endpoint, out WaitHandle processExited)
         {
             using (SecurityContext sc = new SecurityContext(farmUser.Domain, farmUser.User, farmUser.Password, LOGON_TYPE.LOGON32_LOGON_INTERACTIVE))
             {
@@ -114,7 +121,7 @@ namespace Zenbevel.Sharepoint.Wcf
                 // one path.
                 string executableName = "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"ASPDEHost.exe") + "\" \"" + endpoint.GetEndpointAddress().AbsoluteUri + "\"";
 
-                return ProcessLauncher.LaunchProcessAsUserWithEnvironment(executableName, dupToken);            
+                return ProcessLauncher.LaunchProcessAsUserWithEnvironment(executableName, dupToken, out processExited);            
             }
         }
         #region data structures

@@ -1,5 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Threading;
+using Microsoft.Win32.SafeHandles;
 
 namespace Zenbevel.Native
 {
@@ -7,10 +9,11 @@ namespace Zenbevel.Native
     {
         /// <summary>
         /// Starts the command line as the token's user, with that user's environment block; false when
-        /// the process could not be created.
+        /// the process could not be created. The handle given out is signaled when the process ends.
         /// </summary>
-        public static bool LaunchProcessAsUserWithEnvironment(string commandLine, IntPtr token)
+        public static bool LaunchProcessAsUserWithEnvironment(string commandLine, IntPtr token, out WaitHandle processExited)
         {
+            processExited = null;
             IntPtr environment;
             if (!NativeMethods.CreateEnvironmentBlock(out environment, token, false))
                 return false;
@@ -22,7 +25,7 @@ namespace Zenbevel.Native
                         NativeMethods.CREATE_UNICODE_ENVIRONMENT | NativeMethods.CREATE_NO_WINDOW, environment, null, ref startupInfo, out processInfo))
                     return false;
                 NativeMethods.CloseHandle(processInfo.hThread);
-                NativeMethods.CloseHandle(processInfo.hProcess);
+                processExited = new ManualResetEvent(false) { SafeWaitHandle = new SafeWaitHandle(processInfo.hProcess, true) };
                 return true;
             }
             finally
