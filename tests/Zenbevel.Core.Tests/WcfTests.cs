@@ -32,12 +32,18 @@ namespace Zenbevel.Core.Tests
 
     public class WcfTests
     {
-        [Fact]
-        public void ServiceHostedByContractAnswersClientsAndRaisesItsExceptions() {
+        /// <summary>A loopback port that no listener holds now.</summary>
+        static int FreePort() {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void ServiceHostedByContractAnswersClientsAndRaisesItsExceptions() {
+            int port = FreePort();
             var baseAddress = new Uri("http://localhost:" + port);
             var host = new MultiServiceHost<TestService>(baseAddress);
             host.Open();
@@ -63,10 +69,7 @@ namespace Zenbevel.Core.Tests
 
         [Fact]
         public void ClientsInUseOutliveLaterRequestsAndOtherProviders() {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = FreePort();
             var baseAddress = new Uri("http://localhost:" + port);
             var host = new MultiServiceHost<TestService>(baseAddress);
             host.Open();

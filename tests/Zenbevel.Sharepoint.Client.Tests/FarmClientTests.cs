@@ -16,6 +16,16 @@ namespace Zenbevel.Sharepoint.Client.Tests
 {
     public class FarmClientTests : IClassFixture<TestFarm>
     {
+        /// <summary>A loopback port that no listener holds now.</summary>
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
         readonly TestFarm TheFarm;
         public FarmClientTests(TestFarm farm) { TheFarm = farm; }
 
@@ -99,10 +109,7 @@ namespace Zenbevel.Sharepoint.Client.Tests
         [Fact]
         public void RemoteFarmRunsEachFarmJobThroughTheAgentServices()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = FreePort();
             // net.tcp: the export and import contracts need sessions, which Mono has only there.
             var address = new Uri("net.tcp://localhost:" + port + "/local/" + Guid.NewGuid() + "/");
             var host = new MultiServiceHost<AgentServicesHost>(address);
@@ -209,10 +216,7 @@ namespace Zenbevel.Sharepoint.Client.Tests
             var idle = new AgentServicesHost();
             Assert.Equal(AgentServicesHost.GetHeartbeatSeconds(), idle.EndGetSecondsToNextAliveRequest(idle.StartGetSecondsToNextAliveRequest()));
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = FreePort();
             var address = new Uri("net.tcp://localhost:" + port + "/local/" + Guid.NewGuid() + "/");
             var host = new MultiServiceHost<AgentServicesHost>(address);
             int heartbeats = 0;
