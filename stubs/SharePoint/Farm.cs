@@ -1,5 +1,5 @@
 // Stand-in of the SharePoint Server object model (Microsoft.SharePoint.dll, which no package
-// registry serves): only the types and members the SharePoint layer (010) calls, written from
+// registry serves): only the types and members the SharePoint layer (Zenbevel.Sharepoint) calls, written from
 // those calls. The farm lives in plain files under one folder: farm.xml describes it (web
 // services, web applications, content databases, site collections, webs, lists, folders, items
 // with their versions and attachments; a content database directly under the farm is one attached

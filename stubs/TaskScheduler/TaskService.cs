@@ -1,5 +1,5 @@
 // Stand-in of the Windows Task Scheduler and its managed wrapper (Microsoft.Win32.TaskScheduler),
-// which need the Windows service: only the members the agent service (018) calls. A task keeps
+// which need the Windows service: only the members the agent service (Zenbevel.Sharepoint.Agent) calls. A task keeps
 // its action; running it starts the action's program with the action's arguments, at once and
 // without waiting, under the caller's account. AddTask ignores the trigger, the user, the
 // password and the logon type, and Run ignores its parameters.

@@ -38,7 +38,7 @@ namespace Zenbevel.Agent.Tests
         static string AgentDir() {
             var bin = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/'));
             string root = bin.Parent.Parent.Parent.Parent.Parent.FullName;
-            return Path.Combine(root, "018_ZenbevelSharepointAgent", "bin", bin.Parent.Name, "net48");
+            return Path.Combine(root, "Zenbevel.Sharepoint.Agent", "bin", bin.Parent.Name, "net48");
         }
 
         [Fact]

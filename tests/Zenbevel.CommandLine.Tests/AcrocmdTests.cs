@@ -10,7 +10,7 @@ using Zenbevel.MsSql;
 
 namespace BackupTests
 {
-    // 004's calls against the acrocmd stand-in, found through the registry, and a vault written here.
+    // Zenbevel.CommandLine's calls against the acrocmd stand-in, found through the registry, and a vault written here.
     public class AcrocmdTests : IDisposable
     {
         const string CliKey = @"SOFTWARE\Zenbevel\Cli", ArsKey = @"SOFTWARE\Zenbevel\ArsAgent", User = @"corp\u", Pwd = "p w\"d";
