@@ -9,18 +9,18 @@ namespace Zenbevel.Sharepoint.Agent
     {
         static void Main(string[] args)
         {
-            var uri = GetHostinUri(args);
+            var uri = GetHostingUri(args);
             Console.WriteLine("Trying open host At '{0}'. Please wait...", uri.AbsoluteUri);
-            var cons = new HostLifeTimeController(AgentServicesHost.GetHeartbeatSeconds());
+            var lifeTimeController = new HostLifeTimeController(AgentServicesHost.GetHeartbeatSeconds());
             // Subscribed before the host opens so no early client heartbeat is missed.
-            AgentServicesHost.ClientHeartbeatEvent += cons.OnHeartbeat;
+            AgentServicesHost.ClientHeartbeatEvent += lifeTimeController.OnHeartbeat;
             var host = new MultiServiceHost<AgentServicesHost>(uri);
             host.Open();
             // Must follow Open so the parent is only told the address once its endpoints accept
             // calls.
             NotifyHostOpened(uri, GetParentHost(uri));
             Console.WriteLine("Hosting on '{0}' opened.", uri.AbsoluteUri);
-            cons.WaitUntilHostInUse();
+            lifeTimeController.WaitUntilHostInUse();
         }
 
         static void NotifyHostOpened(Uri selfHostEndpoint, Uri parentEndpoint)
@@ -30,12 +30,12 @@ namespace Zenbevel.Sharepoint.Agent
                 farmClient.GetProxy().HostingReady(selfHostEndpoint.AbsoluteUri);
         }
 
-        static Uri GetHostinUri(string[] args)
+        static Uri GetHostingUri(string[] args)
         {
             // Exactly one argument, an absolute URI, is accepted; anything else stops startup
             // before any host opens.
             if (args.Length != 1)
-                throw new InvalidArgumentException(string.Format("Invalid argument count"));
+                throw new InvalidArgumentException("Invalid argument count");
             var uriString = args[0];
             Uri value;
             if (!Uri.TryCreate(uriString, UriKind.Absolute, out value))
