@@ -41,14 +41,14 @@ namespace Zenbevel.Sharepoint.Agent
             
             using (new ActivityScopeTracer(TraceSource, "Registering ASPDE service in Active Directory."))
             {
-                using (TaskService tskService = new TaskService())
+                using (TaskService taskService = new TaskService())
                 {
-                    String exePath = new FileInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).DirectoryName;
+                    String exeDirectory = new FileInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).DirectoryName;
                     // AddTask under a fixed name, so each call replaces the task left by the
                     // previous start or stop.
-                    Task task = tskService.AddTask("RegisterZenbevelSharePointAgent", new RegistrationTrigger(),
+                    Task task = taskService.AddTask("RegisterZenbevelSharePointAgent", new RegistrationTrigger(),
                         // Path.Combine gives the Windows path there and a path Mono can start here.
-                        new ExecAction(Path.Combine(exePath, "Zenbevel.ArspAdSupport.exe"), args),
+                        new ExecAction(Path.Combine(exeDirectory, "Zenbevel.ArspAdSupport.exe"), args),
                        "SYSTEM", null, TaskLogonType.ServiceAccount);
                     task.Run(new string[] {args});
                     
@@ -79,10 +79,9 @@ namespace Zenbevel.Sharepoint.Agent
                         AddLog("Hosting was started.");
                     }
 
-                    string regstring = "register";
                     // Registration runs only after the host opened, so the directory entry never
                     // points at an agent that is not listening.
-                    ADManageSCP(regstring);
+                    ADManageSCP("register");
                 }
                 catch (Exception ex)
                 {
@@ -115,10 +114,9 @@ namespace Zenbevel.Sharepoint.Agent
 
         protected override void OnStop()
         {
-            string regstring = "unregister";
             // Unregistering comes before closing the host, so the directory entry is removed while
             // the agent still answers.
-            ADManageSCP(regstring);
+            ADManageSCP("unregister");
 
             
             using (new ActivityScopeTracer(TraceSource, "Stop ASPDE service."))

@@ -56,13 +56,13 @@ namespace Zenbevel.Sharepoint.Agent
                     TraceSource.TraceEvent(TraceEventType.Information, 0, "Reading from registry agent hosting port...");
                     // Registry value names are case-insensitive, so the upper-cased name still
                     // matches "Port".
-                    object dport = key.GetValue(GetPortValueName().ToUpper());
-                    if (null == dport)
+                    object value = key.GetValue(GetPortValueName().ToUpper());
+                    if (null == value)
                         throw new ApplicationException("Cannot receive the agent port from registry agent configuration.");
 
                     // The unboxing cast succeeds only for a DWORD value; a string value throws and
                     // yields 0.
-                    port = (int) dport;
+                    port = (int) value;
                     TraceSource.TraceEvent(TraceEventType.Information, 0, "Agent hosting port successfully defined: {0}", port);
                 }
                 catch (Exception ex)
