@@ -113,7 +113,7 @@ namespace Zenbevel.CommandLine.Parser {
                 command.Execute(args);
             } catch (Exception e) {
                 Console.WriteLine(e.Message);
-                Console.WriteLine(e.StackTrace.ToString());
+                Console.WriteLine(e.StackTrace);
             }
         }
     }

@@ -24,13 +24,13 @@ namespace Zenbevel.CommandLine.Parser {
             this.StopHandling = true;
         }
 
-        private List<string> Split(string commanLineString) {
-            string[] splitted = CommandStringSplitter.Split(commanLineString);
+        private List<string> Split(string commandLineString) {
+            string[] splitted = CommandStringSplitter.Split(commandLineString);
             return new List<string>(splitted);
         }
 
-        private void DisplaySplitResult(string commanLineString, string[] splitted) {
-            Console.Write("ConsoleInputHandler say: You input: '{0}' split to args:", commanLineString);
+        private void DisplaySplitResult(string commandLineString, string[] splitted) {
+            Console.Write("ConsoleInputHandler say: You input: '{0}' split to args:", commandLineString);
             foreach (string splt in splitted) {
                 Console.Write(" '{0}'", string.IsNullOrEmpty(splt) ? "<>" : splt);
             }
