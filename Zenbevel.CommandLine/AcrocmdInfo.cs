@@ -46,12 +46,12 @@ namespace Zenbevel.CommandLine
         /// </summary>
         private static string GetCommandLinePath()
         {
-            string path = GetCommandLinePath(GetCommnadLineKeyX64());
+            string path = GetCommandLinePath(GetCommandLineKeyX64());
             if (!String.IsNullOrEmpty(path))
             {
                 return path;
             }
-            return GetCommandLinePath(GetCommnadLineKeyX86());
+            return GetCommandLinePath(GetCommandLineKeyX86());
         }
 
         private static string GetCommandLinePath(string commandLineKey)
@@ -75,12 +75,12 @@ namespace Zenbevel.CommandLine
             return String.Empty;
         }
 
-        private static string GetCommnadLineKeyX86()
+        private static string GetCommandLineKeyX86()
         {
             return @"SOFTWARE\Zenbevel\Cli";
         }
 
-        private static string GetCommnadLineKeyX64()
+        private static string GetCommandLineKeyX64()
         {
             return @"SOFTWARE\Wow6432Node\Zenbevel\Cli";
         }

@@ -71,11 +71,11 @@ namespace Zenbevel.CommandLine
 
             if (nodeChildren != null)
             {
-                String srvaliase = TrimDomainGabage(serverName);
+                String serverAlias = TrimDomainGarbage(serverName);
                 foreach (CatalogNode item in nodeChildren)
                 {
-                    if (TrimDomainGabage(item.Name).StartsWith(
-                        srvaliase, StringComparison.InvariantCultureIgnoreCase))
+                    if (TrimDomainGarbage(item.Name).StartsWith(
+                        serverAlias, StringComparison.InvariantCultureIgnoreCase))
                     {
                         child = item;
                         break;
@@ -111,7 +111,7 @@ namespace Zenbevel.CommandLine
         /// Keeps the text before the first dot. For example, "db1.corp" becomes "db1". A name with
         /// no dot is returned whole.
         /// </summary>
-        private String TrimDomainGabage(String name)
+        private String TrimDomainGarbage(String name)
         {
             int index = name.IndexOf(".");
             return name.Substring(0, index == -1 ? name.Length : index);
