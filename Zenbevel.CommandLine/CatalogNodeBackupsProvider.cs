@@ -28,25 +28,25 @@ namespace Zenbevel.CommandLine
         {
             result = null;
 
-            GetNodeBackups getNodeChildren = new GetNodeBackups();
-            getNodeChildren.Executor = AcrocmdInfo.GetAcrocmdExePath();
-            getNodeChildren.Location = ArchiveLocation;
-            getNodeChildren.NodeID = node.Guid;
+            GetNodeBackups getNodeBackups = new GetNodeBackups();
+            getNodeBackups.Executor = AcrocmdInfo.GetAcrocmdExePath();
+            getNodeBackups.Location = ArchiveLocation;
+            getNodeBackups.NodeID = node.Guid;
             // The log goes to a fresh temporary file so that each run is parsed from its own
             // output.
-            getNodeChildren.LogFile = TemporaryFileUtilities.CreateFileName("xml");
-            getNodeChildren.UserName = userName;
-            getNodeChildren.Password = password;
-            CommandLine.Execute(getNodeChildren);
+            getNodeBackups.LogFile = TemporaryFileUtilities.CreateFileName("xml");
+            getNodeBackups.UserName = userName;
+            getNodeBackups.Password = password;
+            CommandLine.Execute(getNodeBackups);
             GetNodeBackupsResult parserResult;
             try
             {
-                parserResult = LogParser.ParseGetNodeBackups(getNodeChildren.LogFile);
+                parserResult = LogParser.ParseGetNodeBackups(getNodeBackups.LogFile);
             }
             finally
             {
                 // Deleted even when a missing, empty or malformed log makes the parser throw.
-                TemporaryFileUtilities.TryDelete(getNodeChildren.LogFile);
+                TemporaryFileUtilities.TryDelete(getNodeBackups.LogFile);
             }
             if (parserResult != null && parserResult.NodeBackupList != null)
             {
