@@ -51,8 +51,7 @@ namespace Zenbevel.Exceptions
 
         public static string GetSerLink(System.Exception e)
         {
-            string link = SerLink.Make(ExceptionInfo.GetID(e));
-            return link;
+            return SerLink.Make(ExceptionInfo.GetID(e));
         }
 
         public Guid GetID()
