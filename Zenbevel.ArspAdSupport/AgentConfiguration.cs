@@ -53,14 +53,14 @@ namespace Zenbevel.ArspAdSupport
                 }
                 // Registry value names are case-insensitive, so upper-casing the name does not
                 // change which value is read.
-                Object tmpObj = confKey.GetValue(GetPortValueName().ToUpper());
-                if (tmpObj == null)
+                Object portValue = confKey.GetValue(GetPortValueName().ToUpper());
+                if (portValue == null)
                 {
                     throw new ApplicationException("Cannot receive the agent port from registry agent configuration.");
                 }
                 // The cast only succeeds for a DWORD value; a string or QWORD value throws, is
                 // logged, and leaves the port at 0 so the default applies.
-                port = (int)tmpObj;
+                port = (int)portValue;
             }
             catch (Exception e)
             {

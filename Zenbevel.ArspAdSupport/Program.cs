@@ -26,12 +26,12 @@ namespace Zenbevel.ArspAdSupport
                     {
                         agentLocation = AgentConfiguration.GetAgentIPAddress();
                     }
-                    management.CreateConnectionPoint("SharePointAgentSCPIdentifier", System.Environment.MachineName, "SharePointAgentSCP", agentLocation, AgentConfiguration.GetAgentPort());
+                    management.CreateConnectionPoint(SvcConnectionPointMgr.SharePointAgentSCPIdentifier, System.Environment.MachineName, SvcConnectionPointMgr.SharePointAgentSCPName, agentLocation, AgentConfiguration.GetAgentPort());
                 }
                 else
                 {
                     // one or more arguments; the first one corresponds to the un-registration keyword
-                    management.DeleteConnectionPoint(System.Environment.MachineName, "SharePointAgentSCP");
+                    management.DeleteConnectionPoint(System.Environment.MachineName, SvcConnectionPointMgr.SharePointAgentSCPName);
                 }
             }
             catch (Exception e)
