@@ -11,7 +11,7 @@ namespace Zenbevel.Net
       /// </summary>
       public static string GetDomainUserSID(string machineName, string username, string password, string domain)
       {
-         string access = "none";
+         string sid = "none";
          string query = "SELECT * FROM Win32_UserAccount WHERE Name='" + EscapeWql(username) + "' AND Domain='" + EscapeWql(domain) + "'";
          ObjectQuery objectQuery = new ObjectQuery(query);
 
@@ -20,8 +20,8 @@ namespace Zenbevel.Net
             objectQuery);
 
          foreach (ManagementObject queryObj in searcher.Get())
-            access = queryObj["SID"].ToString();
-         return access;
+            sid = queryObj["SID"].ToString();
+         return sid;
       }
 
       private static string EscapeWql(string value)

@@ -45,7 +45,7 @@ namespace Zenbevel.Net
          folder = FixFolderPath(folder);
 
          SecurityIdentifier sid = GetSecurityIdentifier(ntAccount);
-         ManagementObject trustee = CreateTrusteeIstance(sid, user);
+         ManagementObject trustee = CreateTrusteeInstance(sid, user);
          ManagementObject ace = CreateAccessControlEntry(trustee);
          ManagementObject securityDescriptor = CreateSecurityDescriptor(ace);
          
@@ -74,17 +74,17 @@ namespace Zenbevel.Net
          return sid;
       }
 
-      private static ManagementObject CreateTrusteeIstance(SecurityIdentifier sid, string user)
+      private static ManagementObject CreateTrusteeInstance(SecurityIdentifier sid, string user)
       {
          //Convert SID to a byte array so WMI can interpret it
-         byte[] intSID = new byte[sid.BinaryLength];
+         byte[] binarySID = new byte[sid.BinaryLength];
          // WMI's Win32_Trustee expects the SID as its binary form, not the string form.
-         sid.GetBinaryForm(intSID, 0);
+         sid.GetBinaryForm(binarySID, 0);
          
          //Trustee to contain the new addition to the ACL
          ManagementObject trustee = new ManagementClass(new ManagementPath("Win32_Trustee"), null);
          trustee["Name"] = user;
-         trustee["SID"] = intSID;
+         trustee["SID"] = binarySID;
          return trustee;
       }
 
