@@ -188,8 +188,8 @@ namespace SvcConnectionPointManagement
 
                 foreach (SearchResult sr in src)
                 {
-                    SvcConnectionPoint snewsvc = new SvcConnectionPoint(sr.GetDirectoryEntry());
-                    retList.Add(snewsvc);
+                    SvcConnectionPoint scp = new SvcConnectionPoint(sr.GetDirectoryEntry());
+                    retList.Add(scp);
                 }
 
                 return retList;
