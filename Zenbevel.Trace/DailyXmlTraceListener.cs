@@ -135,8 +135,8 @@ namespace Zenbevel.Trace
 
             // Example: files exist for 5 past days and MaxTraceDayCount is 3, so 2 days are
             // deleted.
-            int overfulledLogFiles = filesByDate.Count > this.MaxTraceDayCount ? filesByDate.Count - this.MaxTraceDayCount : 0;
-            if (overfulledLogFiles > 0) {
+            int expiredDayCount = filesByDate.Count > this.MaxTraceDayCount ? filesByDate.Count - this.MaxTraceDayCount : 0;
+            if (expiredDayCount > 0) {
                 // The SortedDictionary yields the oldest dates first, so the oldest whole days are
                 // removed.
                 foreach (List<File> files in filesByDate.Values) {
@@ -149,7 +149,7 @@ namespace Zenbevel.Trace
                         }
                     }
 
-                    if (--overfulledLogFiles == 0) break;
+                    if (--expiredDayCount == 0) break;
                 }
             }
         }

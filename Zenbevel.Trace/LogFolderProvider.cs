@@ -7,13 +7,13 @@ namespace Zenbevel.Trace
         public static String Get() {
             // CommonApplicationData is shared by all users, so the log folder lives per machine,
             // with one subfolder per entry assembly.
-            String logFileName = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-            logFileName = System.IO.Path.Combine(logFileName, "Zenbevel");
-            logFileName = System.IO.Path.Combine(logFileName, "ASPDE");
-            logFileName = System.IO.Path.Combine(logFileName, "Logs");
+            String logFolder = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            logFolder = System.IO.Path.Combine(logFolder, "Zenbevel");
+            logFolder = System.IO.Path.Combine(logFolder, "ASPDE");
+            logFolder = System.IO.Path.Combine(logFolder, "Logs");
             // GetEntryAssembly returns null in some hosts, and this line then throws.
-            logFileName = System.IO.Path.Combine(logFileName, System.Reflection.Assembly.GetEntryAssembly().GetName().Name);
-            return logFileName;
+            logFolder = System.IO.Path.Combine(logFolder, System.Reflection.Assembly.GetEntryAssembly().GetName().Name);
+            return logFolder;
         }
     }
 }
