@@ -1,6 +1,0 @@
-using System.Data.SqlClient;
-
-
-namespace Zenbevel.MsSql
-{
-}

@@ -1,5 +1,0 @@
-using System.Data.SqlClient;
-
-namespace Zenbevel.MsSql
-{
-}

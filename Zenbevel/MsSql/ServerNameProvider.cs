@@ -1,3 +1,0 @@
-namespace Zenbevel.MsSql
-{
-}
