@@ -41,27 +41,27 @@ namespace Zenbevel.MsSql
          // (primary file first) as given.
          databasefiles = (string[])databasefiles.Clone();
          Array.Sort(databasefiles);
-         string dateBaseNameSource = "";
+         string databaseNameSource = "";
          for (int i = 0; i < databasefiles.Length; i++)
          {
             string file = Path.GetFileName(databasefiles[i]);
-            dateBaseNameSource += file;
+            databaseNameSource += file;
          }
          // Example: hash 0x1A2B3C4D gives "WSS_Content_1A2B3C4D". String.GetHashCode is not
          // guaranteed to match across runtimes or processes, so the same files can get different
          // names.
-         return string.Format("{0}_{1:X8}", "WSS_Content", dateBaseNameSource.GetHashCode()); ;
+         return string.Format("{0}_{1:X8}", "WSS_Content", databaseNameSource.GetHashCode());
       }
    }
 
    /// <summary>
    /// Switches to single user before detaching, so a detach is not blocked by other sessions.
    /// </summary>
-   internal class InternalDatabaseUmounter : InstanceAction
+   internal class InternalDatabaseUnmounter : InstanceAction
    {
       DatabaseInfo Database;
 
-      public InternalDatabaseUmounter(DatabaseInfo database)
+      public InternalDatabaseUnmounter(DatabaseInfo database)
       {
          Database = database;
       }
@@ -98,11 +98,11 @@ namespace Zenbevel.MsSql
              database.Name,
              connectionStringBuilder.GetCredentials()) != null)
          {
-            InternalDatabaseUmounter databaseMounter = new InternalDatabaseUmounter(database);
+            InternalDatabaseUnmounter databaseUnmounter = new InternalDatabaseUnmounter(database);
             InstanceAccessor accessor = new InstanceAccessor(
                 connectionStringBuilder.GetInstanceInfo(),
                 connectionStringBuilder.GetCredentials());
-            accessor.ProvideAccessFor(databaseMounter);
+            accessor.ProvideAccessFor(databaseUnmounter);
          }
       }
    }
