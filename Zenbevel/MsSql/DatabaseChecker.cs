@@ -20,10 +20,10 @@ namespace Zenbevel.MsSql
       /// </summary>
       public static bool CheckForSharepointContent(InstanceInfo instance, DatabaseInfo database, Credentials credentials)
       {
-         CheckDatabaseForSharepointContent sc = new CheckDatabaseForSharepointContent(database);
+         CheckDatabaseForSharepointContent contentCheck = new CheckDatabaseForSharepointContent(database);
          InstanceAccessor accessor = new InstanceAccessor(instance, credentials);
-         accessor.ProvideAccessFor(sc);
-         return sc.Result;
+         accessor.ProvideAccessFor(contentCheck);
+         return contentCheck.Result;
       }
 
       /// <summary>
@@ -32,9 +32,9 @@ namespace Zenbevel.MsSql
       /// </summary>
       public static void CheckUserRoleMember(InstanceInfo instance, Credentials credentials, DatabaseInfo database, string role)
       {
-         UserRolememberChecker checkRolember = new UserRolememberChecker(database, credentials, role);
+         UserRolememberChecker roleMemberChecker = new UserRolememberChecker(database, credentials, role);
          InstanceAccessor accessor = new InstanceAccessor(instance, credentials);
-         accessor.ProvideAccessFor(checkRolember);
+         accessor.ProvideAccessFor(roleMemberChecker);
       }
    }
 }
