@@ -190,7 +190,7 @@ namespace Zenbevel.MsSql
                {
                   // int.Parse throws on a null or non-numeric first column, and the exception is
                   // not caught here.
-                  Result = (int.Parse(reader[0].ToString()) == 0) ? false : true;
+                  Result = int.Parse(reader[0].ToString()) != 0;
                }
             }
          }
@@ -223,14 +223,14 @@ namespace Zenbevel.MsSql
             command.CommandText = ScriptBuilder.IsRolememberScript(Database, Role);
             using (SqlDataReader reader = command.ExecuteReader())
             {
-               int x = 0;
+               int roleMember = 0;
                if (reader.Read())
                {
-                  int.TryParse(reader["rolemember"].ToString(), out x);
+                  int.TryParse(reader["rolemember"].ToString(), out roleMember);
                }
-               // No row, a null or a non-numeric value all leave x at 0, and each is treated as
+               // No row, a null or a non-numeric value all leave roleMember at 0, and each is treated as
                // "not a member".
-               if (x == 0)
+               if (roleMember == 0)
                {
                   throw new Exceptions.MsSql.UserNotMappedToDatabaseRoleException(
                       Credentials.GetUser(),
