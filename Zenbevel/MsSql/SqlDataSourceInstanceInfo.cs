@@ -20,8 +20,8 @@ namespace Zenbevel.MsSql
 
       private static List<InstanceInfo> GetInstanceList()
       {
-         SqlDataSourceEnumerator SQLDataEnumer = SqlDataSourceEnumerator.Instance;
-         System.Data.DataTable table = SQLDataEnumer.GetDataSources();
+         SqlDataSourceEnumerator enumerator = SqlDataSourceEnumerator.Instance;
+         DataTable table = enumerator.GetDataSources();
          return GetInstanceList(table);
       }
 
@@ -30,7 +30,6 @@ namespace Zenbevel.MsSql
          List<InstanceInfo> infoList = new List<InstanceInfo>();
          foreach (DataRow row in table.Rows)
          {
-            string s = row["ServerName"].ToString();
             InstanceInfo info = new InstanceInfo();
             // A default instance has an empty name column; it gets the name IsDefaultInstanceName
             // knows, as InstanceNameEvacuator does, so its data source is not "server\".
