@@ -151,7 +151,8 @@ namespace Zenbevel.MsSql
                             return false;
                     }
                     return true;
-                }}
+                }
+            }
             return false;
         }
     }

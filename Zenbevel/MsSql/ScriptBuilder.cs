@@ -111,15 +111,15 @@ namespace Zenbevel.MsSql
             // quote as the delimiter.
             script.Append("'Server[@Name=' + quotename(CAST(serverproperty(N'Servername') AS sysname),'''')+ ']/Login[@Name=' + quotename(log.name,'''') + ']' AS [Urn]");
             script.Append(", log.name AS [Name]");
-                        // Maps the login type letter to a number from 0 to 4. UserConsumer reads
-                        // this value as LoginType.
-                        script.Append(", CASE WHEN N'U' = log.type THEN 0");
+            // Maps the login type letter to a number from 0 to 4. UserConsumer reads
+            // this value as LoginType.
+            script.Append(", CASE WHEN N'U' = log.type THEN 0");
             script.Append(" WHEN N'G' = log.type THEN 1");
             script.Append(" WHEN N'S' = log.type THEN 2");
             script.Append(" WHEN N'C' = log.type THEN 3");
             script.Append(" WHEN N'K' = log.type THEN 4");
             script.Append(" END AS [LoginType]");
-                        script.Append(", log.is_disabled AS [IsDisabled]");
+            script.Append(", log.is_disabled AS [IsDisabled]");
             script.Append(", log.create_date AS [CreateDate]");
             script.Append(" FROM sys.server_principals AS log");
             script.Append(" WHERE");
