@@ -83,7 +83,7 @@ namespace Zenbevel.MsSql
       }
       private void AddCredentialsParameters(SqlConnectionStringBuilder builder)
       {
-         if (Credentials != null && Credentials.GetAuthenticationMode() == Zenbevel.MsSql.AuthenticationMode.SQLServerAuthentication)
+         if (Credentials != null && Credentials.GetAuthenticationMode() == AuthenticationMode.SQLServerAuthentication)
          {
             builder.UserID = Credentials.GetUser();
             builder.Password = Credentials.GetPassword();
