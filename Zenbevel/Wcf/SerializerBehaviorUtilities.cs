@@ -17,8 +17,7 @@ namespace Zenbevel.Wcf
         public static void SetSerializerOperationBehavior(OperationDescription op)
         {
             // Operations without a data contract serializer behavior are left unchanged.
-            DataContractSerializerOperationBehavior dataContractBehavior = op.Behaviors.Find<DataContractSerializerOperationBehavior>()
-                                                                            as DataContractSerializerOperationBehavior;
+            DataContractSerializerOperationBehavior dataContractBehavior = op.Behaviors.Find<DataContractSerializerOperationBehavior>();
             if (dataContractBehavior != null)
             {
                 // Raising the limit to int.MaxValue lets large object graphs pass without hitting
