@@ -18,13 +18,13 @@ namespace Zenbevel.Net
             IPGlobalProperties ipGlobalProperties = IPGlobalProperties.GetIPGlobalProperties();
 
             // Get active tcp connections
-            TcpConnectionInformation[] tcpConnInfoArray = ipGlobalProperties.GetActiveTcpConnections();
+            TcpConnectionInformation[] connections = ipGlobalProperties.GetActiveTcpConnections();
 
-            foreach (TcpConnectionInformation tcpi in tcpConnInfoArray)
+            foreach (TcpConnectionInformation connection in connections)
             {
                 // Only the local end is compared, so a port used just as a remote port on this
                 // machine does not count as in use.
-                if (tcpi.LocalEndPoint.Port == port)
+                if (connection.LocalEndPoint.Port == port)
                 {
                     return true;
                 }
