@@ -103,22 +103,22 @@ namespace Zenbevel.Wcf
 
             // check channel factory state is suitable for communication
             // If the state is Faulted, Close, or Closing (WCF object is not usable), create a new one and return
-            ChannelFactory<I> csf = ChannelFactoryTable[endpointAddress] as ChannelFactory<I>;
+            ChannelFactory<I> channelFactory = ChannelFactoryTable[endpointAddress] as ChannelFactory<I>;
             // A factory in the Closed, Closing or Faulted state cannot create channels, so it is
             // replaced before returning.
-            if (csf.State ==  CommunicationState.Closed || csf.State == CommunicationState.Closing || csf.State == CommunicationState.Faulted)
+            if (channelFactory.State == CommunicationState.Closed || channelFactory.State == CommunicationState.Closing || channelFactory.State == CommunicationState.Faulted)
             {
                 // If it is not usable either close it (faulted case) or create a new one (close and closing case)
                 using (Communication<ICommunicationObject> comm = new Communication<ICommunicationObject>(ChannelFactoryTable[endpointAddress] as ICommunicationObject))
                 {
                     // The replacement is stored first; the old factory is disposed when the using
                     // block ends.
-                    csf = CreateChannelFactory<I>(endpointAddress, factory, endpointCredentials);
-                    ChannelFactoryTable[endpointAddress] = csf;
+                    channelFactory = CreateChannelFactory<I>(endpointAddress, factory, endpointCredentials);
+                    ChannelFactoryTable[endpointAddress] = channelFactory;
                 }
             }
 
-            return csf;
+            return channelFactory;
         }
 
         /// <summary>
