@@ -21,9 +21,9 @@ namespace Zenbevel.MsSql
    public class DatabaseInfoCollection : System.Collections.IEnumerable
    {
       List<DatabaseInfo> Collection;
-      public DatabaseInfoCollection(List<DatabaseInfo> array)
+      public DatabaseInfoCollection(List<DatabaseInfo> databases)
       {
-         Collection = array;
+         Collection = databases;
       }
 
       public System.Collections.IEnumerator GetEnumerator()

@@ -9,9 +9,9 @@ namespace Zenbevel.MsSql
    public class InstanceInfoCollection : IEnumerable
    {
       private List<InstanceInfo> Collection;
-      public InstanceInfoCollection(List<InstanceInfo> instanceInfoArray)
+      public InstanceInfoCollection(List<InstanceInfo> instances)
       {
-         Collection = instanceInfoArray;
+         Collection = instances;
       }
 
       public IEnumerator GetEnumerator()
