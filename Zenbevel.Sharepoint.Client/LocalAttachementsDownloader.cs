@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Zenbevel.Sharepoint.Client;
 using System.IO;
 using Zenbevel.Sharepoint;
-using Zenbevel.Sharepoint.Client;
 
 namespace Zenbevel.Sharepoint.Client
 {
@@ -30,7 +29,7 @@ namespace Zenbevel.Sharepoint.Client
             // Locked because several requests may run at once; the item stream is kept so Dispose
             // can release it after the caller has finished reading, or when reading it fails.
             lock (ObjectsToDispose)
-                ObjectsToDispose.Add((IDisposable)fileItemStream);
+                ObjectsToDispose.Add(fileItemStream);
 
             AttachementStream result = new AttachementStream();
             // The stream is read before its length so that a missing stream fails with a clear

@@ -52,7 +52,7 @@ namespace Zenbevel.Sharepoint.Client
 
         public void Dispose()
         {
-            ((IDisposable)this.FarmBrowser).Dispose();
+            FarmBrowser.Dispose();
         }
     }
 }

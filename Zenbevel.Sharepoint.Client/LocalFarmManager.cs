@@ -36,7 +36,7 @@ namespace Zenbevel.Sharepoint.Client
             lock (Locker)
             {
                 if (Farms.ContainsKey(farmID))
-                    return (Farm)Farms[farmID];
+                    return Farms[farmID];
             }
 
             return null;
@@ -52,7 +52,7 @@ namespace Zenbevel.Sharepoint.Client
             {
                 if (Farms.ContainsKey(farmID))
                 {
-                    ((IDisposable)Farms[farmID]).Dispose();
+                    Farms[farmID].Dispose();
                     Farms.Remove(farmID);
                 }
             }

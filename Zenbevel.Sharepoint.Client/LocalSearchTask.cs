@@ -130,8 +130,8 @@ namespace Zenbevel.Sharepoint.Client
         public void Dispose()
         {
             Close();
-            ((IDisposable)InputChanged).Dispose();
-            ((IDisposable)OutputProcessed).Dispose();
+            InputChanged.Dispose();
+            OutputProcessed.Dispose();
         }
 
         #endregion

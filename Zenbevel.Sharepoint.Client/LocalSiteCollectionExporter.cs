@@ -29,10 +29,10 @@ namespace Zenbevel.Sharepoint.Client
 
             // Canceled, completed, progress and started events all go to one handler, so
             // DeploymentStatus holds whichever event arrived last.
-            FarmExport.CanceledEventHandler += new EventHandler<DeploymentEventArgs>(OnDeploymentSatus);
-            FarmExport.CompletedEventHandler += new EventHandler<DeploymentEventArgs>(OnDeploymentSatus);
-            FarmExport.ProgressEventHandler += new EventHandler<DeploymentEventArgs>(OnDeploymentSatus);
-            FarmExport.StartedEventHandler += new EventHandler<DeploymentEventArgs>(OnDeploymentSatus);
+            FarmExport.CanceledEventHandler += new EventHandler<DeploymentEventArgs>(OnDeploymentStatus);
+            FarmExport.CompletedEventHandler += new EventHandler<DeploymentEventArgs>(OnDeploymentStatus);
+            FarmExport.ProgressEventHandler += new EventHandler<DeploymentEventArgs>(OnDeploymentStatus);
+            FarmExport.StartedEventHandler += new EventHandler<DeploymentEventArgs>(OnDeploymentStatus);
             FarmExport.ErrorEventHandler += new EventHandler<DeploymentErrorEventArgs>(OnDeploymentError);
             // Completion is tracked apart from status; IsFinished reads only this flag, not the
             // last status.
@@ -76,7 +76,7 @@ namespace Zenbevel.Sharepoint.Client
         /// <summary>
         /// Replaces the stored status and wakes every thread blocked in GetLastStatus.
         /// </summary>
-        void OnDeploymentSatus(object o, DeploymentEventArgs e)
+        void OnDeploymentStatus(object o, DeploymentEventArgs e)
         {
             lock (StatusUpdateTracker)
             {

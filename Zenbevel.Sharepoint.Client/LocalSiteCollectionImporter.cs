@@ -28,10 +28,10 @@ namespace Zenbevel.Sharepoint.Client
             FarmImport = new FarmImport(farmBrowser);
 
             // All four lifecycle events share one handler, so only the most recent one is kept.
-            FarmImport.CanceledEventHandler += new EventHandler<DeploymentEventArgs>(OnDeploymentSatus);
-            FarmImport.CompletedEventHandler += new EventHandler<DeploymentEventArgs>(OnDeploymentSatus);
-            FarmImport.ProgressEventHandler += new EventHandler<DeploymentEventArgs>(OnDeploymentSatus);
-            FarmImport.StartedEventHandler += new EventHandler<DeploymentEventArgs>(OnDeploymentSatus);
+            FarmImport.CanceledEventHandler += new EventHandler<DeploymentEventArgs>(OnDeploymentStatus);
+            FarmImport.CompletedEventHandler += new EventHandler<DeploymentEventArgs>(OnDeploymentStatus);
+            FarmImport.ProgressEventHandler += new EventHandler<DeploymentEventArgs>(OnDeploymentStatus);
+            FarmImport.StartedEventHandler += new EventHandler<DeploymentEventArgs>(OnDeploymentStatus);
             FarmImport.ErrorEventHandler += new EventHandler<DeploymentErrorEventArgs>(OnDeploymentError);
             FarmImport.ImportCompletedHandler += new ImportCompleted(OnImportCompleted);
         }
@@ -49,7 +49,7 @@ namespace Zenbevel.Sharepoint.Client
         /// <summary>
         /// Stores the event and pulses every waiter in GetLastStatus under the same lock.
         /// </summary>
-        void OnDeploymentSatus(object o, DeploymentEventArgs e)
+        void OnDeploymentStatus(object o, DeploymentEventArgs e)
         {
             lock (StatusUpdateTracker)
             {

@@ -12,7 +12,7 @@ namespace Zenbevel.Sharepoint.Client
     /// </summary>
     internal class LocalStreamSearchChannel : StreamSearchChannel, IDisposable
     {
-        private StreamingQueue<StreamSearchResult> ResponseQueue = new StreamingQueue<StreamSearchResult>();
+        private StreamingQueue<StreamSearchResult> ResponseQueue;
         private LocalStreamSearchTask Search;
 
         public LocalStreamSearchChannel(StreamingQueue<StreamSearchResult> responseQueue, LocalStreamSearchTask search)
@@ -71,7 +71,7 @@ namespace Zenbevel.Sharepoint.Client
                     {
                         var result = new StreamSearchResult();
                         result.Item = FarmObjectConverter.GetFarmObject(item);
-                        result.Stream = item.OpenStream.Invoke();
+                        result.Stream = item.OpenStream();
 
                         if (result.Stream != null)
                             result.Length = result.Stream.Length;
