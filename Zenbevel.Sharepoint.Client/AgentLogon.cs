@@ -61,7 +61,7 @@ namespace Zenbevel.Sharepoint.Client {
             }
         }
 
-        ClientChannelProvider ChannelProvider = new ClientChannelProvider();
+        ClientChannelProvider ChannelProvider;
         WcfEndpoint WcfEndpoint;
 
         AutoResetEvent HeartbeatEvent;
