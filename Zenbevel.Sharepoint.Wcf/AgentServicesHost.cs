@@ -2,7 +2,6 @@ using System;
 using System.ServiceModel;
 using System.Threading;
 using System.Collections.Generic;
-using ServiceThreading = System.Threading;
 
 using Zenbevel.MsSql;
 using Zenbevel.Native;
@@ -299,8 +298,7 @@ namespace Zenbevel.Sharepoint.Wcf
 
         static Guid OpenLocalFarm(NetCredentials farmUser)
         {
-            Guid result = LocalFarmManager.OpenLocalFarm();        
-            return result;
+            return LocalFarmManager.OpenLocalFarm();
         }
 
         static Func<NetCredentials, Guid> OpenLocalFarmDelegate = OpenLocalFarm;
@@ -317,8 +315,7 @@ namespace Zenbevel.Sharepoint.Wcf
 
         static Guid OpenContentDatabaseFarm(NetCredentials farmUser, InstanceInfo databaseInstance, DatabaseInfo databaseInfo, Credentials instanceCredentials)
         {
-            Guid result = LocalFarmManager.OpenFarmFromAttachedDatabase(databaseInstance, databaseInfo, instanceCredentials);
-            return result;
+            return LocalFarmManager.OpenFarmFromAttachedDatabase(databaseInstance, databaseInfo, instanceCredentials);
         }
 
         static Func<NetCredentials, InstanceInfo, DatabaseInfo, Credentials, Guid> OpenContentDatabaseFarmDelegate = OpenContentDatabaseFarm;
@@ -380,18 +377,18 @@ namespace Zenbevel.Sharepoint.Wcf
             return search.CreateChannel().ReadNext();
         }
 
-        static Func<StreamSearchTask, StreamSearchResult> GetFileStreamsDelegate = GetNextFileStream;
+        static Func<StreamSearchTask, StreamSearchResult> GetNextFileStreamDelegate = GetNextFileStream;
 
         public AsyncOperationID StartGetNextFileStream(NextAttachmentStreamRequest request)
         {            
             BindFarm(request.FarmID); // Ensure farm binded
 
-            return new AsyncOperationID() { OperationID = AddAsyncOperation( GetFileStreamsDelegate.BeginInvoke(SearchTasksHolder.GetStreamSearchTask(request.SearchSessionID), null, null) )};
+            return new AsyncOperationID() { OperationID = AddAsyncOperation( GetNextFileStreamDelegate.BeginInvoke(SearchTasksHolder.GetStreamSearchTask(request.SearchSessionID), null, null) )};
         }
 
         public StreamSearchResult EndGetNextFileStream(AsyncOperationID asyncOperationID)
         {
-            return GetFileStreamsDelegate.EndInvoke( WaitAndGetAsyncOperation(asyncOperationID.OperationID) );
+            return GetNextFileStreamDelegate.EndInvoke( WaitAndGetAsyncOperation(asyncOperationID.OperationID) );
         }        
 
         #endregion
