@@ -158,9 +158,7 @@ namespace Zenbevel.Sharepoint.Wcf
 	        Uri wcfAddress = OperationContext.Current.Channel.LocalAddress.Uri;
 	        // Keeps only scheme, host and port, so the generated hosting path replaces the path of
 	        // this service.
-	        Uri result = new Uri(wcfAddress.Scheme + "://" + wcfAddress.Host + ":" + wcfAddress.Port);
-
-	        return result;
+	        return new Uri(wcfAddress.Scheme + "://" + wcfAddress.Host + ":" + wcfAddress.Port);
 	    }
 
         #endregion

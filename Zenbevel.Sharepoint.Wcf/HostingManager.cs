@@ -9,14 +9,14 @@ using System.Threading;
 using Zenbevel.Wcf;
 using Zenbevel.Native;
 
-using Part = Zenbevel.Sharepoint.Client;
+using Zenbevel.Sharepoint.Client;
 #endregion
 
 namespace Zenbevel.Sharepoint.Wcf
 {
     internal class HostingManager
     {
-        public WcfEndpoint OpenHosting(Uri baseAddress, Part.NetCredentials farmUser)
+        public WcfEndpoint OpenHosting(Uri baseAddress, NetCredentials farmUser)
         {
             string endpointString = GenerateEndpointName(baseAddress);
 
@@ -76,11 +76,11 @@ namespace Zenbevel.Sharepoint.Wcf
             readyEvent.Set();
         }
 
-        private void CloseHosting(WcfEndpoint hostingID)
+        private void CloseHosting(WcfEndpoint endpoint)
         {
             lock (HostingList)
             {
-                HostingList.Remove(hostingID.GetEndpointAddress().AbsoluteUri);
+                HostingList.Remove(endpoint.GetEndpointAddress().AbsoluteUri);
             }
         }
 
@@ -110,7 +110,7 @@ namespace Zenbevel.Sharepoint.Wcf
             return resultUri.AbsoluteUri;
         }
 
-        private bool CreateFarmHostingProcess(Part.NetCredentials farmUser, WcfEndpoint endpoint, out WaitHandle processExited)
+        private bool CreateFarmHostingProcess(NetCredentials farmUser, WcfEndpoint endpoint, out WaitHandle processExited)
         {
             using (SecurityContext sc = new SecurityContext(farmUser.Domain, farmUser.User, farmUser.Password, LOGON_TYPE.LOGON32_LOGON_INTERACTIVE))
             {
@@ -119,9 +119,9 @@ namespace Zenbevel.Sharepoint.Wcf
                 // The endpoint uri is passed as the single command-line argument, so the process
                 // can report back with the same key; both are quoted, so a folder with spaces stays
                 // one path.
-                string executableName = "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"ASPDEHost.exe") + "\" \"" + endpoint.GetEndpointAddress().AbsoluteUri + "\"";
+                string commandLine = "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"ASPDEHost.exe") + "\" \"" + endpoint.GetEndpointAddress().AbsoluteUri + "\"";
 
-                return ProcessLauncher.LaunchProcessAsUserWithEnvironment(executableName, dupToken, out processExited);            
+                return ProcessLauncher.LaunchProcessAsUserWithEnvironment(commandLine, dupToken, out processExited);            
             }
         }
         #region data structures
