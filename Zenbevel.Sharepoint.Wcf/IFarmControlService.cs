@@ -28,7 +28,7 @@ namespace Zenbevel.Sharepoint.Wcf
         /// separate instance login.
         /// </summary>
         [OperationContract]
-        Guid StartOpenContentDatabaseFarm(NetCredentials farmUser, MsSql.InstanceInfo databaseInstance, DatabaseInfo databaseInfo, Credentials instanceCredentials);
+        Guid StartOpenContentDatabaseFarm(NetCredentials farmUser, InstanceInfo databaseInstance, DatabaseInfo databaseInfo, Credentials instanceCredentials);
         [OperationContract]
         Guid EndOpenContentDatabaseFarm(Guid asyncOperationID);
 
