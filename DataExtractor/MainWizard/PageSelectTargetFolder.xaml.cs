@@ -243,7 +243,7 @@ namespace DataExtractor.MainWizard
       Update();
     }
 
-    private void TheAgentAddressTextBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
+    private void TheTargetFolderTextBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
     {
       Update();
     }

@@ -196,8 +196,8 @@ namespace DataExtractor.MainWizard
         /// </summary>
         private void Update()
         {
-            TheController.CanGoNext = !String.IsNullOrEmpty(TheAgentAddressTextBox.Text);
-            SpecifyVaultCredentailsButton.IsEnabled = !String.IsNullOrEmpty(TheAgentAddressTextBox.Text);
+            TheController.CanGoNext = !String.IsNullOrEmpty(TheVaultPathTextBox.Text);
+            SpecifyVaultCredentialsButton.IsEnabled = !String.IsNullOrEmpty(TheVaultPathTextBox.Text);
             UpdateModel(false);
         }
 
@@ -209,9 +209,9 @@ namespace DataExtractor.MainWizard
         {
             try
             {
-                if (!String.IsNullOrEmpty(TheAgentAddressTextBox.Text))
+                if (!String.IsNullOrEmpty(TheVaultPathTextBox.Text))
                 {
-                    string vaultPath = FixPath(TheAgentAddressTextBox.Text);
+                    string vaultPath = FixPath(TheVaultPathTextBox.Text);
                     TheModel.SetPageSpecifyVaultData(vaultPath);
                 }
             }
@@ -250,13 +250,13 @@ namespace DataExtractor.MainWizard
 
             if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                TheAgentAddressTextBox.Text = dialog.SelectedPath;
+                TheVaultPathTextBox.Text = dialog.SelectedPath;
             }
 
             Update();
         }
 
-        private void TheAgentAddressTextBox_TextChanged(object sender, TextChangedEventArgs e)
+        private void TheVaultPathTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
             Update();
         }
