@@ -94,7 +94,7 @@ namespace DataExtractor.MainWizard
       void CollapseAllErrorPanels()
       {
          TheDatabaseHaveNoDataPanel.Visibility             = Visibility.Collapsed;
-         TheDatabaseDoentContainSharepointData.Visibility  = Visibility.Collapsed;
+         TheDatabaseDoesntContainSharepointData.Visibility = Visibility.Collapsed;
          TheDatabaseIncompatibilityErrorPanel.Visibility   = Visibility.Collapsed;
       }
 
@@ -161,7 +161,7 @@ namespace DataExtractor.MainWizard
 
       private void ErrorDatabaseDoesntContainSharepointData( Object sender, EventArgs e )
       {
-         TheDatabaseDoentContainSharepointData.Visibility = Visibility.Visible;
+         TheDatabaseDoesntContainSharepointData.Visibility = Visibility.Visible;
       }
 
       private void ErrorDatabaseIncompatibilityException( Object sender, EventArgs e )

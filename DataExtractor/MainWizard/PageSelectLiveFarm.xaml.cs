@@ -19,7 +19,7 @@ namespace DataExtractor.MainWizard
         public PageSelectLiveFarm()
         {
             InitializeComponent();
-            TheDocumentContainerTree.SelectionChanged += new EventHandler(FarmTree_OnSelectionChanged);
+            TheTargetFarmTree.SelectionChanged += new EventHandler(FarmTree_OnSelectionChanged);
         }
 
         private void FarmTree_OnSelectionChanged(object sender, EventArgs e)
@@ -29,15 +29,15 @@ namespace DataExtractor.MainWizard
 
         private void UpdateNextButton()
         {
-            _model.SetPageSelectLiveFarm(TheDocumentContainerTree.SelectedFarmObject);
+            _model.SetPageSelectLiveFarm(TheTargetFarmTree.SelectedFarmObject);
             // Next needs a selected farm object.
-            _controller.CanGoNext = TheDocumentContainerTree.SelectedFarmObject != null;
+            _controller.CanGoNext = TheTargetFarmTree.SelectedFarmObject != null;
         }
 
         public void PageActivated(bool goForward)
         {
             // The tree gets the model on every activation, so it reflects earlier pages.
-            TheDocumentContainerTree.SetDataModel(_model);
+            TheTargetFarmTree.SetDataModel(_model);
             UpdateNextButton();
         }
 
@@ -54,7 +54,7 @@ namespace DataExtractor.MainWizard
         {
             _controller = controller;
             _model = model;
-            TheDocumentContainerTree.SetController(_controller);
+            TheTargetFarmTree.SetController(_controller);
         }
 
         public string NavItemName()
