@@ -52,7 +52,7 @@ namespace DataExtractor.MainWizard
             AddNormalLine( Resources.ProgressFormatterImportToSiteText + " '" + item + "'..." );
         }
 
-        public void AddSnanningForAttachments( string path )
+        public void AddScanningForAttachments( string path )
         {
             AddNormalLine( Resources.ProgressFormatterScanningForAttachementText + " '" + path + "'..." );
         }

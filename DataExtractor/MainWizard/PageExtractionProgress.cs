@@ -243,7 +243,7 @@ namespace DataExtractor.MainWizard
                 Action<AttachmentInfo> itemStarted, 
                 Action<AttachmentInfo> itemExported, 
                 Action<AttachmentInfo> skippedItem, 
-                Action<Exception> exceptionOccured)
+                Action<Exception> exceptionOccurred)
         {
             using (StreamSearchTask searchTask = TheModel.GetFarmWithDB().SearchStreams(root, new List<string>()))
             {
@@ -302,7 +302,7 @@ namespace DataExtractor.MainWizard
                                                    // silences later failures from the other worker.
                                                    if (!TheFailedFlag)
                                                    {
-                                                       exceptionOccured(ex);
+                                                       exceptionOccurred(ex);
                                                    }
                                                    TheFailedFlag = true;
                                                }
@@ -435,23 +435,23 @@ namespace DataExtractor.MainWizard
                               // processed gives 37.5.
                               double objectsTotalLocal = (status.ObjectsTotal <= 0) ? 1 : status.ObjectsTotal;
                               double objectsProcessedLocal = (status.ObjectsProcessed > objectsTotalLocal) ? objectsTotalLocal : status.ObjectsProcessed;
-                              TheOverallProgressBar.Value = ((double)(percentPart * (objectsProcessedLocal / objectsTotalLocal)));                              
+                              TheOverallProgressBar.Value = percentPart * (objectsProcessedLocal / objectsTotalLocal);                              
                           }));
                     }
                 }
                 AnalyseAndLogError(dispatcher, exec.GetLastError(), exec.GetAllErrors());
-                var status2 = exec.GetLastStatus();
-                if (status2 != null)
+                var finalStatus = exec.GetLastStatus();
+                if (finalStatus != null)
                 {
                     dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(() =>
                     {
-                        TheOverallProgressBar.Value = (double)percentPart;
+                        TheOverallProgressBar.Value = percentPart;
                         TheFormatter.AddDone();
                         UpdateLogs();
                     }));
                     // The final total is returned so the import step can use it as its progress
                     // denominator.
-                    totalExportedItems = status2.ObjectsTotal;
+                    totalExportedItems = finalStatus.ObjectsTotal;
                 }
                 else
                 {
@@ -488,17 +488,17 @@ namespace DataExtractor.MainWizard
                                 // bar shows 75.
                                 double objectsTotalLocal = (totalExportedItems <= 0) ? 1 : totalExportedItems;
                                 double objectsProcessedLocal = (status.ObjectsProcessed > objectsTotalLocal) ? objectsTotalLocal : status.ObjectsProcessed;
-                                TheOverallProgressBar.Value = ((double)(percentStart + percentPart * (objectsProcessedLocal / objectsTotalLocal)));                                
+                                TheOverallProgressBar.Value = percentStart + percentPart * (objectsProcessedLocal / objectsTotalLocal);                                
                             }));
                     }                    
                 }
                 AnalyseAndLogError(dispatcher, exec.GetLastError(), exec.GetAllErrors());
-                var status2 = exec.GetLastStatus();
-                if (status2 != null)
+                var finalStatus = exec.GetLastStatus();
+                if (finalStatus != null)
                 {
                     dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(() =>
                     {
-                        TheOverallProgressBar.Value = (double)(percentStart + percentPart);
+                        TheOverallProgressBar.Value = percentStart + percentPart;
                         TheFormatter.AddDone();
                         UpdateLogs();
                     }));
@@ -575,7 +575,7 @@ namespace DataExtractor.MainWizard
                 var localItem = item;
                 dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(() =>
                     {
-                        TheFormatter.AddSnanningForAttachments(DataExtractor.Models.Tools.FormatFarmObjectName(localItem.TheFarmObject));                                                       
+                        TheFormatter.AddScanningForAttachments(DataExtractor.Models.Tools.FormatFarmObjectName(localItem.TheFarmObject));                                                       
                         UpdateLogs();
                     }));                
                 var attachmentsInner = FindAttachments(item.TheFarmObject, dispatcher, "");
@@ -772,8 +772,7 @@ namespace DataExtractor.MainWizard
                                                                      UpdateProgress(dispatcher, progress, rateMeter, rateFilter, stopwatch);
                                                                      dispatcher.Invoke(DispatcherPriority.Background, new ThreadStart(() =>
                                                                       {
-                                                                          var localAttachment = attachment;
-                                                                          TheFormatter.AddExtractedItem(localAttachment.Path);                                                                          
+                                                                          TheFormatter.AddExtractedItem(attachment.Path);                                                                          
                                                                           UpdateLogs();
                                                                       }));
                                                                  },
