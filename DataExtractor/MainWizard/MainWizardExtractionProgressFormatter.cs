@@ -123,18 +123,18 @@ namespace DataExtractor.MainWizard
         //===========================================================
         void HyperlinkClicked( object sender, System.Windows.RoutedEventArgs e )
         {
-            ProcessStartInfo winMerge = new ProcessStartInfo();
-            winMerge.FileName = "explorer.exe";
+            ProcessStartInfo explorerStartInfo = new ProcessStartInfo();
+            explorerStartInfo.FileName = "explorer.exe";
             // The folder path is quoted, so commas and spaces in it stay part of the path.
-            winMerge.Arguments = "\"" + TheOnlyOneLink + "\"";
-            winMerge.UseShellExecute = false;
-            winMerge.RedirectStandardOutput = true;
-            winMerge.RedirectStandardError = true;
-            winMerge.Verb = "runas";
+            explorerStartInfo.Arguments = "\"" + TheOnlyOneLink + "\"";
+            explorerStartInfo.UseShellExecute = false;
+            explorerStartInfo.RedirectStandardOutput = true;
+            explorerStartInfo.RedirectStandardError = true;
+            explorerStartInfo.Verb = "runas";
             // A failed launch is shown to the user rather than thrown out of the click handler.
             try
             {
-                Process.Start( winMerge );
+                Process.Start( explorerStartInfo );
             }
             catch ( Exception ex )
             {

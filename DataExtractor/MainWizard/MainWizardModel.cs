@@ -133,8 +133,7 @@ namespace DataExtractor.MainWizard
                         {
                             callback(Resources.GetFarmCallbackAttachingDatabaseText);
                         }
-                        var tmp = AgentServicesProvider.GetFarm(this.TheLogon, this.SelectedFilesInstanceInfo, this.TheMountedFilesDatabaseInfo, credentials);
-                        this.TheFarmWithDB = tmp;
+                        this.TheFarmWithDB = AgentServicesProvider.GetFarm(this.TheLogon, this.SelectedFilesInstanceInfo, this.TheMountedFilesDatabaseInfo, credentials);
                     }
                     else if (this.GetDatabaseSelectionWay() == DatabaseSelectionWay.LocalDB)
                     {
@@ -145,8 +144,7 @@ namespace DataExtractor.MainWizard
                         {
                             callback(Resources.GetFarmCallbackAttachingDatabaseText);
                         }
-                        var tmp = AgentServicesProvider.GetFarm(this.TheLogon, this.SelectedLocalInstanceInfo, this.SelectedLocalDatabaseInfo, credentials);
-                        this.TheFarmWithDB = tmp;
+                        this.TheFarmWithDB = AgentServicesProvider.GetFarm(this.TheLogon, this.SelectedLocalInstanceInfo, this.SelectedLocalDatabaseInfo, credentials);
                     }
                     else if (this.GetDatabaseSelectionWay() == DatabaseSelectionWay.RemoteDB)
                     {
@@ -157,8 +155,7 @@ namespace DataExtractor.MainWizard
                         {
                             callback(Resources.GetFarmCallbackAttachingDatabaseText);
                         }
-                        var tmp = AgentServicesProvider.GetFarm(this.TheLogon, this.SelectedRemoteInstanceInfo, this.SelectedRemoteDatabaseInfo, credentials);
-                        this.TheFarmWithDB = tmp;
+                        this.TheFarmWithDB = AgentServicesProvider.GetFarm(this.TheLogon, this.SelectedRemoteInstanceInfo, this.SelectedRemoteDatabaseInfo, credentials);
                     }
                     else if (this.GetDatabaseSelectionWay() == DatabaseSelectionWay.LiveFarm)
                     {
@@ -233,9 +230,9 @@ namespace DataExtractor.MainWizard
                                 }
                                 this.TheFarmWithDB = AgentServicesProvider.GetFarm(this.TheLogon, this.SelectedBackupInstanceInfo, this.TheAbrMountedDatabase.Database, credentials);
                             }
-                            catch (Exception exceps)
+                            catch (Exception e)
                             {
-                                throw new GetFarmException(exceps.Message);
+                                throw new GetFarmException(e.Message);
                             }
                         }
                         catch
