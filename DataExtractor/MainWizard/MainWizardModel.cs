@@ -616,9 +616,9 @@ namespace DataExtractor.MainWizard
         {
             this.TheSelectedRemoteDatabaseInfo = databaseInfo;
             this.TheSelectedRemoteInstanceInfo = new InstanceInfo();
-            Tuple<string, string> domainAndUserName = DataExtractor.Models.Tools.ParseUserPathIntoDomainAndUserName(instanceAddress);
-            this.TheSelectedRemoteInstanceInfo.Server = domainAndUserName.Item1;
-            this.TheSelectedRemoteInstanceInfo.Name = domainAndUserName.Item2;
+            Tuple<string, string> serverAndInstance = DataExtractor.Models.Tools.ParseUserPathIntoDomainAndUserName(instanceAddress);
+            this.TheSelectedRemoteInstanceInfo.Server = serverAndInstance.Item1;
+            this.TheSelectedRemoteInstanceInfo.Name = serverAndInstance.Item2;
             this.TryToDisposeFarmWithDB();
         }
 

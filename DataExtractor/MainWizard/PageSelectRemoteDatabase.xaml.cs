@@ -119,13 +119,13 @@ namespace DataExtractor.MainWizard
             // Both parts of the address must be non-empty. The first part must not be a local
             // alias, so an address like ".\X" or "(LOCAL)\X" is refused and the page only targets
             // other machines.
-            Tuple<String, String> domainAndUserName = Tools.ParseUserPathIntoDomainAndUserName(address);
-            return !String.IsNullOrEmpty(domainAndUserName.Item1)     &&
-                   !String.IsNullOrEmpty(domainAndUserName.Item2)     &&
-                   !String.Equals(domainAndUserName.Item1, "localhost", StringComparison.InvariantCultureIgnoreCase) &&
-                   !String.Equals(domainAndUserName.Item1, "local", StringComparison.InvariantCultureIgnoreCase)     &&
-                   !String.Equals(domainAndUserName.Item1, "(local)", StringComparison.InvariantCultureIgnoreCase)   &&
-                   !String.Equals(domainAndUserName.Item1, ".", StringComparison.InvariantCultureIgnoreCase);
+            Tuple<String, String> serverAndInstance = Tools.ParseUserPathIntoDomainAndUserName(address);
+            return !String.IsNullOrEmpty(serverAndInstance.Item1)     &&
+                   !String.IsNullOrEmpty(serverAndInstance.Item2)     &&
+                   !String.Equals(serverAndInstance.Item1, "localhost", StringComparison.InvariantCultureIgnoreCase) &&
+                   !String.Equals(serverAndInstance.Item1, "local", StringComparison.InvariantCultureIgnoreCase)     &&
+                   !String.Equals(serverAndInstance.Item1, "(local)", StringComparison.InvariantCultureIgnoreCase)   &&
+                   !String.Equals(serverAndInstance.Item1, ".", StringComparison.InvariantCultureIgnoreCase);
         }
 
 
