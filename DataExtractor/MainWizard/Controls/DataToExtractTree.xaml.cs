@@ -112,8 +112,7 @@ namespace DataExtractor.MainWizard.Controls
         // Associated with DataSiteCollectionViewModel
         public Farm GetFarm(Action<string> callback)
         {
-            Farm farm = TheModel.ConnectToFarmWithDBEx(callback);
-            return farm;
+            return TheModel.ConnectToFarmWithDBEx(callback);
         }
        
         // Associated with DataSiteCollectionViewModel
@@ -173,18 +172,18 @@ namespace DataExtractor.MainWizard.Controls
         {
             if (IsInSearchMode())
             {
-                IEnumerable<ObjectToExtract> foIter = TheSearchExtractList.Where(s => s.TheFarmObject == farmObject);
-                if (foIter != null && foIter.Any())
+                IEnumerable<ObjectToExtract> matches = TheSearchExtractList.Where(s => s.TheFarmObject == farmObject);
+                if (matches != null && matches.Any())
                 {
-                    TheSearchExtractList.Remove(foIter.Single());
+                    TheSearchExtractList.Remove(matches.Single());
                 }
             }
             else
             {
-                IEnumerable<ObjectToExtract> foIter = TheExtractList.Where(s => s.TheFarmObject == farmObject);
-                if (foIter != null && foIter.Any())
+                IEnumerable<ObjectToExtract> matches = TheExtractList.Where(s => s.TheFarmObject == farmObject);
+                if (matches != null && matches.Any())
                 {
-                    TheExtractList.Remove(foIter.Single());
+                    TheExtractList.Remove(matches.Single());
                 }
             }
             CheckItemChanged(this, EventArgs.Empty);
@@ -514,7 +513,7 @@ namespace DataExtractor.MainWizard.Controls
         /// along with their whole subtree, so that branch keeps its state. Each visited child has
         /// its check cleared, which may run that child's UpdateCheckState again.
         /// </summary>
-        private void DisableAllExceptOne(DataSiteCollectionViewModel viewModel, FarmObject siteCollection, bool flag = true)
+        private void DisableAllExceptOne(DataSiteCollectionViewModel viewModel, FarmObject siteCollection, bool disable = true)
         {
             if (viewModel.HasDummyChild)
             {
@@ -525,13 +524,13 @@ namespace DataExtractor.MainWizard.Controls
             {
                 if (child.FarmObject.ObjectUri != siteCollection.ObjectUri)
                 {
-                    // If we want to disable all items except one than we need flag true,
-                    // if flag is false then we want to set all items to enabled state.
-                    child.IsEnabled = !flag; 
+                    // If we want to disable all items except one then disable is true,
+                    // if disable is false then we want to set all items to enabled state.
+                    child.IsEnabled = !disable; 
                     // Clearing the check also removes the child from the active extract list
                     // through its own UpdateCheckState.
                     child.IsChecked = false;
-                    DisableAllExceptOne(child, siteCollection, flag);
+                    DisableAllExceptOne(child, siteCollection, disable);
                 }
             }
         }
