@@ -214,8 +214,7 @@ namespace DataExtractor.MainWizard
             // The event text must be the x:Name of a navigation TextBlock in this window, such as
             // "NavVault". The block found here becomes the one that is reset on the next
             // highlight.
-            var TheCurrentNav = FindName((e as TextEventArg).Text) as TextBlock;
-            ThePrevHighlightedTextBlock = TheCurrentNav;
+            ThePrevHighlightedTextBlock = FindName((e as TextEventArg).Text) as TextBlock;
 			// The current step is drawn in a lighter colour than the others.
 			ThePrevHighlightedTextBlock.Foreground = new SolidColorBrush(Color.FromRgb(206, 216, 211));
 	

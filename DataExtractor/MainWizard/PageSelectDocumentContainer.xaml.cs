@@ -147,7 +147,7 @@ namespace DataExtractor.MainWizard
          }
          else
          {
-            TheFarmObjectName.Content = Tools.FormatFarmObjectName(TheDocumentContainerTree.SelectedFarmObject);;
+            TheFarmObjectName.Content = Tools.FormatFarmObjectName(TheDocumentContainerTree.SelectedFarmObject);
             // The browser is disposed after one lookup; this query runs on every selection change
             // and every option switch.
             using (FarmBrowser browser = TheModel.DefaultFarm.GetBrowser())

@@ -30,7 +30,7 @@ namespace DataExtractor.MainWizard.Controls {
 
         public string Size {
             // Length is formatted through LongToBytesExtension, for example 1536 becomes 1.50 KB.
-            get { return ((long)TheSearchResult.Length).ToBytes(); }
+            get { return TheSearchResult.Length.ToBytes(); }
         }
 
         public FarmObject FarmObject {
