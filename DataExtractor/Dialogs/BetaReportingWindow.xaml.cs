@@ -75,7 +75,7 @@ namespace DataExtractor.Dialogs
 
             // The send runs on a pool thread so the window stays responsive while the loading
             // indicator is shown.
-            ThreadPool.QueueUserWorkItem(param0 =>
+            ThreadPool.QueueUserWorkItem(state =>
                                              {
                                                  // Both UI updates go through the same dispatcher at
                                                  // the same priority, so they run in the order they

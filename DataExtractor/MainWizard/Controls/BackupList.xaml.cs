@@ -132,7 +132,7 @@ namespace DataExtractor.MainWizard.Controls {
         /// </summary>
         protected override void LoadChildren() {
             Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
-            System.Threading.ThreadPool.QueueUserWorkItem((param0) => {
+            System.Threading.ThreadPool.QueueUserWorkItem((state) => {
                 List<CatalogNodeBackup> backups = null;
                 try {
                     backups = TheControl.GetBackupsByOrigin();

@@ -42,7 +42,7 @@ namespace DataExtractor.MainWizard.Controls {
         protected override void LoadChildren() {
             Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
             TheControl.ProcessingStartedInternal();
-            ThreadPool.QueueUserWorkItem((param0) => {
+            ThreadPool.QueueUserWorkItem((state) => {
                 List<SearchResult> searchResults = null;
                 try {
                     // The browser is disposed before the results reach the UI thread.

@@ -163,7 +163,7 @@ namespace DataExtractor.MainWizard.Controls
             // would run the callbacks.
             Dispatcher UIDispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
 
-            ThreadPool.QueueUserWorkItem(delegate(object param0)
+            ThreadPool.QueueUserWorkItem(delegate(object state)
             {
                 FarmObjectCollection farmObjects = null;
 
@@ -235,7 +235,7 @@ namespace DataExtractor.MainWizard.Controls
         {
             Dispatcher UIDispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
 
-            ThreadPool.QueueUserWorkItem(delegate(object param0)
+            ThreadPool.QueueUserWorkItem(delegate(object state)
             {
                 FarmObjectCollection farmObjects = null;
 
@@ -300,7 +300,7 @@ namespace DataExtractor.MainWizard.Controls
         {
             Dispatcher UIDispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
 
-            ThreadPool.QueueUserWorkItem(delegate(object param0)
+            ThreadPool.QueueUserWorkItem(delegate(object state)
             {
                 FarmObjectCollection farmObjects = null;
 
@@ -352,7 +352,7 @@ namespace DataExtractor.MainWizard.Controls
         {
             Dispatcher UIDispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
 
-            ThreadPool.QueueUserWorkItem(delegate(object param0)
+            ThreadPool.QueueUserWorkItem(delegate(object state)
             {
                 FarmObjectCollection farmObjects = null;
 

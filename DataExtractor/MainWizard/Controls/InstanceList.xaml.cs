@@ -117,7 +117,7 @@ namespace DataExtractor.MainWizard.Controls
             // CurrentDispatcher would never process the callbacks.
             Dispatcher UIDispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
 
-            ThreadPool.QueueUserWorkItem(delegate(object param0)
+            ThreadPool.QueueUserWorkItem(delegate(object state)
             {
                 InstanceInfoCollection instances = null;
 
