@@ -121,7 +121,7 @@ namespace DataExtractor.Models
         /// back after the synchronous Invoke returns. The dialog result is read even on cancel, so
         /// callers always get the dialog's credentials back.
         /// </summary>
-        private static void ShowCredentialsDialog(Dispatcher dispatcher, string instanceName, ref Credentials credentials, Credentials defaultWidowsCredentials, ref bool credentialsWindowIsCanceled)
+        private static void ShowCredentialsDialog(Dispatcher dispatcher, string instanceName, ref Credentials credentials, Credentials defaultWindowsCredentials, ref bool credentialsWindowIsCanceled)
         {
             var myCredentials = credentials;
             var myCredentialsWindowIsCanceled = credentialsWindowIsCanceled;
@@ -129,7 +129,7 @@ namespace DataExtractor.Models
             dispatcher.Invoke(DispatcherPriority.Background, new ThreadStart(delegate
             {
                 var credentialsWindow = new CredentialsWindow(instanceName, myCredentials);
-                credentialsWindow.DisableWindowsAuthenticationUserChanging(defaultWidowsCredentials);
+                credentialsWindow.DisableWindowsAuthenticationUserChanging(defaultWindowsCredentials);
 
                 if (credentialsWindow.ShowDialog() != true) 
                     myCredentialsWindowIsCanceled = true;
@@ -159,7 +159,7 @@ namespace DataExtractor.Models
         /// a call succeeds or the user cancels. On cancel the unresolved instanceInfo.Server is
         /// returned.
         /// </summary>
-        public static string GetServerName(Dispatcher dispatcher, MainWizardController controller, InstanceInfo instanceInfo, CredentialStorage credentialStorage, Credentials defaultWidowsCredentials)
+        public static string GetServerName(Dispatcher dispatcher, MainWizardController controller, InstanceInfo instanceInfo, CredentialStorage credentialStorage, Credentials defaultWindowsCredentials)
         {
             if (HostEntry.IsRecognizedHostName(instanceInfo.Server))
                 return instanceInfo.Server;
@@ -185,7 +185,7 @@ namespace DataExtractor.Models
                 }
 
                 bool credentialsWindowIsCanceled = false;
-                ShowCredentialsDialog(dispatcher, instanceInfo.Name, ref credentials, defaultWidowsCredentials, ref credentialsWindowIsCanceled);
+                ShowCredentialsDialog(dispatcher, instanceInfo.Name, ref credentials, defaultWindowsCredentials, ref credentialsWindowIsCanceled);
 
                 if (credentialsWindowIsCanceled)
                     return instanceInfo.Server;
@@ -195,7 +195,7 @@ namespace DataExtractor.Models
         /// <summary>
         /// Same retry loop as GetServerName. On cancel it falls back to instanceInfo.Name.
         /// </summary>
-        public static string GetInstanceName(Dispatcher dispatcher, MainWizardController controller, InstanceInfo instanceInfo, CredentialStorage credentialStorage, Credentials defaultWidowsCredentials)
+        public static string GetInstanceName(Dispatcher dispatcher, MainWizardController controller, InstanceInfo instanceInfo, CredentialStorage credentialStorage, Credentials defaultWindowsCredentials)
         {
             Credentials credentials = credentialStorage.GetCredentials(instanceInfo.Name);
             while (true)
@@ -218,7 +218,7 @@ namespace DataExtractor.Models
                 }
 
                 bool credentialsWindowIsCanceled = false;
-                ShowCredentialsDialog(dispatcher, instanceInfo.Name, ref credentials, defaultWidowsCredentials, ref credentialsWindowIsCanceled);
+                ShowCredentialsDialog(dispatcher, instanceInfo.Name, ref credentials, defaultWindowsCredentials, ref credentialsWindowIsCanceled);
 
                 if (credentialsWindowIsCanceled)
                     return instanceInfo.Name;
@@ -255,7 +255,7 @@ namespace DataExtractor.Models
         /// <summary>
         /// Same retry loop, but on cancel it returns null, so callers must handle null.
         /// </summary>
-        public static DatabaseInfoCollection GetDatabaseInfo(Dispatcher dispatcher, MainWizardController controller, InstanceInfo instanceInfo, CredentialStorage credentialStorage, Credentials defaultWidowsCredentials)
+        public static DatabaseInfoCollection GetDatabaseInfo(Dispatcher dispatcher, MainWizardController controller, InstanceInfo instanceInfo, CredentialStorage credentialStorage, Credentials defaultWindowsCredentials)
         {
             Credentials credentials = credentialStorage.GetCredentials(instanceInfo.Name);
             while (true)
@@ -276,7 +276,7 @@ namespace DataExtractor.Models
                 }
 
                 bool credentialsWindowIsCanceled = false;
-                ShowCredentialsDialog(dispatcher, instanceInfo.Name, ref credentials, defaultWidowsCredentials, ref credentialsWindowIsCanceled);
+                ShowCredentialsDialog(dispatcher, instanceInfo.Name, ref credentials, defaultWindowsCredentials, ref credentialsWindowIsCanceled);
 
                 if (credentialsWindowIsCanceled)
                     return null;
