@@ -35,7 +35,7 @@ namespace DataExtractor.MainWizard
       InitializeComponent();
     }
 
-    #region Реализация TheMainPage метода MainWizardPage
+    #region Реализация методов MainWizardPage
 
     /// <summary>
     /// Запоминание объектов, управляющих мастером

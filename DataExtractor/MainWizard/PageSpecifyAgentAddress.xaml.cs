@@ -40,7 +40,7 @@ namespace DataExtractor.MainWizard
     [NotNull]
     private bool IsAgentSearchInProgress = true;
     [NotNull]
-    private bool IsAgentSearchIsCanceled;
+    private bool IsAgentSearchCanceled;
     /// <summary>
     /// Written by the search worker and read in the dispatcher callback that the worker posts
     /// afterwards.
@@ -69,7 +69,7 @@ namespace DataExtractor.MainWizard
       InitializeComponent();
     }
 
-    #region Реализация TheMainPage метода MainWizardPage
+    #region Реализация методов MainWizardPage
     /// <summary>
     /// Запоминание объектов, управляющих мастером
     /// </summary>
@@ -242,7 +242,7 @@ namespace DataExtractor.MainWizard
       // Always refuses the synchronous request. The worker navigates with GoNextForce on success.
       return false;
     }
-    #endregion Реализация TheMainPage метода MainWizardPage
+    #endregion Реализация методов MainWizardPage
 
     #region Implementation
     /// <summary>
@@ -290,7 +290,7 @@ namespace DataExtractor.MainWizard
                                                             // typed is kept.
                                                             IsAgentSearchInProgress = false;
                                                             TheAgentSearchIndicator.Visibility = Visibility.Collapsed;
-                                                            if (!IsAgentSearchIsCanceled)
+                                                            if (!IsAgentSearchCanceled)
                                                             {
                                                               if (!string.IsNullOrEmpty(AgentSearchResult)) TheAgentAddressTextBox.Text = AgentSearchResult;
                                                             }
@@ -326,11 +326,11 @@ namespace DataExtractor.MainWizard
     {
       // The address box is editable only after the search has ended or been cancelled. Next also
       // needs an address, a user name and a password that are all non-empty.
-      TheAgentAddressTextBox.IsEnabled = !IsAgentSearchInProgress || IsAgentSearchIsCanceled;
+      TheAgentAddressTextBox.IsEnabled = !IsAgentSearchInProgress || IsAgentSearchCanceled;
 
       // Там должен быть разумный адрес
       TheController.CanGoNext =
-        (!IsAgentSearchInProgress || IsAgentSearchIsCanceled) &&
+        (!IsAgentSearchInProgress || IsAgentSearchCanceled) &&
         !string.IsNullOrEmpty(TheAgentAddressTextBox.Text) &&
         !string.IsNullOrEmpty(TheAgentUserNameTextBox.Text) &&
         !string.IsNullOrEmpty(TheAgentPasswordBox.Password);
@@ -387,7 +387,7 @@ namespace DataExtractor.MainWizard
     private void CancelSearch_Click(object sender, RoutedEventArgs e)
     {
       // Only sets the flag. The background search keeps running, and its late result is ignored.
-      IsAgentSearchIsCanceled = true;
+      IsAgentSearchCanceled = true;
       TheAgentSearchIndicator.Visibility = Visibility.Collapsed;
       Update();
     }
