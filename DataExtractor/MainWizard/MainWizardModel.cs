@@ -313,8 +313,8 @@ namespace DataExtractor.MainWizard
             AcrocmdError error = null;
             try
             {
-                System.Net.IPAddress iPAddress;
-                if (System.Net.IPAddress.TryParse(hostName, out iPAddress))
+                System.Net.IPAddress ipAddress;
+                if (System.Net.IPAddress.TryParse(hostName, out ipAddress))
                 {
                     var hostEntry = System.Net.Dns.GetHostEntry(this.OriginalFarmObjectInfo.Server);
                     if (hostEntry == null)

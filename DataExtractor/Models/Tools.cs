@@ -21,15 +21,15 @@ namespace DataExtractor.Models
     {
         public static Tuple<string, string> ParseUserPathIntoDomainAndUserName(string text)
         {
-            int indexOfAny = text.IndexOfAny(new[] {'\\', '/'});
+            int slashIndex = text.IndexOfAny(new[] {'\\', '/'});
             int indexOfAt = text.IndexOf('@');
 
             // The slash form is checked first, so a login holding both separators is always split
             // at the slash.
-            if (indexOfAny != -1)
+            if (slashIndex != -1)
             {
-                string domain = text.Substring(0, indexOfAny);
-                string userName = text.Substring(indexOfAny + 1);
+                string domain = text.Substring(0, slashIndex);
+                string userName = text.Substring(slashIndex + 1);
                 return new Tuple<string, string>(domain, userName);
             }
 
