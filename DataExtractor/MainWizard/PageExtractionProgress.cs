@@ -840,24 +840,24 @@ namespace DataExtractor.MainWizard
 
 		private FarmObjectExporter Extract(IEnumerable<ObjectToExtract> enumerator, TrueExportTarget trueExportTarget)
         {
-                var filePath = TheModel.TargetFolder;
+                var targetFolder = TheModel.TargetFolder;
                 // Credentials are looked up only when a target folder is set; otherwise both stay
                 // null.
                 NetworkCredential netCredentials = null;
-                if (filePath != null)
-                    netCredentials = TheModel.CredentialStorage.GetNetworkCredentials(filePath);
+                if (targetFolder != null)
+                    netCredentials = TheModel.CredentialStorage.GetNetworkCredentials(targetFolder);
             
-            return new FarmObjectExporter(TheModel.GetFarmWithDB(), filePath, netCredentials, enumerator, trueExportTarget);
+            return new FarmObjectExporter(TheModel.GetFarmWithDB(), targetFolder, netCredentials, enumerator, trueExportTarget);
         }
 
         private FarmObjectImporter Import()
         {
-                var filePath = TheModel.TargetFolder;
+                var targetFolder = TheModel.TargetFolder;
                 NetworkCredential netCredentials = null;
-                if (filePath != null)
-                    netCredentials = TheModel.CredentialStorage.GetNetworkCredentials(filePath);
+                if (targetFolder != null)
+                    netCredentials = TheModel.CredentialStorage.GetNetworkCredentials(targetFolder);
 
-                return new FarmObjectImporter(TheModel.DefaultFarm, filePath, netCredentials, TheModel.TargetFarmObject);
+                return new FarmObjectImporter(TheModel.DefaultFarm, targetFolder, netCredentials, TheModel.TargetFarmObject);
         }
 
         private void UpdateLogs()
