@@ -66,8 +66,7 @@ namespace DataExtractor.MainWizard
         string GetTargetSiteRelativeUrl(ExportObject exportObject)
         {
             string webRelativeUrl = GetWebRelativeUrl(exportObject);
-            string url = System.IO.Path.Combine(TargetSiteObject.ServerRelativeUrl, webRelativeUrl);
-            return url;
+            return System.IO.Path.Combine(TargetSiteObject.ServerRelativeUrl, webRelativeUrl);
         }
 
         // Represent /My/path as \My\path

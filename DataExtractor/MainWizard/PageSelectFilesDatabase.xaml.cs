@@ -184,7 +184,7 @@ namespace DataExtractor.MainWizard
         private
         List<String> GetFixedDrivesFiles(String[] files)
         {
-            List<String> rFiles = new List<string>();
+            List<String> fixedDriveFiles = new List<string>();
 
             foreach (String fileName in files)
             {
@@ -203,10 +203,10 @@ namespace DataExtractor.MainWizard
                     continue;
                 }
 
-                rFiles.Add(fileName);
+                fixedDriveFiles.Add(fileName);
             }
 
-            return rFiles;
+            return fixedDriveFiles;
         }
 
 

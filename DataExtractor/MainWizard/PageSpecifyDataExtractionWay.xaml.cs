@@ -100,11 +100,11 @@ namespace DataExtractor.MainWizard
         /// </summary>
         private bool AreSelectedObjectsFromDifferentSiteCollections()
         {
-            List<ObjectToExtract> theObjectsToExtract = TheModel.ObjectsToExtract;
+            List<ObjectToExtract> objectsToExtract = TheModel.ObjectsToExtract;
 
             string mainSiteCollectionUrl = null;
 
-            foreach (ObjectToExtract objectToExtract in theObjectsToExtract)
+            foreach (ObjectToExtract objectToExtract in objectsToExtract)
             {
                 if (String.IsNullOrEmpty(mainSiteCollectionUrl))
                 {
