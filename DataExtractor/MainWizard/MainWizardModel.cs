@@ -133,8 +133,7 @@ namespace DataExtractor.MainWizard
                         {
                             callback(Resources.GetFarmCallbackAttachingDatabaseText);
                         }
-                        var tmp = AgentServicesProvider.GetFarm(this.TheLogon, this.SelectedFilesInstanceInfo, this.TheMountedFilesDatabaseInfo, credentials);
-                        this.TheFarmWithDB = tmp;
+                        this.TheFarmWithDB = AgentServicesProvider.GetFarm(this.TheLogon, this.SelectedFilesInstanceInfo, this.TheMountedFilesDatabaseInfo, credentials);
                     }
                     else if (this.GetDatabaseSelectionWay() == DatabaseSelectionWay.LocalDB)
                     {
@@ -145,8 +144,7 @@ namespace DataExtractor.MainWizard
                         {
                             callback(Resources.GetFarmCallbackAttachingDatabaseText);
                         }
-                        var tmp = AgentServicesProvider.GetFarm(this.TheLogon, this.SelectedLocalInstanceInfo, this.SelectedLocalDatabaseInfo, credentials);
-                        this.TheFarmWithDB = tmp;
+                        this.TheFarmWithDB = AgentServicesProvider.GetFarm(this.TheLogon, this.SelectedLocalInstanceInfo, this.SelectedLocalDatabaseInfo, credentials);
                     }
                     else if (this.GetDatabaseSelectionWay() == DatabaseSelectionWay.RemoteDB)
                     {
@@ -157,8 +155,7 @@ namespace DataExtractor.MainWizard
                         {
                             callback(Resources.GetFarmCallbackAttachingDatabaseText);
                         }
-                        var tmp = AgentServicesProvider.GetFarm(this.TheLogon, this.SelectedRemoteInstanceInfo, this.SelectedRemoteDatabaseInfo, credentials);
-                        this.TheFarmWithDB = tmp;
+                        this.TheFarmWithDB = AgentServicesProvider.GetFarm(this.TheLogon, this.SelectedRemoteInstanceInfo, this.SelectedRemoteDatabaseInfo, credentials);
                     }
                     else if (this.GetDatabaseSelectionWay() == DatabaseSelectionWay.LiveFarm)
                     {
@@ -233,9 +230,9 @@ namespace DataExtractor.MainWizard
                                 }
                                 this.TheFarmWithDB = AgentServicesProvider.GetFarm(this.TheLogon, this.SelectedBackupInstanceInfo, this.TheAbrMountedDatabase.Database, credentials);
                             }
-                            catch (Exception exceps)
+                            catch (Exception e)
                             {
-                                throw new GetFarmException(exceps.Message);
+                                throw new GetFarmException(e.Message);
                             }
                         }
                         catch
@@ -316,8 +313,8 @@ namespace DataExtractor.MainWizard
             AcrocmdError error = null;
             try
             {
-                System.Net.IPAddress iPAddress;
-                if (System.Net.IPAddress.TryParse(hostName, out iPAddress))
+                System.Net.IPAddress ipAddress;
+                if (System.Net.IPAddress.TryParse(hostName, out ipAddress))
                 {
                     var hostEntry = System.Net.Dns.GetHostEntry(this.OriginalFarmObjectInfo.Server);
                     if (hostEntry == null)
@@ -619,9 +616,9 @@ namespace DataExtractor.MainWizard
         {
             this.TheSelectedRemoteDatabaseInfo = databaseInfo;
             this.TheSelectedRemoteInstanceInfo = new InstanceInfo();
-            Tuple<string, string> domainAndUserName = DataExtractor.Models.Tools.ParseUserPathIntoDomainAndUserName(instanceAddress);
-            this.TheSelectedRemoteInstanceInfo.Server = domainAndUserName.Item1;
-            this.TheSelectedRemoteInstanceInfo.Name = domainAndUserName.Item2;
+            Tuple<string, string> serverAndInstance = DataExtractor.Models.Tools.ParseUserPathIntoDomainAndUserName(instanceAddress);
+            this.TheSelectedRemoteInstanceInfo.Server = serverAndInstance.Item1;
+            this.TheSelectedRemoteInstanceInfo.Name = serverAndInstance.Item2;
             this.TryToDisposeFarmWithDB();
         }
 
