@@ -14,7 +14,7 @@ namespace Zenbevel.Sharepoint.Common
 			Target result;
 			try
 			{
-				result = (Target)((object)Enum.Parse(typeof(Target), value));
+				result = (Target)Enum.Parse(typeof(Target), value);
 			}
 			catch (Exception innerException)
 			{

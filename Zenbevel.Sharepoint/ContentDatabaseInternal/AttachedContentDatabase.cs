@@ -43,16 +43,16 @@ namespace Zenbevel.Sharepoint.ContentDatabaseInternal
 			this.ContentDBWebApplication = this.GetEmptyWebApplication();
 			if (this.ContentDBWebApplication != null)
 			{
-				string text = connectionStringBuilder["Server"] as string;
-				string text2 = connectionStringBuilder["initial catalog"] as string;
-				string text3 = connectionStringBuilder["user id"] as string;
-				string text4 = connectionStringBuilder["password"] as string;
-				int commandTimeout = 900;
-				int applicationPoolId = 1000;
+				string server = connectionStringBuilder["Server"] as string;
+				string databaseName = connectionStringBuilder["initial catalog"] as string;
+				string userName = connectionStringBuilder["user id"] as string;
+				string password = connectionStringBuilder["password"] as string;
+				int warningSiteCount = 900;
+				int maximumSiteCount = 1000;
 				int databaseStatus = 1;
 				try
 				{
-					this.Database = this.ContentDBWebApplication.ContentDatabases.Add(text, text2, text3, text4, commandTimeout, applicationPoolId, databaseStatus);
+					this.Database = this.ContentDBWebApplication.ContentDatabases.Add(server, databaseName, userName, password, warningSiteCount, maximumSiteCount, databaseStatus);
 				}
 				catch (SqlException ex)
 				{
@@ -60,7 +60,7 @@ namespace Zenbevel.Sharepoint.ContentDatabaseInternal
 					// second failure propagates, as does any other SQL error.
 					if (ex.Number == 10054 || ex.Number == 233)
 					{
-						this.Database = this.ContentDBWebApplication.ContentDatabases.Add(text, text2, text3, text4, commandTimeout, applicationPoolId, databaseStatus);
+						this.Database = this.ContentDBWebApplication.ContentDatabases.Add(server, databaseName, userName, password, warningSiteCount, maximumSiteCount, databaseStatus);
 					}
 					else
 					{
@@ -75,14 +75,13 @@ namespace Zenbevel.Sharepoint.ContentDatabaseInternal
 
 		private SPWebApplication GetEmptyWebApplication()
 		{
-			SPWebServiceCollection sPWebServiceCollection = new SPWebServiceCollection(Farm.Local);
-			foreach (SPWebService current in sPWebServiceCollection)
+			foreach (SPWebService webService in new SPWebServiceCollection(Farm.Local))
 			{
-				foreach (SPWebApplication current2 in current.WebApplications)
+				foreach (SPWebApplication webApplication in webService.WebApplications)
 				{
-					if (current2.Sites == null || current2.Sites.Count == 0)
+					if (webApplication.Sites == null || webApplication.Sites.Count == 0)
 					{
-						return current2;
+						return webApplication;
 					}
 				}
 			}

@@ -38,10 +38,10 @@ namespace Zenbevel.Sharepoint.ContentDatabaseInternal
 		/// </summary>
 		public SPContentDatabase GetDatabase()
 		{
-			SPContentDatabase sPContentDatabase = null;
+			SPContentDatabase database = null;
 			try
 			{
-				sPContentDatabase = this.AttachAsUnattached(new SqlConnectionStringBuilder(this.ConnectionStringBuilder.Build()));
+				database = this.AttachAsUnattached(new SqlConnectionStringBuilder(this.ConnectionStringBuilder.Build()));
 			}
 			catch (TargetInvocationException ex)
 			{
@@ -51,12 +51,12 @@ namespace Zenbevel.Sharepoint.ContentDatabaseInternal
 				}
 				throw;
 			}
-			if (sPContentDatabase == null)
+			if (database == null)
 			{
 				// Null means the method was not found or did not return a content database.
 				throw new ApplicationException("Cannot attach database to farm as 'unattached'.");
 			}
-			return sPContentDatabase;
+			return database;
 		}
 
 		private SPContentDatabase AttachAsUnattached(SqlConnectionStringBuilder connectionStringBuilder)
@@ -65,8 +65,7 @@ namespace Zenbevel.Sharepoint.ContentDatabaseInternal
 			{
 				typeof(SqlConnectionStringBuilder)
 			};
-			Type typeFromHandle = typeof(SPContentDatabase);
-			MethodInfo method = typeFromHandle.GetMethod("CreateUnattachedContentDatabase", types);
+			MethodInfo method = typeof(SPContentDatabase).GetMethod("CreateUnattachedContentDatabase", types);
 			if (method != null)
 			{
 				object[] parameters = new object[]
