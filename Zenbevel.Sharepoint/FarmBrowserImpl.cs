@@ -30,15 +30,15 @@ namespace Zenbevel.Sharepoint
 
 		public FarmVersion GetVersion()
 		{
-			Version sPFarmVersion = this.GetSPFarmVersion();
+			Version farmVersion = this.GetSPFarmVersion();
 			return new FarmVersion
 			{
-				Build = sPFarmVersion.Build,
-				Major = sPFarmVersion.Major,
-				MajorRevision = sPFarmVersion.MajorRevision,
-				Minor = sPFarmVersion.Minor,
-				MinorRevision = sPFarmVersion.MinorRevision,
-				Revision = sPFarmVersion.Revision
+				Build = farmVersion.Build,
+				Major = farmVersion.Major,
+				MajorRevision = farmVersion.MajorRevision,
+				Minor = farmVersion.Minor,
+				MinorRevision = farmVersion.MinorRevision,
+				Revision = farmVersion.Revision
 			};
 		}
 
@@ -65,19 +65,19 @@ namespace Zenbevel.Sharepoint
 		public FarmItem GetRoot()
 		{
 			ItemAccumulator itemAccumulator = new ItemAccumulator();
-			SPFarmItemFactory sPFarmItemFactory = new SPFarmItemFactory(itemAccumulator);
+			SPFarmItemFactory itemFactory = new SPFarmItemFactory(itemAccumulator);
 			// The root of the tree is the farm in farm mode, or the content database itself in
 			// database mode.
 			if (this.Farm != null)
 			{
 				FarmItemUri farmItemUri = FarmItemUriBuilder.CreateChildUri(null, FarmItemUriBuilder.CreateUriValue(this.Farm));
-				sPFarmItemFactory.Visit(this.Farm, farmItemUri);
+				itemFactory.Visit(this.Farm, farmItemUri);
 			}
 			else
 			{
-				SPContentDatabase sPContentDatabase = this.DatabaseProvider.GetDatabase();
-				FarmItemUri farmItemUri = FarmItemUriBuilder.CreateChildUri(null, FarmItemUriBuilder.CreateUriValue(sPContentDatabase));
-				sPFarmItemFactory.Visit(sPContentDatabase, farmItemUri);
+				SPContentDatabase contentDatabase = this.DatabaseProvider.GetDatabase();
+				FarmItemUri farmItemUri = FarmItemUriBuilder.CreateChildUri(null, FarmItemUriBuilder.CreateUriValue(contentDatabase));
+				itemFactory.Visit(contentDatabase, farmItemUri);
 			}
 			return itemAccumulator.Item;
 		}
@@ -96,29 +96,24 @@ namespace Zenbevel.Sharepoint
 		public IEnumerable<FarmItem> GetChildren(FarmItemUri sought)
 		{
 			ItemChildrenAccumulator itemChildrenAccumulator = new ItemChildrenAccumulator();
-			// Built once inside the using block so the delegate can capture the children factory;
-			// the factory is disposed only after children were collected.
-			SPSecurity.CodeToRunElevated codeToRun = null;
-			using (SPFarmItemChildrenFactory sPFarmItemChildrenFactory = new SPFarmItemChildrenFactory(itemChildrenAccumulator))
+			// The delegate captures the children factory; the factory is disposed only after
+			// children were collected.
+			using (SPFarmItemChildrenFactory childrenFactory = new SPFarmItemChildrenFactory(itemChildrenAccumulator))
 			{
-				if (codeToRun == null)
+				SPSecurity.RunWithElevatedPrivileges(delegate
 				{
-					codeToRun = delegate
+					using (SPFarmItemResolver itemResolver = new SPFarmItemResolver(childrenFactory, sought))
 					{
-						using (SPFarmItemResolver sPFarmItemResolver = new SPFarmItemResolver(sPFarmItemChildrenFactory, sought))
+						if (this.Farm != null)
 						{
-							if (this.Farm != null)
-							{
-								sPFarmItemResolver.Visit(this.Farm, sought);
-							}
-							else
-							{
-								sPFarmItemResolver.Visit(this.DatabaseProvider.GetDatabase(), sought);
-							}
+							itemResolver.Visit(this.Farm, sought);
 						}
-					};
-				}
-				SPSecurity.RunWithElevatedPrivileges(codeToRun);
+						else
+						{
+							itemResolver.Visit(this.DatabaseProvider.GetDatabase(), sought);
+						}
+					}
+				});
 				return itemChildrenAccumulator.Children;
 			}
 		}
@@ -129,9 +124,9 @@ namespace Zenbevel.Sharepoint
 			farmItemCollection.Add(farmItem);
 			FarmExportItemCollection exportItems = this.GetExportItems(farmItemCollection);
 			// Only the first export item is returned; an empty result throws.
-			foreach (ExportItem current in exportItems)
+			foreach (ExportItem exportItem in exportItems)
 			{
-				return current;
+				return exportItem;
 			}
 			throw new ApplicationException("Cannot resolve export item from farm item.");
 		}
@@ -139,30 +134,22 @@ namespace Zenbevel.Sharepoint
 		public FarmExportItemCollection GetExportItems(FarmItemCollection items)
 		{
 			ExportItemAccumulator exportItemAccumulator = new ExportItemAccumulator();
-			SPFarmExportItemFactory sPFarmExportItemFactory = new SPFarmExportItemFactory(exportItemAccumulator);
+			SPFarmExportItemFactory exportItemFactory = new SPFarmExportItemFactory(exportItemAccumulator);
 			SPSecurity.RunWithElevatedPrivileges(delegate
 			{
-				foreach (FarmItem current in items)
+				foreach (FarmItem farmItem in items)
 				{
 					// Each item is resolved from the top of the tree by its own URI; one resolver
 					// per item, disposed even if resolving fails.
-					SPFarmItemResolver sPFarmItemResolver = new SPFarmItemResolver(sPFarmExportItemFactory, current.Uri);
-					try
+					using (SPFarmItemResolver itemResolver = new SPFarmItemResolver(exportItemFactory, farmItem.Uri))
 					{
 						if (this.Farm != null)
 						{
-							sPFarmItemResolver.Visit(this.Farm, current.Uri);
+							itemResolver.Visit(this.Farm, farmItem.Uri);
 						}
 						else
 						{
-							sPFarmItemResolver.Visit(this.DatabaseProvider.GetDatabase(), current.Uri);
-						}
-					}
-					finally
-					{
-						if (sPFarmItemResolver != null)
-						{
-							((IDisposable)sPFarmItemResolver).Dispose();
+							itemResolver.Visit(this.DatabaseProvider.GetDatabase(), farmItem.Uri);
 						}
 					}
 				}
@@ -173,10 +160,10 @@ namespace Zenbevel.Sharepoint
 		public FileItemStream GetFileItemStream(FarmItemUri sought)
 		{
 			FileItemStreamAccumulator fileItemStreamAccumulator = new FileItemStreamAccumulator();
-			SPFileStreamProvider sPFileStreamProvider = new SPFileStreamProvider(fileItemStreamAccumulator);
+			SPFileStreamProvider streamProvider = new SPFileStreamProvider(fileItemStreamAccumulator);
 			// The resolver is not disposed here: it is handed to the returned stream, which must
 			// keep it alive while the file is read.
-			SPFarmItemResolver itemResolver = new SPFarmItemResolver(sPFileStreamProvider, sought);
+			SPFarmItemResolver itemResolver = new SPFarmItemResolver(streamProvider, sought);
 			SPSecurity.RunWithElevatedPrivileges(delegate
 			{
 				if (this.Farm != null)
@@ -201,15 +188,15 @@ namespace Zenbevel.Sharepoint
 			AttachmentSearcher searcher = new AttachmentSearcher(substrings, sink, includeStreams);
 			SPSecurity.RunWithElevatedPrivileges(delegate
 			{
-				using (SPFarmItemResolver sPFarmItemResolver = new SPFarmItemResolver(searcher, root))
+				using (SPFarmItemResolver itemResolver = new SPFarmItemResolver(searcher, root))
 				{
 					if (this.Farm != null)
 					{
-						sPFarmItemResolver.Visit(this.Farm, root);
+						itemResolver.Visit(this.Farm, root);
 					}
 					else
 					{
-						sPFarmItemResolver.Visit(this.DatabaseProvider.GetDatabase(), root);
+						itemResolver.Visit(this.DatabaseProvider.GetDatabase(), root);
 					}
 				}
 			});
@@ -242,18 +229,18 @@ namespace Zenbevel.Sharepoint
 		private FarmItem FindItem(FarmItemUri sought)
 		{
 			ItemAccumulator itemAccumulator = new ItemAccumulator();
-			SPFarmItemFactory iFarmItemFactory = new SPFarmItemFactory(itemAccumulator);
+			SPFarmItemFactory itemFactory = new SPFarmItemFactory(itemAccumulator);
 			SPSecurity.RunWithElevatedPrivileges(delegate
 			{
-				using (SPFarmItemResolver sPFarmItemResolver = new SPFarmItemResolver(iFarmItemFactory, sought))
+				using (SPFarmItemResolver itemResolver = new SPFarmItemResolver(itemFactory, sought))
 				{
 					if (this.Farm != null)
 					{
-						sPFarmItemResolver.Visit(this.Farm, sought);
+						itemResolver.Visit(this.Farm, sought);
 					}
 					else
 					{
-						sPFarmItemResolver.Visit(this.DatabaseProvider.GetDatabase(), sought);
+						itemResolver.Visit(this.DatabaseProvider.GetDatabase(), sought);
 					}
 				}
 			});
