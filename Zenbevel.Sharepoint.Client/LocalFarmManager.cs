@@ -25,7 +25,7 @@ namespace Zenbevel.Sharepoint.Client
             DatabaseInfo databaseInfo,
             Credentials instanceCredentials)
         {
-            return Append(new LocalFarm(FarmBrowserFactory.CreateContendDatabaseBrowser(databaseInstance, databaseInfo, instanceCredentials)));
+            return Append(new LocalFarm(FarmBrowserFactory.CreateContentDatabaseBrowser(databaseInstance, databaseInfo, instanceCredentials)));
         }
 
         /// <summary>

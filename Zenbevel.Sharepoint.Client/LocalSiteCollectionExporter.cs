@@ -60,7 +60,7 @@ namespace Zenbevel.Sharepoint.Client
             {
                 exportItems.Add(FarmObjectConverter.GetExportItem(exportObject, FarmBrowser));
             }
-            List<ExportItem> supportedItems = FarmExport.GetSuportedExportItems(exportItems);
+            List<ExportItem> supportedItems = FarmExport.GetSupportedExportItems(exportItems);
 
             return FarmObjectConverter.GetExportObjects(supportedItems);
         }

@@ -40,7 +40,7 @@ namespace Zenbevel.Sharepoint
         /// <param name="database">Database to attach and browse.</param>
         /// <param name="credentials">Credentials used to access database.</param>
         /// <returns>An instance of farm browser.</returns>
-        public static FarmBrowser CreateContendDatabaseBrowser(InstanceInfo instance, DatabaseInfo database, Credentials credentials)
+        public static FarmBrowser CreateContentDatabaseBrowser(InstanceInfo instance, DatabaseInfo database, Credentials credentials)
         {
             if (!CurrentUserIsSharepointAdministrator())
             {

@@ -76,13 +76,13 @@ namespace Zenbevel.Sharepoint.Deployment
       string sourceUrl, 
       string targetUrl, 
       System.Guid sourceID, 
-      System.Guid tagetID)
+      System.Guid targetID)
     {
       ObjectType = type;
       SourceUrl = sourceUrl;
       TargetUrl = targetUrl;
       SourceID = sourceID;
-      TagetID = tagetID;
+      TargetID = targetID;
     }
 
     public Microsoft.SharePoint.Deployment.SPDeploymentObjectType ObjectType { get; private set; }
@@ -93,6 +93,6 @@ namespace Zenbevel.Sharepoint.Deployment
 
     public System.Guid SourceID { get; private set; }
 
-    public System.Guid TagetID { get; private set; }
+    public System.Guid TargetID { get; private set; }
   }
 }

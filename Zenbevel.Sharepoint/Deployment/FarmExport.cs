@@ -361,7 +361,7 @@ namespace Zenbevel.Sharepoint.Deployment
         /// Versions and attachments cannot be exported alone, so each is replaced by its parent
         /// item, added once. Other items pass through unchanged, including repeats.
         /// </summary>
-        public List<ExportItem> GetSuportedExportItems(List<ExportItem> exportItems)
+        public List<ExportItem> GetSupportedExportItems(List<ExportItem> exportItems)
         {
             var supportedItems = new List<ExportItem>();
 
@@ -421,13 +421,13 @@ namespace Zenbevel.Sharepoint.Deployment
             }
         }
 
-        bool IsCollectionContainItem(List<ExportItem> exportItems, FarmItem sougthFarmItem)
+        bool IsCollectionContainItem(List<ExportItem> exportItems, FarmItem soughtFarmItem)
         {
             foreach (ExportItem item in exportItems)
             {
-                if (item.FarmItem.ItemType == sougthFarmItem.ItemType && 
-                    item.FarmItem.ServerRelativeUrl == sougthFarmItem.ServerRelativeUrl &&
-                    item.FarmItem.Name == sougthFarmItem.Name)
+                if (item.FarmItem.ItemType == soughtFarmItem.ItemType && 
+                    item.FarmItem.ServerRelativeUrl == soughtFarmItem.ServerRelativeUrl &&
+                    item.FarmItem.Name == soughtFarmItem.Name)
                     return true;
             }
 
@@ -574,10 +574,10 @@ namespace Zenbevel.Sharepoint.Deployment
 
             // Adds the progress logger on every call, so each repeated export on one instance logs
             // every status once more.
-            this.CanceledEventHandler          += OnDeploymentSatus;
-            this.CompletedEventHandler         += OnDeploymentSatus;
-            this.ProgressEventHandler          += OnDeploymentSatus;
-            this.StartedEventHandler           += OnDeploymentSatus;
+            this.CanceledEventHandler          += OnDeploymentStatus;
+            this.CompletedEventHandler         += OnDeploymentStatus;
+            this.ProgressEventHandler          += OnDeploymentStatus;
+            this.StartedEventHandler           += OnDeploymentStatus;
         }
 
         /// <summary>
@@ -615,7 +615,7 @@ namespace Zenbevel.Sharepoint.Deployment
             Tracer.TraceInformation(sb.ToString());
         }
 
-        void OnDeploymentSatus(object o, DeploymentEventArgs e)
+        void OnDeploymentStatus(object o, DeploymentEventArgs e)
         {
             if (IsNeedToTrace(e))
             {

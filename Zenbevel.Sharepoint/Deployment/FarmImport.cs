@@ -162,7 +162,7 @@ namespace Zenbevel.Sharepoint.Deployment
                 }
                 catch (Exception ex)
                 {
-                    Tracer.TraceEvent(TraceEventType.Error, 0, "Import failed:\n{0}", ex.ToString()); ;
+                    Tracer.TraceEvent(TraceEventType.Error, 0, "Import failed:\n{0}", ex.ToString());
                     // A failure that Import has not reported itself, such as preparing the
                     // settings or mapping the share, is reported here as a fatal error.
                     if (ex != this.ReportedError)
@@ -267,10 +267,10 @@ namespace Zenbevel.Sharepoint.Deployment
 
             // These status loggers are attached to this instance's own public events, so they run
             // alongside any external subscribers.
-            this.CanceledEventHandler += new EventHandler<DeploymentEventArgs>(OnDeploymentSatus);
-            this.CompletedEventHandler += new EventHandler<DeploymentEventArgs>(OnDeploymentSatus);
-            this.ProgressEventHandler += new EventHandler<DeploymentEventArgs>(OnDeploymentSatus);
-            this.StartedEventHandler += new EventHandler<DeploymentEventArgs>(OnDeploymentSatus);
+            this.CanceledEventHandler += new EventHandler<DeploymentEventArgs>(OnDeploymentStatus);
+            this.CompletedEventHandler += new EventHandler<DeploymentEventArgs>(OnDeploymentStatus);
+            this.ProgressEventHandler += new EventHandler<DeploymentEventArgs>(OnDeploymentStatus);
+            this.StartedEventHandler += new EventHandler<DeploymentEventArgs>(OnDeploymentStatus);
         }
 
         /// <summary>
@@ -363,7 +363,7 @@ namespace Zenbevel.Sharepoint.Deployment
             Tracer.TraceInformation(traceMessage.ToString());
         }
 
-        private void OnDeploymentSatus(object o, DeploymentEventArgs e)
+        private void OnDeploymentStatus(object o, DeploymentEventArgs e)
         {
             // In-progress updates are skipped so that only start, completion and cancellation
             // statuses appear in the log.

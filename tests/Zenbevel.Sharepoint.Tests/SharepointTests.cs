@@ -134,7 +134,7 @@ namespace Zenbevel.Sharepoint.Tests
             using (var b = FarmBrowserFactory.CreateLocalFarmBrowser())
             {
                 var versions = b.GetChildren(Find(b, TestFarm.Source, "Documents", "report.txt").Uri).Select(b.GetExportItem).ToList();
-                var items = new FarmExport(b).GetSuportedExportItems(versions);
+                var items = new FarmExport(b).GetSupportedExportItems(versions);
                 Assert.Equal("report.txt", items.Single().FarmItem.Name);
                 var folder = Export(b, items);
                 Assert.True(File.Exists(Path.Combine(folder, "aspe_exported_data.cmp")));
