@@ -115,13 +115,13 @@ namespace Zenbevel.Sharepoint
         /// <summary>
         /// Creates URI string value from the Attachement item instance.
         /// </summary>
-        /// <param name="atachement">Attachement item instance.</param>
+        /// <param name="attachment">Attachement item instance.</param>
         /// <returns>URI value.</returns>
-        public static string CreateUriValue(SPAttachement atachement)
+        public static string CreateUriValue(SPAttachement attachment)
         {
             // An attachment is identified only by its name, which is unique only among the
             // attachments of one list item.
-            return atachement.AttachementName;
+            return attachment.AttachementName;
         }
 
         /// <summary>

@@ -213,22 +213,22 @@ namespace Zenbevel.Sharepoint
         /// <summary>
         /// Visits Sharepoint attachement item and converts it to ExportItem instance.
         /// </summary>
-        /// <param name="atachement">Visited attachement item.</param>
+        /// <param name="attachment">Visited attachement item.</param>
         /// <param name="parentUri">Parent FarmItemUri.</param>
-        public void Visit(SPAttachement atachement, FarmItemUri parentUri)
+        public void Visit(SPAttachement attachment, FarmItemUri parentUri)
         {
-            ItemFactory.Visit(atachement, parentUri);
+            ItemFactory.Visit(attachment, parentUri);
             // An attachment is exported as a file whose deployment parent is the list that owns
             // the attachment folder, not the list item.
-            var parentId = atachement.AttachementFile.ParentFolder.ParentListId;
+            var parentId = attachment.AttachementFile.ParentFolder.ParentListId;
 
             ExportItemConsumer.Process(
                 CreateExportItem(
-                    atachement.AttachementFile.ParentFolder.ParentWeb.Site.Url,
-                    atachement.AttachementFile.ParentFolder.ParentWeb.Url,
-                    atachement.AttachementFile.UniqueId,
+                    attachment.AttachementFile.ParentFolder.ParentWeb.Site.Url,
+                    attachment.AttachementFile.ParentFolder.ParentWeb.Url,
+                    attachment.AttachementFile.UniqueId,
                     parentId,
-                    atachement.AttachementFile.Url,
+                    attachment.AttachementFile.Url,
                     DeploymentObjectType.File,
                     "ListItemAttachment",
                     ItemAccumulator.Item));

@@ -129,14 +129,14 @@ namespace Zenbevel.Sharepoint
         {
           // A document library is routed to its own overload so that its children are found by a
           // recursive folder query instead of a direct lookup.
-          SPList docLib = item.GetList(UriResolver.GetRoot());
-          if (docLib is SPDocumentLibrary)
+          SPList list = item.GetList(UriResolver.GetRoot());
+          if (list is SPDocumentLibrary)
           {
-            Visit(docLib as SPDocumentLibrary, UriResolver.Uri);
+            Visit(list as SPDocumentLibrary, UriResolver.Uri);
             return;
           }
           else
-            Visit(docLib, UriResolver.Uri);
+            Visit(list, UriResolver.Uri);
         }
       }
     }
@@ -167,15 +167,15 @@ namespace Zenbevel.Sharepoint
           string nextRootName = UriResolver.GetRoot();
           // A child of a folder item is looked up by GUID; any other next value, or any non-folder
           // item, is treated as an attachment file name.
-          Guid listItemBGuid = new Guid();
-          if (this.TryParseGuid(nextRootName, out listItemBGuid) &&
+          Guid listItemGuid = new Guid();
+          if (this.TryParseGuid(nextRootName, out listItemGuid) &&
               (item.FileSystemObjectType == SPFileSystemObjectType.Folder))
           {
-            SPListItem nextRoot = this.GetItemByUniqueId(
-              item.ParentList, item.Folder, listItemBGuid);
+            SPListItem childItem = this.GetItemByUniqueId(
+              item.ParentList, item.Folder, listItemGuid);
             //child objects resoliution should continue
-            if (nextRoot != null)
-              Visit(nextRoot, UriResolver.Uri);
+            if (childItem != null)
+              Visit(childItem, UriResolver.Uri);
           }
           else
           {
@@ -205,7 +205,7 @@ namespace Zenbevel.Sharepoint
           Guid listItemGuid = new Guid(nextRoot);
           // Search starts at the root folder so items in any sub-folder of the library can be
           // matched.
-          ResolveListItem(item, ((SPList)item).RootFolder, listItemGuid);
+          ResolveListItem(item, item.RootFolder, listItemGuid);
         }
     }
 

@@ -21,7 +21,7 @@ namespace Zenbevel.Sharepoint
 		void Visit(SPWeb item, FarmItemUri uri);
 		void Visit(SPList item, FarmItemUri uri);	
 		void Visit(SPListItem item, FarmItemUri uri);
-		void Visit(SPAttachement atachements, FarmItemUri uri);
+		void Visit(SPAttachement attachment, FarmItemUri uri);
 		void Visit(SPDocumentLibrary item, FarmItemUri uri);
 		void Visit(SPDocumentLibraryFolder item, FarmItemUri uri);
 		void Visit(SPDocumentLibraryItem item, FarmItemUri uri);

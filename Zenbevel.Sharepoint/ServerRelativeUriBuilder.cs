@@ -11,7 +11,7 @@ namespace Zenbevel.Sharepoint
 	/// </summary>
 	internal static class ServerRelativeUriBuilder
 	{
-		public static string Build(SPFarm iteml)
+		public static string Build(SPFarm item)
 		{
 			return string.Empty;
 		}

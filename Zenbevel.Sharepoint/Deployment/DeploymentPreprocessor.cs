@@ -19,20 +19,20 @@ namespace Zenbevel.Sharepoint.Deployment
         public static string Generate(string[] generateFrom, string baseName)
         {
             var result = baseName;
-            var prefix = 1;
+            var suffix = 1;
             while (IsContain(generateFrom, result))
             {
-                result = GenerateName(baseName, ++prefix);
+                result = GenerateName(baseName, ++suffix);
             }
 
             return result;
         }
 
-        private static bool IsContain(string[] stringList, string sougth)
+        private static bool IsContain(string[] stringList, string sought)
         {
             foreach (var value in stringList)
             {
-                if (value.Equals(sougth, StringComparison.OrdinalIgnoreCase))
+                if (value.Equals(sought, StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
                 }
@@ -41,9 +41,9 @@ namespace Zenbevel.Sharepoint.Deployment
             return false;
         }
 
-        private static string GenerateName(string baseName, int prefix)
+        private static string GenerateName(string baseName, int suffix)
         {
-            return string.Format("{0}{1}", baseName, prefix);
+            return string.Format("{0}{1}", baseName, suffix);
         }
     }
 
