@@ -33,7 +33,7 @@ namespace Zenbevel.Sharepoint
         /// <returns>URI value.</returns>
         public static string CreateUriValue(SPFarm farm)
         {
-            return ((SPPersistedObject)farm).Name;
+            return farm.Name;
         }
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace Zenbevel.Sharepoint
         /// <returns>URI value.</returns>
         public static string CreateUriValue(SPWebService webService)
         {
-            return ((SPPersistedObject)webService).Name;
+            return webService.Name;
         }
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace Zenbevel.Sharepoint
         /// <returns>URI value.</returns>
         public static string CreateUriValue(SPContentDatabase database)
         {
-            return ((SPPersistedObject)database).Name;
+            return database.Name;
         }
 
         /// <summary>

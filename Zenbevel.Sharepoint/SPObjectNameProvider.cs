@@ -72,21 +72,21 @@ namespace Zenbevel.Sharepoint
 		/// </summary>
 		public static string GetName(SPListItem item)
 		{
-			string intrinsicTypeName = item.ContentType.Name;
-			if (intrinsicTypeName.Equals("Discussion", StringComparison.OrdinalIgnoreCase))
+			string contentTypeName = item.ContentType.Name;
+			if (contentTypeName.Equals("Discussion", StringComparison.OrdinalIgnoreCase))
 			{
-				object intrinsicValue = item["Subject"];
-				if (intrinsicValue != null)
+				object fieldValue = item["Subject"];
+				if (fieldValue != null)
 				{
-					return intrinsicValue.ToString();
+					return fieldValue.ToString();
 				}
 			}
-			else if (intrinsicTypeName.Equals("Message", StringComparison.OrdinalIgnoreCase))
+			else if (contentTypeName.Equals("Message", StringComparison.OrdinalIgnoreCase))
 			{
-				object intrinsicValue = item["Created"];
-				if (intrinsicValue != null)
+				object fieldValue = item["Created"];
+				if (fieldValue != null)
 				{
-					return intrinsicValue.ToString();
+					return fieldValue.ToString();
 				}
 			}
 			if (!string.IsNullOrEmpty(item.Name))
