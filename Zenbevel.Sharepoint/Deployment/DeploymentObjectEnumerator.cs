@@ -75,16 +75,16 @@ namespace Zenbevel.Sharepoint.Deployment
             if (attributes.ContainsKey("IncludeDescendants"))
             {
                 // A value other than None, Content or All leaves IncludeDescendants unchanged.
-                string values = attributes["IncludeDescendants"].ToString();
-                if (values.Equals("None", StringComparison.OrdinalIgnoreCase))
+                string value = attributes["IncludeDescendants"].ToString();
+                if (value.Equals("None", StringComparison.OrdinalIgnoreCase))
                 {
                     result.IncludeDescendants = Microsoft.SharePoint.Deployment.SPIncludeDescendants.None;
                 }
-                else if (values.Equals("Content", StringComparison.OrdinalIgnoreCase))
+                else if (value.Equals("Content", StringComparison.OrdinalIgnoreCase))
                 {
                     result.IncludeDescendants = Microsoft.SharePoint.Deployment.SPIncludeDescendants.Content;
                 }
-                else if (values.Equals("All", StringComparison.OrdinalIgnoreCase))
+                else if (value.Equals("All", StringComparison.OrdinalIgnoreCase))
                 {
                     result.IncludeDescendants = Microsoft.SharePoint.Deployment.SPIncludeDescendants.All;
                 }
