@@ -16,7 +16,7 @@ namespace Zenbevel.Sharepoint
         /// <summary>
         /// Shared source of streams.
         /// </summary>
-        private FileItemStreamAccumulator ItemAccumulator;
+        private FileItemStreamAccumulator StreamAccumulator;
 
         /// <summary>
         /// Farm item resolver.
@@ -26,11 +26,11 @@ namespace Zenbevel.Sharepoint
         /// <summary>
         /// Constructor of stream.
         /// </summary>
-        /// <param name="itemAccumulator">Shared source of streams.</param>
+        /// <param name="streamAccumulator">Shared source of streams.</param>
         /// <param name="itemResolver">Pointer to object that is used for resolving URI.</param>
-        public FileItemStreamImpl(FileItemStreamAccumulator itemAccumulator, SPFarmItemResolver itemResolver)
+        public FileItemStreamImpl(FileItemStreamAccumulator streamAccumulator, SPFarmItemResolver itemResolver)
         {
-            ItemAccumulator = itemAccumulator;
+            StreamAccumulator = streamAccumulator;
             ItemResolver = itemResolver;
         }
 
@@ -40,7 +40,7 @@ namespace Zenbevel.Sharepoint
         /// <returns>Stream.</returns>
         public Stream GetStream()
         {
-            return ItemAccumulator.FileStream;
+            return StreamAccumulator.FileStream;
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace Zenbevel.Sharepoint
         {
             // Disposing the wrapper also disposes the shared accumulator and resolver it was
             // given, so neither may be used afterwards.
-            ItemAccumulator.Dispose();
+            StreamAccumulator.Dispose();
             ItemResolver.Dispose();
         }
     }
