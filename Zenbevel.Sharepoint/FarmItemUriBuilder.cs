@@ -33,7 +33,7 @@ namespace Zenbevel.Sharepoint
         /// <returns>URI value.</returns>
         public static string CreateUriValue(SPFarm farm)
         {
-            return ((SPPersistedObject)farm).Name;
+            return farm.Name;
         }
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace Zenbevel.Sharepoint
         /// <returns>URI value.</returns>
         public static string CreateUriValue(SPWebService webService)
         {
-            return ((SPPersistedObject)webService).Name;
+            return webService.Name;
         }
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace Zenbevel.Sharepoint
         /// <returns>URI value.</returns>
         public static string CreateUriValue(SPContentDatabase database)
         {
-            return ((SPPersistedObject)database).Name;
+            return database.Name;
         }
 
         /// <summary>
@@ -115,13 +115,13 @@ namespace Zenbevel.Sharepoint
         /// <summary>
         /// Creates URI string value from the Attachement item instance.
         /// </summary>
-        /// <param name="atachement">Attachement item instance.</param>
+        /// <param name="attachment">Attachement item instance.</param>
         /// <returns>URI value.</returns>
-        public static string CreateUriValue(SPAttachement atachement)
+        public static string CreateUriValue(SPAttachement attachment)
         {
             // An attachment is identified only by its name, which is unique only among the
             // attachments of one list item.
-            return atachement.AttachementName;
+            return attachment.AttachementName;
         }
 
         /// <summary>
