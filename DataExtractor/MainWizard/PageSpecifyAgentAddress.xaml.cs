@@ -262,7 +262,7 @@ namespace DataExtractor.MainWizard
         ThreadPool.QueueUserWorkItem(delegate
                                        {
                                          var cp = new SvcConnectionPointMgr();
-                                         var foundConnectionPoints = cp.FindConnectionPoints("SharePointAgentSCPIdentifier");
+                                         var foundConnectionPoints = cp.FindConnectionPoints(SvcConnectionPointMgr.SharePointAgentSCPIdentifier);
                                          if (foundConnectionPoints != null && foundConnectionPoints.Count > 0)
                                          {
                                            // Keeps the point with the highest usnChanged, and on a
